@@ -1,0 +1,1196 @@
+using Hammock;
+using Newtonsoft.Json;
+using SinaBase;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using TalbeVo.Model.JObjectDefine;
+
+namespace TalbeVo
+{
+    public partial class NetEngine
+    {
+
+        #region Call Back
+        private int BroadMissNums(NetDefine.ServiceType type, StateInfo state)
+        {
+            int nowTimes = 10;
+
+            if (state.count > 0)
+            {
+                nowTimes = (int)((float)state.count / 5f + 0.5);
+            }
+            return nowTimes;
+        }
+
+        protected object JudgeIfError(NetDefine.ServiceType type, RestResponse response, StateInfo state)
+        {
+            object result = null;
+            try
+            {
+                if (response.TimedOut)
+                {
+                    string errInfo = "连接超时";
+                    result = new NetDefine.ErrorRes { ErrCode = "007", ErrInfo = errInfo };
+
+                    string netType = "";
+
+                    Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType netI = Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType;
+                    netType = netI.ToString();
+
+                    Logger.Info(errInfo + "-ServerType:" + type.ToString() + "NetType:" + netType);
+                }
+                if (response.UnKnowException != null)
+                {
+                    string errInfo = "网络异常";
+                    result = new NetDefine.ErrorRes { ErrCode = "005", ErrInfo = errInfo };
+                    Logger.Info(errInfo + "-ServerType:" + type.ToString());
+                }
+                else if (response.InnerException != null || ((int)response.StatusCode != 200))
+                {
+                    NetDefine.ErrorRes err = null;
+                    try
+                    {
+                        if (state.dataType == NetDefine.DataType.XML)
+                        {
+                            XElement xElement = XElement.Parse(response.Content);
+                            if (xElement.Element("error_code") != null)
+                            {
+                                XmlSerializer serializer = new XmlSerializer(typeof(NetDefine.ErrorRes));
+                                err = (NetDefine.ErrorRes)serializer.Deserialize(response.ContentStream);
+                                result = err;
+                            }
+                        }
+                        else
+                        {
+                            err = JsonConvert.DeserializeObject<NetDefine.ErrorRes>(response.Content);
+                            if (err != null)
+                            {
+                                result = err;
+                            }
+                            else
+                            {
+                                throw new Exception();
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        Logger.Info(string.Format("web exception but Not xml,type:{0},statuscode:{1},content:{2}", type, response.StatusCode, response.Content));
+
+                        err = new NetDefine.ErrorRes();
+                        err.ErrCode = "005";
+                        if (!string.IsNullOrEmpty(response.Content))
+                        {
+                            if (503 == (int)response.StatusCode)
+                            {
+                                err.ErrCode = "0503";
+                            }
+                            else if (404 == (int)response.StatusCode)//404
+                            {
+                                err.ErrCode = "0404";
+                            }
+                            else
+                            {
+                                string decodeString = System.Net.HttpUtility.UrlDecode(response.Content);
+                                err.ErrCode = GetQueryParameter(decodeString, "error");
+
+                                int index = err.ErrCode.IndexOf(":");
+                                if (-1 != index)
+                                {
+                                    err.ErrCode = err.ErrCode.Substring(0, index);
+                                }
+                            }
+                        }
+                        err.ErrInfo = string.IsNullOrEmpty(response.Content) ? "InnerException,may be no internet." : response.Content;
+
+                        result = err;
+                        Logger.Fatal(response.Content);
+                    }
+                }
+                else//200
+                {
+                    try
+                    {
+                        if (response.Content.IndexOf("<html") != -1)
+                        {
+                            throw new Exception();
+                        }
+                        if ((int)type < 2000 || (int)type >= 3018)
+                        {
+                            int index = response.Content.IndexOf("\"error\"");
+                            if (-1 != index)
+                            {
+                                if (state.dataType == NetDefine.DataType.XML)
+                                {
+                                    XElement xElement = XElement.Parse(response.Content);
+                                    if (xElement.Element("error_code") != null)
+                                    {
+                                        NetDefine.ErrorRes err = null;
+                                        XmlSerializer serializer = new XmlSerializer(typeof(NetDefine.ErrorRes));
+                                        err = (NetDefine.ErrorRes)serializer.Deserialize(response.ContentStream);
+                                        result = err;
+                                    }
+                                }
+                                else
+                                {
+                                    NetDefine.ErrorRes err = JsonConvert.DeserializeObject<NetDefine.ErrorRes>(response.Content);
+                                    result = err;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            XElement xElement = XElement.Parse(response.Content);
+                            if (xElement.Element("errno") != null)
+                            {
+                                NetDefine.InnErrorRes err = null;
+                                XmlSerializer serializer = new XmlSerializer(typeof(NetDefine.InnErrorRes));
+                                err = (NetDefine.InnErrorRes)serializer.Deserialize(response.ContentStream);
+                                result = err;
+                            }
+                        }
+                    }
+                    catch (System.Exception)
+                    {
+                        SinaBase.Logger.Warn("exception in param");
+                        result = new NetDefine.ErrorRes { ErrCode = "005", ErrInfo = (string.IsNullOrEmpty(response.Content)) ? "InnerException,and invaild xml callback." : response.Content };
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Warn(e.Message);
+                result = new NetDefine.ErrorRes { ErrCode = "005" };//should not be here
+            }
+            return result;
+        }
+
+        #region Call Back
+        private void AsyncCallback(
+            RestRequest request,
+            RestResponse response,
+            object userState,
+            NetDefine.ServiceType type,
+            string requestID,
+            StateInfo state, string queueID)
+        {
+            if (NetDefine.ServiceType.SERVER_SHARE == type)
+            {
+                //暂时什么都不返回，不用后面的代码
+                return;
+            }
+
+            if (this.ayncBack != null)
+            {
+                this.ayncBack(request, response, userState, type, requestID, state, queueID);
+                return;
+            }
+
+            if (otherCallBack != null)
+            {
+                string errorCode = "0";
+                string specCode = "";
+                if (response.UnKnowException != null)
+                {
+                    errorCode = "005";
+                }
+                else if (response.InnerException != null || ((int)response.StatusCode != 200))
+                {
+                    errorCode = "005";
+                    if (!string.IsNullOrEmpty(response.Content))
+                    {
+                        errorCode = "006";
+                        try
+                        {
+                            if (state.dataType == NetDefine.DataType.XML)
+                            {
+                                XElement xElement = XElement.Parse(response.Content);
+                                XElement errBack = xElement.Element("error");
+                                if (errBack != null)
+                                {
+                                    string op = errBack.Value;
+                                    int index = op.IndexOf(":");
+                                    if (-1 != index)
+                                    {
+                                        op = op.Substring(0, index);
+                                    }
+                                    specCode = op;
+                                }
+                            }
+                            else
+                            {
+                                int index = response.Content.IndexOf("\"error\"");
+                                if (-1 != index)
+                                {
+                                    index = response.Content.IndexOf(":", index);
+                                    if (-1 != index)
+                                    {
+                                        index = response.Content.IndexOf("\"", index);
+                                        if (-1 != index)
+                                        {
+                                            int index2 = response.Content.IndexOf(":", index);
+                                            if (-1 != index2)
+                                            {
+                                                index++;
+                                                specCode = response.Content.Substring(index, index2 - index);
+                                            }
+
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        catch (System.Exception)
+                        {
+                            SinaBase.Logger.Warn("web exception happend");
+                        }
+                    }
+                }
+                otherCallBack(type, new otherCallbackResponse() { _requestID = requestID, _queueID = queueID ,_errCode = errorCode, _specificCode = specCode, _content = response.Content, _stream = response.ContentStream });
+            }
+            if (insideCallBack != null)
+            {
+                object result = null;
+                bool ifSucess = false;
+                object temResult = JudgeIfError(type, response, state);
+                if (temResult == null)
+                {
+                    ifSucess = true;
+                    try
+                    {
+                        if (state.dataType == NetDefine.DataType.JSON)
+                        {
+                            result = this.JsonToObject(type, response, state);
+                        }
+                        else
+                        {
+                            bool ifHasMore;
+                            result = XMLToObject(type, response, state, out ifHasMore);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        ifSucess = false;
+
+                        NetDefine.ErrorRes er = new NetDefine.ErrorRes();
+                        er.ErrCode = "008";
+                        if (e.Message != null && e.Message.Length > 0)
+                        {
+                            er.ErrInfo = e.Message;
+                        }
+                        else
+                        {
+                            er.ErrInfo = "处理返回数据时异常";
+                        }
+                        result = er;
+                        Logger.Warn("处理服务器正确的数据时出错!");
+                    }
+                }
+                else
+                {
+                    ifSucess = false;
+                    result = temResult;
+                }
+                try
+                {
+                    response.Dispose();
+
+                    if (insideCallBack != null)
+                    {
+                        ResState rs = new ResState() { requestID = requestID, queueID = queueID };
+                        insideCallBack(type, ifSucess, result, rs);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Fatal(string.Concat("ResponseCallBack err:", e.Message, "-ServerType", type));
+                    Logger.Fatal(e.StackTrace);
+                }
+            }
+        }
+        private void AsyncCallback<T>(
+            RestRequest request,
+            RestResponse response,
+            object userState,
+            NetDefine.ServiceType type,
+            string requestID,
+            StateInfo state, string queueID)
+        {
+            if (insideCallBack == null)
+            {
+                return;
+            }
+            bool success = false;
+            object result = null;
+
+            object temResult = JudgeIfError(type, response, state);
+            if (temResult == null)
+            {
+                success = true;
+                try
+                {
+                    if (type == NetDefine.ServiceType.GET_FANS || type == NetDefine.ServiceType.GET_FRIENDS)
+                    {
+                        result = JsonToObject(type, response, state);
+                    }
+                    else
+                    {
+                        List<T> obj = JsonConvert.DeserializeObject<List<T>>(response.Content);
+                        result = obj;
+                    }
+                }
+                catch (Exception e)
+                {
+                    success = false;
+
+                    NetDefine.ErrorRes er = new NetDefine.ErrorRes();
+                    er.ErrCode = "008";
+                    if (e.Message != null && e.Message.Length > 0)
+                    {
+                        er.ErrInfo = e.Message;
+                    }
+                    else
+                    {
+                        er.ErrInfo = "处理返回数据时异常";
+                    }
+                    result = er;
+                    Logger.Warn("处理服务器正确的数据时出错!");
+                }
+            }
+            else
+            {
+                success = false;
+                result = temResult;
+            }
+            try
+            {
+                response.Dispose();
+
+                if (insideCallBack != null)
+                {
+                    ResState rs = new ResState() { requestID = requestID, queueID = queueID };
+                    insideCallBack(type, success, result, rs);
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Fatal(string.Concat("ResponseCallBack err:", e.Message, "-ServerType", type));
+                Logger.Fatal(e.StackTrace);
+            }
+        }
+
+        #endregion
+        #endregion
+
+        #region JsonParse
+        public object JsonToObject(NetDefine.ServiceType type, RestResponse response, StateInfo state)
+        {
+            object result = null;
+
+            using (StreamReader sr = new StreamReader(response.ContentStream))
+            {
+                string content = sr.ReadToEnd();
+                using (var f = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    try
+                    {
+                        switch (type)
+                        {
+                            //Timeline
+                            case NetDefine.ServiceType.SEARCH__MESSAGE_STATUSES:
+                            case NetDefine.ServiceType.FREE_LOOK_OPEN:
+                            case NetDefine.ServiceType.DAILYHOT_REPOST_OPEN:
+                            case NetDefine.ServiceType.WEEKLYHOT_REPOST_OPEN:
+                            case NetDefine.ServiceType.DAILYHOT_COMMENT_OPEN:
+                            case NetDefine.ServiceType.WEEKLYHOT_COMMENT_OPEN:
+                            case NetDefine.ServiceType.FRIENDS_TIMELINE:
+                            case NetDefine.ServiceType.GROUP_TIMElINE:
+                            case NetDefine.ServiceType.MENTIONS:
+                            case NetDefine.ServiceType.USER_TIMELINE:
+                            case NetDefine.ServiceType.REPOST_BY_ME:
+                            case NetDefine.ServiceType.GET_FAVORITES:
+                                {
+                                    List<JStatus> statuses = JsonConvert.DeserializeObject<List<JStatus>>(content);
+                                    if (statuses != null)
+                                    {
+                                        result = statuses;
+                                    }
+                                }
+                                break;
+
+                            //单一信息
+                            case NetDefine.ServiceType.UPLOAD_MESSAGE:
+                            case NetDefine.ServiceType.UPLOAD_MESSAGE_PIC:
+                            case NetDefine.ServiceType.GET_MESSAGE_BYID:
+                            case NetDefine.ServiceType.ADD_FAVORITE:
+                            case NetDefine.ServiceType.CANCLE_FAVORITE:
+                            case NetDefine.ServiceType.REPOST_MESSAGE:
+                            case NetDefine.ServiceType.DELETE_BLOG:
+                                {
+                                    JStatus jStatus = JsonConvert.DeserializeObject<JStatus>(content);
+                                    result = jStatus;
+                                }
+                                break;
+
+                            //评论
+                            case NetDefine.ServiceType.COMMENT_MESSAGE:
+                            case NetDefine.ServiceType.REPLY_COMMENT:
+                            case NetDefine.ServiceType.DELETE_COMMENT:
+                                {
+                                    JComment jstatus = JsonConvert.DeserializeObject<JComment>(content);
+                                    result = jstatus;
+                                }
+                                break;
+
+                            //批量评论
+                            case NetDefine.ServiceType.COMMENTS_TIMELINE:
+                            case NetDefine.ServiceType.COMMENTS_BYME:
+                            case NetDefine.ServiceType.COMMENTS_TOME:
+                            case NetDefine.ServiceType.COMMENTS_BYID:
+                            case NetDefine.ServiceType.COMMENTS_BYID_ORG:
+                                {
+
+                                    List<JComment> jcommentList = JsonConvert.DeserializeObject<List<JComment>>(content);
+                                    result = jcommentList;
+                                }
+                                break;
+
+                            //单一用户
+                            case NetDefine.ServiceType.GET_USER_INFO:
+                            case NetDefine.ServiceType.FRIENDSHIP_CREATE:
+                            case NetDefine.ServiceType.FRIENDSHIP_DESDROY:
+                            case NetDefine.ServiceType.DESTORY_FANS:
+                            case NetDefine.ServiceType.ADD_TO_BLACKLIST:
+                            case NetDefine.ServiceType.REMOVE_FROM_BLACKLIST:
+                                {
+                                    JUser jUserinfo = JsonConvert.DeserializeObject<JUser>(content);
+
+                                    result = jUserinfo;
+                                }
+                                break;
+
+                            //批量用户
+                            case NetDefine.ServiceType.GET_FRIENDS:
+                            case NetDefine.ServiceType.GET_FANS:
+                                {
+                                    JUserInfo jUserinfoCollection = JsonConvert.DeserializeObject<JUserInfo>(content);
+                                    result = jUserinfoCollection;
+                                }
+                                break;
+
+                            case NetDefine.ServiceType.VERIFY_CREDENTIALS:
+                                {
+                                    JUser iUser = JsonConvert.DeserializeObject<JUser>(content);
+                                    result = iUser;
+                                }
+                                break;
+
+
+
+                            //单一信息，带收件人Direct Messages
+                            case NetDefine.ServiceType.SEND_DIRECT_MESSAGE:
+                            case NetDefine.ServiceType.MESSAGES_WITH:
+                                {
+                                    JDirectMessage jMessage_u = JsonConvert.DeserializeObject<JDirectMessage>(content);
+
+                                    result = jMessage_u;
+                                }
+                                break;
+
+                            //批量信息，带收件人Direct Messages
+                            case NetDefine.ServiceType.DIRECT_MESSAGES:
+                            case NetDefine.ServiceType.DIRECT_MESSAGES_SENT:
+                                {
+                                    List<JDirectMessage> jMessageCMem = JsonConvert.DeserializeObject<List<JDirectMessage>>(content);
+                                    result = jMessageCMem;
+
+                                }
+                                break;
+
+                            //批量信息
+                            case NetDefine.ServiceType.COMMENT_FOWARD_COUNT:
+                                {
+                                    List<JCount> jCountCol = JsonConvert.DeserializeObject<List<JCount>>(content);
+                                    result = jCountCol;
+                                }
+                                break;
+
+                            //未读消息
+                            case NetDefine.ServiceType.GET_UNREAD_MESSAGE:
+                                {
+                                    JUnreadCount jCountCol = JsonConvert.DeserializeObject<JUnreadCount>(content);
+                                    result = jCountCol;
+                                }
+                                break;
+
+                            //ResultCode
+                            case NetDefine.ServiceType.RESET_COUNT:
+                            case NetDefine.ServiceType.BLACKLIST_EXIST:
+                                {
+                                    JResult jResult = JsonConvert.DeserializeObject<JResult>(content);
+                                    result = jResult;
+                                }
+                                break;
+
+                            //FriendShip
+                            case NetDefine.ServiceType.FRIENDSHIP_EXIST:
+                                {
+                                    JResFriends jResultCmd = JsonConvert.DeserializeObject<JResFriends>(content);
+                                    result = jResultCmd;
+                                }
+                                break;
+
+                            case NetDefine.ServiceType.FRIENDSHIP_SHOW:
+                                {
+                                    JRelationShip jrShip = JsonConvert.DeserializeObject<JRelationShip>(content);
+                                    result = jrShip;
+                                }
+                                break;
+
+                            //消息箱子
+                            case NetDefine.ServiceType.MESSAGE_CONTACT_USERS:
+                                {
+                                    JUserSearched mCUsers = JsonConvert.DeserializeObject<JUserSearched>(content);
+                                    result = mCUsers;
+                                }
+                                break;
+
+                            case NetDefine.ServiceType.SEARCH_USER:
+                            case NetDefine.ServiceType.HOT_USER://查找好友推荐,精选推荐
+                                {
+                                    List<JUser> jUSers = JsonConvert.DeserializeObject<List<JUser>>(content);
+                                    result = jUSers;
+                                }
+                                break;
+
+                            case NetDefine.ServiceType.AT_USERS:
+                                {
+                                    List<JSuggestion> jSuggest = JsonConvert.DeserializeObject<List<JSuggestion>>(content);
+                                    result = jSuggest;
+                                }
+                                break;
+                            //blacklist
+                            case NetDefine.ServiceType.GET_BLACKLIST:
+                                {
+                                    List<JUser> jCOl = JsonConvert.DeserializeObject<List<JUser>>(content);
+                                    result = jCOl;
+                                }
+                                break;
+
+                            //QueryMid
+                            case NetDefine.ServiceType.QUERY_MID:
+                                {
+                                    string mid = "";
+                                    int index = content.IndexOf(":");
+                                    if (-1 != index)
+                                    {
+                                        index = content.IndexOf("\"", index + 1);
+                                        if (-1 != index)
+                                        {
+                                            int index1 = index;
+                                            index = content.LastIndexOf("\"");
+                                            if (-1 != index)
+                                            {
+                                                mid = content.Substring(index1 + 1, index - index1 - 1);
+                                            }
+                                        }
+                                    }
+                                    result = new JResMid() { MidValue = mid };
+                                }
+                                break;
+                            case NetDefine.ServiceType.URL_L_TO_S:
+                                {
+                                    List<LToSUrl> urlList = JsonConvert.DeserializeObject<List<LToSUrl>>(content);
+                                    result = urlList;
+                                }
+                                break;
+
+                            //WeiPan
+                            case NetDefine.ServiceType.UPLOAD_INIT:
+                            case NetDefine.ServiceType.UPLOAD_CHUNK:
+                            case NetDefine.ServiceType.UPLOAD_MERGE:
+                            case NetDefine.ServiceType.UPLOAD_WHOLE:
+                                {
+                                    UploadInitRes jmid = JsonConvert.DeserializeObject<UploadInitRes>(content);
+                                    result = jmid;
+                                }
+                                break;
+                            case NetDefine.ServiceType.GET_ATTACHMENT_URL:
+                                {
+                                    GetAttanchmentInfo jmid = JsonConvert.DeserializeObject<GetAttanchmentInfo>(content);
+                                    result = jmid;
+                                }
+                                break;
+                            default:
+                                Logger.Warn("logic is not integrite，message1.");
+                                break;
+                        }
+                    }
+                    catch (System.Exception e)
+                    {
+                        Logger.Warn("Exception in JsonToObject,message:" + e.Message);
+                        throw e;
+                    }
+                    finally
+                    {
+                        if (null != f)
+                        {
+                            f.Dispose();
+                        }
+                    }
+                }
+            }
+
+            return result;
+        }
+        #endregion
+
+        #region XmlParse
+
+        private bool IfDefaultEmerge(NetDefine.ServiceType type)
+        {
+            if (
+                ((int)type >= 1000 && (int)type < 2000) ||
+                ((int)type >= 3000 && (int)type < 3003)
+                )
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private object XMLToObject(NetDefine.ServiceType type, RestResponse response, StateInfo state, out bool ifHasMore)
+        {
+            Stream stream = null;
+            object result = null;
+
+            int newCount = 0;
+            bool ifUseDefalutEmerg = false;
+            ifHasMore = true;
+
+            if (IfDefaultEmerge(type))
+            {
+                ifUseDefalutEmerg = true;
+            }
+            else
+            {
+                stream = response.ContentStream;
+            }
+
+            if (type == NetDefine.ServiceType.FREE_LOOK || type == NetDefine.ServiceType.HOT_REPOST || type == NetDefine.ServiceType.HOT_COMMENT)
+            {
+                ifHasMore = true;
+            }
+
+            XmlSerializer serializer = null;
+            switch (type)
+            {
+                case NetDefine.ServiceType.VERIFY_CREDENTIALS:
+                    {
+                        NetDefine.User user = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.User));
+                        user = (NetDefine.User)serializer.Deserialize(stream);
+                        result = user;
+                    }
+                    break;
+
+                //Inner
+                case NetDefine.ServiceType.INN_LOGIN:
+                    {
+                        NetDefine.ResInnerUser user = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.ResInnerUser));
+                        user = (NetDefine.ResInnerUser)serializer.Deserialize(stream);
+
+                        result = user;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.MODIFY_USERINFO:
+                    {
+                        NetDefine.ModifyUserInfo err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.ModifyUserInfo));
+                        err = (NetDefine.ModifyUserInfo)serializer.Deserialize(stream);
+
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_VERSION:
+                    {
+                        NetDefine.GetVersionRes errors = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.GetVersionRes));
+                        errors = (NetDefine.GetVersionRes)serializer.Deserialize(stream);
+                        result = errors;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_MAP_IMAGE:
+                    {
+                        NetDefine.GetMapImageRes err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.GetMapImageRes));
+                        err = (NetDefine.GetMapImageRes)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_USERINFO_INNER:
+                    {
+                        NetDefine.UserInfoInnerGet err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.UserInfoInnerGet));
+                        err = (NetDefine.UserInfoInnerGet)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_USER_GROUP:
+                case NetDefine.ServiceType.EDIT_GROUP:
+                    {
+                        NetDefine.UserGroup err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.UserGroup));
+                        err = (NetDefine.UserGroup)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+                case NetDefine.ServiceType.ADD_USER_GROUP:
+                    {
+                        NetDefine.InnerResult err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.InnerResult));
+                        err = (NetDefine.InnerResult)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                //Timeline
+                case NetDefine.ServiceType.FREE_LOOK_OPEN:
+                case NetDefine.ServiceType.DAILYHOT_REPOST_OPEN:
+                case NetDefine.ServiceType.WEEKLYHOT_REPOST_OPEN:
+                case NetDefine.ServiceType.DAILYHOT_COMMENT_OPEN:
+                case NetDefine.ServiceType.WEEKLYHOT_COMMENT_OPEN:
+                case NetDefine.ServiceType.FRIENDS_TIMELINE:
+                case NetDefine.ServiceType.GROUP_TIMElINE:
+                case NetDefine.ServiceType.MENTIONS:
+                case NetDefine.ServiceType.USER_TIMELINE:
+                case NetDefine.ServiceType.REPOST_BY_ME:
+                case NetDefine.ServiceType.GET_FAVORITES:
+                    {
+                        NetDefine.Statuses serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Statuses));
+                        serInfo = (NetDefine.Statuses)serializer.Deserialize(stream);
+
+                        if (ifUseDefalutEmerg)
+                        {
+                            serInfo.newCount = newCount;
+                        }
+                        else
+                        {
+                            serInfo.newCount = serInfo.Status == null ? 0 : serInfo.Status.Count();
+                        }
+                        result = serInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.SEARCH__MESSAGE_STATUSES:
+                    {
+                        NetDefine.BlogSearchResult serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.BlogSearchResult));
+                        serInfo = (NetDefine.BlogSearchResult)serializer.Deserialize(stream);
+                        if (serInfo == null || serInfo._statuses == null || serInfo._statuses.Status == null)
+                        {
+                            ifHasMore = false;
+                        }
+                        else
+                        {
+                            if (serInfo._statuses.Status.Count() == 0)
+                            {
+                                ifHasMore = false;
+                            }
+                            else
+                            {
+                                ifHasMore = true;
+                            }
+                        }
+                        result = serInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_FRIENDS:
+                case NetDefine.ServiceType.GET_FANS:
+                    {
+                        NetDefine.UserInfo userInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.UserInfo));
+                        userInfo = (NetDefine.UserInfo)serializer.Deserialize(stream);
+
+                        result = userInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.MESSAGE_CONTACT_USERS:
+                    {
+                        NetDefine.MessageContactUsers message = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.MessageContactUsers));
+                        message = (NetDefine.MessageContactUsers)serializer.Deserialize(stream);
+                        result = message;
+                    }
+                    break;
+                case NetDefine.ServiceType.SEARCH_USER:
+                    {
+                        NetDefine.UserSearchResult message = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.UserSearchResult));
+                        message = (NetDefine.UserSearchResult)serializer.Deserialize(stream);
+
+                        if (message == null || message._users == null || message._users.User == null)
+                        {
+                            ifHasMore = false;
+                        }
+                        else
+                        {
+                            if (state.count - message._users.User.Count() > 3)
+                            {
+                                ifHasMore = false;
+                            }
+                            else
+                            {
+                                ifHasMore = true;
+                            }
+                        }
+
+                        result = message;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.AT_USERS:
+                    {
+                        NetDefine.Suggestions message = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Suggestions));
+                        message = (NetDefine.Suggestions)serializer.Deserialize(stream);
+                        result = message;
+                    }
+                    break;
+
+                //批量评论信息
+                case NetDefine.ServiceType.COMMENTS_TIMELINE:
+                case NetDefine.ServiceType.COMMENTS_BYME:
+                case NetDefine.ServiceType.COMMENTS_TOME:
+                case NetDefine.ServiceType.COMMENTS_BYID:
+                case NetDefine.ServiceType.COMMENTS_BYID_ORG:
+                    {
+                        NetDefine.Comments serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Comments));
+                        serInfo = (NetDefine.Comments)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //NewsSquaire
+                case NetDefine.ServiceType.FREE_LOOK:
+                case NetDefine.ServiceType.HOT_REPOST:
+                case NetDefine.ServiceType.HOT_COMMENT:
+                    {
+                        NetDefine.Rss serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Rss));
+                        serInfo = (NetDefine.Rss)serializer.Deserialize(stream);
+
+                        result = serInfo;
+                    }
+                    break;
+
+                //批量
+                case NetDefine.ServiceType.COMMENT_FOWARD_COUNT:
+                    {
+                        NetDefine.Counts serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Counts));
+                        serInfo = (NetDefine.Counts)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //批量
+                case NetDefine.ServiceType.GET_UNREAD_MESSAGE:
+                    {
+                        NetDefine.UnreadCount serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.UnreadCount));
+                        serInfo = (NetDefine.UnreadCount)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //单一
+                case NetDefine.ServiceType.GET_USER_INFO:
+                case NetDefine.ServiceType.FRIENDSHIP_CREATE:
+                case NetDefine.ServiceType.FRIENDSHIP_DESDROY:
+                    {
+                        NetDefine.User userInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.User));
+                        userInfo = (NetDefine.User)serializer.Deserialize(stream);
+
+                        result = userInfo;
+                    }
+                    break;
+
+                //单一
+                case NetDefine.ServiceType.RESET_COUNT:
+                    {
+                        NetDefine.Result serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Result));
+                        serInfo = (NetDefine.Result)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //单一信息
+                case NetDefine.ServiceType.UPLOAD_MESSAGE:
+                case NetDefine.ServiceType.UPLOAD_MESSAGE_PIC:
+                case NetDefine.ServiceType.GET_MESSAGE_BYID:
+                case NetDefine.ServiceType.ADD_FAVORITE:
+                case NetDefine.ServiceType.CANCLE_FAVORITE:
+                case NetDefine.ServiceType.REPOST_MESSAGE:
+                case NetDefine.ServiceType.DELETE_BLOG:
+                    {
+                        NetDefine.Status serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Status));
+                        serInfo = (NetDefine.Status)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //单一信息，评论
+                case NetDefine.ServiceType.COMMENT_MESSAGE:
+                case NetDefine.ServiceType.REPLY_COMMENT:
+                case NetDefine.ServiceType.DELETE_COMMENT:
+                    {
+                        NetDefine.Comment serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Comment));
+                        serInfo = (NetDefine.Comment)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //FriendShip
+                case NetDefine.ServiceType.FRIENDSHIP_SHOW:
+                    {
+                        NetDefine.RelationShip serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.RelationShip));
+                        serInfo = (NetDefine.RelationShip)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.FRIENDSHIP_EXIST:
+                    {
+                        NetDefine.Friends serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.Friends));
+                        serInfo = (NetDefine.Friends)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //Message Directions
+                case NetDefine.ServiceType.DIRECT_MESSAGES:
+                case NetDefine.ServiceType.DIRECT_MESSAGES_SENT:
+                    {
+                        NetDefine.DirectMessages serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.DirectMessages));
+                        serInfo = (NetDefine.DirectMessages)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.BATCH_DELETE_DIRECT_MESSAGE:
+                case NetDefine.ServiceType.MESSAGES_WITH:
+                    {
+                        NetDefine.DirectMessagesWith serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.DirectMessagesWith));
+                        serInfo = (NetDefine.DirectMessagesWith)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.SEND_DIRECT_MESSAGE:
+                    {
+                        NetDefine.DirectMessage serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.DirectMessage));
+                        serInfo = (NetDefine.DirectMessage)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+
+                //Trends
+                case NetDefine.ServiceType.HOURLYHOT_TRENDS_OPEN:
+                case NetDefine.ServiceType.DAILYHOT_TRENDS_OPEN:
+                case NetDefine.ServiceType.WEEKLYHOT_TRENDS_OPEN:
+                    {
+                        NetDefine.HotTrends serInfo = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.HotTrends));
+                        serInfo = (NetDefine.HotTrends)serializer.Deserialize(stream);
+                        result = serInfo;
+                    }
+                    break;
+                case NetDefine.ServiceType.INNERID_TO_OPEN:
+                    {
+                        string id = response.Content;
+
+                        id = id.Substring(0, id.LastIndexOf("\""));
+
+                        int index = id.LastIndexOf("\"") + 1;
+
+
+                        id = id.Substring(index);
+                        result = new NetDefine.ReturnID() { ID = id };
+                    }
+                    break;
+                case NetDefine.ServiceType.URL_L_TO_S:
+                    {
+                        XElement xElement = XElement.Parse(response.Content);
+
+                        if (xElement.Element("result") != null)
+                        {
+                            NetDefine.UrlConvertStoL err = null;
+                            serializer = new XmlSerializer(typeof(NetDefine.UrlConvertStoL));
+                            err = (NetDefine.UrlConvertStoL)serializer.Deserialize(stream);
+                            result = err;
+                        }
+                        else
+                        {
+                            NetDefine.UrlConvertLtoS err = null;
+                            serializer = new XmlSerializer(typeof(NetDefine.UrlConvertLtoS));
+                            err = (NetDefine.UrlConvertLtoS)serializer.Deserialize(stream);
+                            result = err;
+                        }
+                    }
+                    break;
+
+                //Group
+                case NetDefine.ServiceType.GROUP_LIST:
+                    {
+                        NetDefine.GroupListRes err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.GroupListRes));
+                        err = (NetDefine.GroupListRes)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                //Topic
+                case NetDefine.ServiceType.GET_TRENDS:
+                    {
+                        NetDefine.GetTrendRes err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.GetTrendRes));
+                        err = (NetDefine.GetTrendRes)serializer.Deserialize(stream);
+                        if (err == null || err.trends == null)
+                        {
+                            ifHasMore = false;
+                        }
+                        else
+                        {
+                            if (err.trends.Count() == 0)
+                            {
+                                ifHasMore = false;
+                            }
+                            else
+                            {
+                                ifHasMore = true;
+                            }
+                        }
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.FOLLOW_TREND:
+                    {
+                        NetDefine.TopicId err = null;
+
+                        serializer = new XmlSerializer(typeof(NetDefine.TopicId));
+                        err = (NetDefine.TopicId)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.DESTORY_TRENDS:
+                case NetDefine.ServiceType.PUSH_INSTALL:
+                case NetDefine.ServiceType.PUSH_CHANGE:
+                case NetDefine.ServiceType.PUSH_CHECK:
+                    {
+                        NetDefine.Result err = null;
+
+                        serializer = new XmlSerializer(typeof(NetDefine.Result));
+                        err = (NetDefine.Result)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                //Emation
+                case NetDefine.ServiceType.GET_EMOTIONS:
+                    {
+                        result = response.Content;
+                    }
+                    break;
+
+                    case NetDefine.ServiceType.FAMOUS_POPULACE_LIST:
+                    {
+                        NetDefine.FamousPopulaceListRes err = null;
+
+                        serializer = new XmlSerializer(typeof(NetDefine.FamousPopulaceListRes));
+                        err = (NetDefine.FamousPopulaceListRes)serializer.Deserialize(stream);
+
+                        if (err.items.Count() == 0)
+                        {
+                            ifHasMore = false;
+                        }
+                        else
+                        {
+                            ifHasMore = true;
+                        }
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.GET_SEARCH_ICON:
+                    {
+                        NetDefine.AppIcons err = null;
+
+                        serializer = new XmlSerializer(typeof(NetDefine.AppIcons));
+                        err = (NetDefine.AppIcons)serializer.Deserialize(stream);
+
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.MSG_BY_SINCEID:
+                case NetDefine.ServiceType.MSG_BY_PAGE:
+                    {
+                        NetDefine.InnMsgs err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.InnMsgs));
+                        err = (NetDefine.InnMsgs)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.SEND_MESSAGE:
+                    {
+                        NetDefine.SendMsgRes err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.SendMsgRes));
+                        err = (NetDefine.SendMsgRes)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+
+                case NetDefine.ServiceType.DElETE_CONTACT_MESSAGE:
+                case NetDefine.ServiceType.DELETE_SINGLE_MESSAGE:
+                    {
+                        NetDefine.InnerResult err = null;
+                        serializer = new XmlSerializer(typeof(NetDefine.InnerResult));
+                        err = (NetDefine.InnerResult)serializer.Deserialize(stream);
+                        result = err;
+                    }
+                    break;
+            }
+
+            stream.Close();
+            return result;
+        }
+        #endregion
+    }
+}
