@@ -7,8 +7,6 @@ using System.Net.NetworkInformation;
 
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Net.NetworkInformation;
-using BRIVITRO.Resources;
-using BRIVITRO.Control;
 using System.Windows.Ink;
 using Microsoft.Phone.Controls;
 using System.Windows.Controls;
@@ -16,7 +14,6 @@ using Microsoft.Phone.Shell;
 using System.Xml.Serialization;
 using Microsoft.Phone.Info;
 using System.Windows.Documents;
-using BRIVITRO.Transition;
 using System.IO.IsolatedStorage;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;

@@ -239,9 +239,7 @@ namespace BRIVITRO
                 if (value != m_sColumn)
                 {
                     m_sColumn = value;
-                    // The change event is raised under the name "Subject", not "Column", so a
-                    // binding to Column is not refreshed by this setter.
-                    NotifyPropertyChanged("Subject");
+                    NotifyPropertyChanged("Column");
                 }
 
             }
@@ -262,8 +260,7 @@ namespace BRIVITRO
                 if (value != m_nPlayCounts)
                 {
                     m_nPlayCounts = value;
-                    // The change event is raised under the name "PlayCount", not "PlayCounts".
-                    NotifyPropertyChanged("PlayCount");
+                    NotifyPropertyChanged("PlayCounts");
                 }
 
             }

@@ -58,7 +58,7 @@ namespace BRIVITRO
         public void GetData(string url, ulong nPicId, Func<string, List<VodItem>> resolveHandler, DownLoadDataCompletedNotify handler)
         {
             m_CompletedHandler = handler;
-            m_ResloveHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             m_nPicId = nPicId;
             reqData(url, m_nPicId, 0, UpLoadStringCompletedCallBack);
         }
@@ -78,7 +78,7 @@ namespace BRIVITRO
                 return;
             }
             m_CompletedHandler = handler;
-            m_ResloveHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             // m_nMoreItems is the start offset of the next page.
             reqData(url, nPicId, m_nMoreItems, MoreULStringCompletedCallBack);
         }
@@ -110,7 +110,7 @@ namespace BRIVITRO
                 // A failure while building the request, such as a malformed url, is reported
                 // through ReqException and not thrown.
                 ReqException();
-                m_ResloveHandler = null;
+                m_ResolveHandle = null;
             }
         }
 

@@ -150,7 +150,7 @@ namespace BRIVITRO
 
             // A model that already holds loaded data keeps its Loaded state when a later request
             // fails to start.
-            if (m_ModelState == DataModelState.NotLoaded)
+            if (m_ModelState == DataModelState.UnLoaded)
             {
                 m_ModelState = DataModelState.Error;
 

@@ -56,7 +56,7 @@ namespace BRIVITRO
             m_UpLoadLPHelper.CompletedHandler -= UpLoadLivePromptCompleted;
 
             ChannelEventArgs args = new ChannelEventArgs();
-            if (e.State != CompletedState.Successful)
+            if (e.State != CompletedState.ReqSuccessed)
             {
                 args.ErrorCode = ChanErrorCode.NetWorkError;
             }

@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net;
-using BRIVITRO.Control;
-using BRIVITRO.Resources;
 
 
 namespace BRIVITRO
@@ -48,7 +46,7 @@ namespace BRIVITRO
         public void GetData(string url,string sKeyWord, Func<string, List<VodItem>> resolveHandler, DownLoadDataCompletedNotify handler)
         {
             m_CompletedHandler = handler;
-            m_ResolveDataHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             m_sKeyWord = sKeyWord;
 
             // A new search always starts at offset 0; the paging offset is reset only when the
@@ -71,7 +69,7 @@ namespace BRIVITRO
                 return;
             }
             m_CompletedHandler = handler;
-            m_ResolveDataHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
       
             // The offset grows by 15 per successful page: after the first page it is 15, after one
             // more page 30.
@@ -124,7 +122,7 @@ namespace BRIVITRO
             catch (Exception)
             {
                 ReqException();
-                m_ResolveDataHandler = null;
+                m_ResolveHandle = null;
             }
         }
         #endregion
@@ -224,7 +222,7 @@ namespace BRIVITRO
                 return;
             }
             m_CompletedHandler = handler;
-            m_ResolveDataHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
       
             reqData(url, nStart, UpLoadStringCompletedCallBack);
         }
@@ -232,7 +230,7 @@ namespace BRIVITRO
         public void GetMoreData(string url, Func<string, List<VodItem>> resolveHandler, DownLoadDataCompletedNotify handler)
         {
             m_CompletedHandler = handler;
-            m_ResolveDataHandler = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             // Here the next offset is taken from the number of items already held, not from
             // m_nMoreItems.
             var nStart = m_VodList == null ? 0 : m_VodList.Count;
@@ -284,7 +282,7 @@ namespace BRIVITRO
             catch (Exception)
             {
                 ReqException();
-                m_ResolveDataHandler = null;
+                m_ResolveHandle = null;
             }
 
         }

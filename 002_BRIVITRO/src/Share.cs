@@ -5,7 +5,6 @@ using System.Windows;
 using Sina.Weibo.Model;
 using TencentWeiboSDK;
 using Renren.SDK;
-using BRIVITRO.Tencent;
 using Microsoft.Phone.Controls;
 
 namespace BRIVITRO

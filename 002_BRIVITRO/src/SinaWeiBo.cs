@@ -202,7 +202,7 @@ namespace BRIVITRO
                     acessTokenSecret = this.AccessTokenSecret
                 };
                 m_NetEngine.RequestCmd(SdkRequestType.kCmdUploadMessage,
-                    cmd, requestCompleted, NetDefine.DataType.XmlType);
+                    cmd, requestCompleted, NetDefine.DataType.XML);
 
             }
             catch (Exception )
@@ -428,7 +428,7 @@ namespace BRIVITRO
                     acessTokenSecret = AccessTokenSecret
                 };
                 m_NetEngine.RequestCmd(SdkRequestType.kCmdGetUserInfo,
-                    cmd, DlUserInfoCallBack, NetDefine.DataType.XmlType);
+                    cmd, DlUserInfoCallBack, NetDefine.DataType.XML);
             }
             catch (Exception )
             {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using SQLiteClient;
 
 namespace BRIVITRO
@@ -12,6 +14,7 @@ namespace BRIVITRO
         private bool m_bDBIsOpen;
         private bool m_HTableExists;
         private bool m_CTableExists;
+        private List<ulong> m_CollVodIdList = new List<ulong>();
 
         /// <summary>
         /// Only creates the connection object; Initialization or the first call opens the file.
@@ -100,6 +103,12 @@ namespace BRIVITRO
             if (!openDB()) return false;
             return delAllRecord("History");
         }
+
+        public int GetHisRecordsCount()
+        {
+            if (!openDB() || !CreateHistoryTable()) return 0;
+            return countRecord("History");
+        }
         #endregion
 
         #region Collection
@@ -124,8 +133,99 @@ namespace BRIVITRO
             }
             return m_CTableExists;
         }
+
+        public bool AddCollectionRecord(FavVodItem item)
+        {
+            if (!openDB()) return false;
+            if (!CreateCollectionTable()) return false;
+            if (!addRecord("Collection", item)) return false;
+            m_CollVodIdList.Add(item.Id);
+            m_CollVodIdList.Sort();
+            return true;
+        }
+
+        public bool DelCollectionRecord(ulong id)
+        {
+            if (!openDB()) return false;
+            if (!delRecord("Collection", id)) return false;
+            m_CollVodIdList.Remove(id);
+            return true;
+        }
+
+        public bool DelAllCollectionRecord()
+        {
+            if (!openDB()) return false;
+            if (!delAllRecord("Collection")) return false;
+            m_CollVodIdList.Clear();
+            return true;
+        }
+
+        public bool CreateCollVodIdSet()
+        {
+            if (!openDB() || !CreateCollectionTable()) return false;
+            try
+            {
+                SQLiteCommand sqlc = m_DataBase.CreateCommand("SELECT * FROM Collection");
+                m_CollVodIdList = sqlc.ExecuteQuery<FavVodItem>().Select(item => item.Id).ToList();
+                m_CollVodIdList.Sort();
+            }
+            catch (SQLiteException)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public bool HasCollection(ulong id)
+        {
+            return m_CollVodIdList.BinarySearch(id) >= 0;
+        }
+
+        public int GetColRecordsCount()
+        {
+            if (!openDB() || !CreateCollectionTable()) return 0;
+            return countRecord("Collection");
+        }
+
+        public List<ulong> GetAllColRecordsId()
+        {
+            return m_CollVodIdList;
+        }
         #endregion
-        private bool addRecord(string table, ExpandVodItem item)
+
+        /// <summary>
+        /// Drops both tables and creates them again empty.
+        /// </summary>
+        public void ResetDataBase()
+        {
+            if (!openDB()) return;
+            try
+            {
+                DropTable();
+            }
+            catch (SQLiteException)
+            {
+            }
+            m_HTableExists = false;
+            m_CTableExists = false;
+            m_CollVodIdList.Clear();
+            CreateHistoryTable();
+            CreateCollectionTable();
+        }
+
+        private int countRecord(string table)
+        {
+            try
+            {
+                SQLiteCommand sqlc = m_DataBase.CreateCommand(string.Format("SELECT count(*) FROM {0}", table));
+                return sqlc.ExecuteScalar<int>();
+            }
+            catch (SQLiteException)
+            {
+                return 0;
+            }
+        }
+        private bool addRecord<T>(string table, T item)
         {
             if (m_DataBase != null)
             {
@@ -148,12 +248,12 @@ namespace BRIVITRO
             {
                 SQLiteCommand sqlc = m_DataBase.CreateCommand("");
                 string sql = string.Format("insert into {0}(RecordTime,Id,PicUrl,Name,Channel,VodUrl,Duration,UpTime,AddTime,Subject,PlayCount)"
-                + "values(@recordTime,@id,@picUrl,@name,@channel,@vodUrl,@duration,@upTime,@addTime,@subject,@playcount)", table);
+                + "values(@recordTime,@id,@picUrl,@name,@channel,@vodUrl,@duration,@upTime,@addTime,@column,@playcounts)", table);
                 sqlc.CommandText = sql;
 
-                // The @ names are filled from ExpandVodItem by the library's parameter binding, so
+                // The @ names are filled from the item by the library's parameter binding, so
                 // property names must match.
-                sqlc.ExecuteNonQuery<ExpandVodItem>(item);
+                sqlc.ExecuteNonQuery<T>(item);
             }
             catch (SQLiteException)
             {

@@ -70,7 +70,7 @@ namespace BRIVITRO
             m_CompletedHandler = handler;            
             // The resolver is kept until the request completes or is cancelled, and is cleared
             // when starting the request throws.
-            an = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             m_sType = sType;
             reqData(url, sType, 0, UpLoadStringCompletedCallBack);
         }
@@ -82,7 +82,7 @@ namespace BRIVITRO
         public void UpdateData(string url, string sType, Func<string, List<VodItem>> resolveHandler, DownLoadDataCompletedNotify handler)
         {
             m_CompletedHandler = handler;            
-            an = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             m_sType = sType;
             reqData(url, sType, 0, UpLoadStringCompletedCallBack);
         }
@@ -94,7 +94,7 @@ namespace BRIVITRO
         public void GetMoreData(string url, string sType, Func<string, List<VodItem>> resolveHandler, DownLoadDataCompletedNotify handler)
         {
             m_CompletedHandler = handler;            
-            an = resolveHandler;
+            m_ResolveHandle = resolveHandler;
             // The next page starts at the number of items already held, so items added to or
             // removed from m_VodList elsewhere shift the offset.
             int nStart = (m_VodList == null) ? 0 : m_VodList.Count;
@@ -110,7 +110,7 @@ namespace BRIVITRO
         {
             Cancel();
             m_CompletedHandler = null;
-            an = null;
+            m_ResolveHandle = null;
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace BRIVITRO
                 // A malformed URL or a synchronous failure of UploadStringAsync ends here and is
                 // reported through ReqException instead of throwing to the caller.
                 ReqException();
-                an = null;
+                m_ResolveHandle = null;
             }
 
         }

@@ -71,9 +71,9 @@ namespace BRIVITRO
         private void UpLoadStringCompletedCallBack(object sender, UploadStringCompletedEventArgs e)
         {
             CustomCompletedEventArgs args = new CustomCompletedEventArgs();
-            // Only the transport error is checked. Any error counts as Failed, and the response
+            // Only the transport error is checked. Any error counts as ReqFailed, and the response
             // body is ignored.
-            args.State = e.Error == null ? CompletedState.Successed : CompletedState.Failed;
+            args.State = e.Error == null ? CompletedState.ReqSuccessed : CompletedState.ReqFailed;
             if(CompletedNotify!=null)
             {
                 CompletedNotify(this,args);

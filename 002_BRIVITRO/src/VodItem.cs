@@ -234,9 +234,7 @@ namespace BRIVITRO
                 if (value != m_sColumn)
                 {
                     m_sColumn = value;
-                    // The notification name is "Subject", not "Column", so bindings to Column
-                    // receive no change notice.
-                    NotifyPropertyChanged("Subject");
+                    NotifyPropertyChanged("Column");
                 }
             }
         }

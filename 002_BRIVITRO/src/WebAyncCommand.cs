@@ -1,6 +1,5 @@
 namespace BRIVITRO
 {
-    public  delegate void AyncWork(DownLoadDataCompletedNotify completedAction);
 
     /// <summary>
     /// Tracks whether one async download is still pending and passes on its completion.

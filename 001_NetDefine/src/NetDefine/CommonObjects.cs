@@ -13,7 +13,6 @@ using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Net.NetworkInformation;
 using System.IO.IsolatedStorage;
-using SinaBase;
 using System.Windows.Controls.Primitives;
 using System.Resources;
 using System.Windows.Threading;
@@ -21,6 +20,7 @@ using System.Windows.Threading;
 
 namespace NetDefine
 {
+    using SinaBase;
     /// <summary>
     /// A missing next_cursor or previous_cursor element leaves the value at 0.
     /// </summary>

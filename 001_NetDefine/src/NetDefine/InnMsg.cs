@@ -4,12 +4,11 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using System.Windows.Media.Imaging;
-using JalvabexBase;
 using System.Windows.Media;
 using TalbeVo;
 using System.Windows;
 using System.Windows.Messaging;
-using TalbeVo.Tool;
+
 using System.Windows.Resources;
 using System.Windows.Documents;
 using TalbeVo.Model;
@@ -18,6 +17,7 @@ using System.Windows.Threading;
 
 namespace NetDefine
 {
+    using SinaBase;
     /// <summary>
     /// Fields of one user entry as read by XmlSerializer; every value, numbers included, stays the
     /// string that was sent.
@@ -541,7 +541,7 @@ namespace NetDefine
     /// <summary>
     /// Outgoing message persisted as &lt;UpMsg&gt;. Only dbID, content, ToUserId, fileName and
     /// filePath are serialized. After loading, curDate, UpState and the sizes come back at their
-    /// defaults: the load time, Waiting and 0.
+    /// defaults: the load time, NotSend and 0.
     /// </summary>
     [XmlRoot("UpMsg")]
     public class MsgSend : INotifyPropertyChanged
@@ -558,7 +558,7 @@ namespace NetDefine
         private string _filePath = "";
         private DateTime _curDate = DateTime.Now;
 
-        private UploadState _upState = UploadState.Waiting;
+        private UploadState _upState = UploadState.NotSend;
 
 
         private double _totalSize = 0d;

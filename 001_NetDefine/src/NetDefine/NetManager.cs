@@ -74,7 +74,7 @@ namespace NetDefine
             }
             catch (Exception e)
             {
-                JalvabexBase.Logger.Fatal("Exception in CmdBase::Serialize:" + e.Message);
+                SinaBase.Logger.Fatal("Exception in CmdBase::Serialize:" + e.Message);
                 return false;
             }
             return true;
@@ -124,7 +124,7 @@ namespace NetDefine
                 }
                 catch (Exception e)
                 {
-                    JalvabexBase.Logger.Fatal("Exception in CmdBase::Deserialize:" + e.Message);
+                    SinaBase.Logger.Fatal("Exception in CmdBase::Deserialize:" + e.Message);
                     return null;
                 }
             }
@@ -172,7 +172,7 @@ namespace NetDefine
                 }
                 catch (Exception e)
                 {
-                    JalvabexBase.Logger.Fatal("Exception in CmdBase::Deserialize:" + e.Message);
+                    SinaBase.Logger.Fatal("Exception in CmdBase::Deserialize:" + e.Message);
                     return null;
                 }
             }

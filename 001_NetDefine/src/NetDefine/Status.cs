@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using SinaBase;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows;
@@ -9,6 +8,7 @@ using System.Windows;
 
 namespace NetDefine
 {
+    using SinaBase;
     /// <summary>
     /// 微博对象
     /// </summary>

@@ -37,13 +37,4 @@ namespace TalbeVo
         }
     }
 
-    public class otherCallbackResponse
-    {
-        public string _requestID ="";
-        public string _queueID = "";
-        public string _errCode;
-        public string _specificCode;
-        public string _content;
-        public System.IO.Stream _stream;
-    }
 }

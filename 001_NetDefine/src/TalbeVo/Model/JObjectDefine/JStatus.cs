@@ -5,11 +5,11 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using JalvabexBase;
 using Newtonsoft.Json.Converters;
 
 namespace TalbeVo.Model.JObjectDefine
 {
+    using SinaBase;
     //添加[JsonObject]特性用以设定数据字段的序列化，可提高性能，
     //需要调用函数的构造器形式来进行数据反序列化
     [JsonObject(MemberSerialization = MemberSerialization.OptIn)]

@@ -5,11 +5,11 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using JalvabexBase;
 using System.ComponentModel;
 
 namespace TalbeVo.Model.JObjectDefine
 {
+    using SinaBase;
     /// <summary>
     /// The two serializers see different members. LID, LPW, AutoSave, the two _Aes arrays and
     /// Status go only to JSON; the DataMember members go to both.

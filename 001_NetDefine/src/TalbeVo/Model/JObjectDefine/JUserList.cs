@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
-using JalvabexBase;
 
 namespace TalbeVo.Model.JObjectDefine
 {
+    using SinaBase;
     /// <summary>
     /// Cursors here are int, while JItemBase.NextCursor is a string.
     /// </summary>
