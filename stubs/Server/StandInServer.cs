@@ -110,17 +110,7 @@ namespace Server
                 Write(s, "HTTP/1.1 100 Continue\r\n\r\n");
             }
             var body = new MemoryStream();
-            if (r.Header("Transfer-Encoding").Contains("chunked"))
-            {
-                int n;
-                while ((n = Convert.ToInt32(ReadLine(s).Split(';')[0].Trim(), 16)) > 0)
-                {
-                    Copy(s, body, n);
-                    ReadLine(s);
-                }
-                ReadLine(s);
-            }
-            else if (r.Header("Content-Length") != "")
+            if (r.Header("Content-Length") != "")
             {
                 Copy(s, body, int.Parse(r.Header("Content-Length")));
             }
