@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using BRIVITRO.ViewModels;
 using Microsoft.Phone.Shell;
 using System.Windows.Data;
 using System.Windows.Navigation;
@@ -256,7 +255,7 @@ namespace BRIVITRO
         }
         private void DownLoadHomeDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Successful)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 HomeListBoxIsVisible = Visibility.Visible;
                 HomeListBox.ItemsSource = CommCenter.Instance.GetHomeDataModel().VodItems;
@@ -286,7 +285,7 @@ namespace BRIVITRO
         }
         private void DownLoadUPdateHomeDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Successful)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 HomeListBoxIsVisible = Visibility.Visible;
                 HomeListBox.ItemsSource = CommCenter.Instance.GetHomeDataModel().VodItems;
@@ -524,11 +523,30 @@ namespace BRIVITRO
 
         private void LiveItemLoaded()
         {
-            
+            Binding lb = new Binding("LiveListBoxIsVisible");
+            lb.Source = this;
+            listbox_Live.SetBinding(ListBox.VisibilityProperty, lb);
+
+            Binding b = new Binding("LiveErrorBarIsVisible");
+            b.Source = this;
+            LiveErrorBar.SetBinding(ErrorBar.VisibilityProperty, b);
+
+            Binding sb = new Binding("LiveErrorBarSubText");
+            sb.Source = this;
+            LiveErrorBar.SetBinding(ErrorBar.SubTextProperty, sb);
         }
         public void LiveItemSelected()
         {
-            
+            if (m_bLiveDataReqing && MPanorama.SelectedItem == this.LiveItem)
+            {
+                ProgressIndicatorIsVisible = true;
+            }
+            if (m_bIsLiveItemSelected)
+            {
+                return;
+            }
+            ReqLiveData();
+            m_bIsLiveItemSelected = true;
         }
         private void ResumeLiveState()
         {
@@ -570,7 +588,8 @@ namespace BRIVITRO
         }
         private void ShowLiveData()
         {
-
+            LiveListBoxIsVisible = Visibility.Visible;
+            listbox_Live.ItemsSource = CommCenter.Instance.GetLiveDataModel().ChannelItems;
         }
         private void ReqLiveData()
         {
@@ -602,13 +621,35 @@ namespace BRIVITRO
         }
         private void DownLoadLChannelDataCompleted(object sender, CustomCompletedEventArgs e)
         {
+            if (e.State == CompletedState.ReqSuccessed)
+            {
+                ShowLiveData();
+            }
+            else if (e.State == CompletedState.ReqFailed)
+            {
+                LiveListBoxIsVisible = Visibility.Collapsed;
+                LiveErrorBarIsVisible = Visibility.Visible;
+                showLiveErrorBar(e.ErrorCode);
+            }
+            AppBar_UpdateBtn(true);
+            ProgressIndicatorIsVisible = false;
+            m_bLiveDataReqing = false;
         }
         private void DLUpdateLiveDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-          
+            DownLoadLChannelDataCompleted(sender, e);
+            m_bIsLiveUpdate = false;
         }
         private void SaveLiveTempData()
         {
+            State[m_sLiveDataReqingKey] = m_bLiveDataReqing.ToString();
+            State[m_sIsLiveUpdateKey] = m_bIsLiveUpdate.ToString();
+            State[m_sIsLiveItemSelectedKey] = m_bIsLiveItemSelected.ToString();
+            ScrollViewer sv = this.FindSimpleVisualChild<ScrollViewer>(listbox_Live);
+            if (sv != null)
+            {
+                State[m_sLiveListBoxSPKey] = sv.VerticalOffset;
+            }
         }
         private void ResumeLiveTempData()
         {
@@ -630,6 +671,16 @@ namespace BRIVITRO
         }
         private void ResumeLiveListBoxPosition()
         {
+            if (State.ContainsKey(m_sLiveListBoxSPKey))
+            {
+                ScrollViewer sv = this.FindSimpleVisualChild<ScrollViewer>(listbox_Live);
+                if (sv != null)
+                {
+                    sv.UpdateLayout();
+                    sv.ScrollToVerticalOffset(Double.Parse(State[m_sLiveListBoxSPKey].ToString()));
+                    State.Remove(m_sLiveListBoxSPKey);
+                }
+            }
         }
         private void liveList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -956,7 +1007,7 @@ namespace BRIVITRO
         }
         private void DownLoadColumnDataCompleted(object sender, CustomCompletedEventArgs e)
         {           
-            if (e.State == CompletedState.Successful)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ColumnListBoxIsVisible = Visibility.Visible;
                 listbox_Column.ItemsSource = CommCenter.Instance.GetColumnsListModel().ColumnItems;
@@ -975,7 +1026,7 @@ namespace BRIVITRO
         }
         private void DLUpdateColumnDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Successful)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ColumnListBoxIsVisible = Visibility.Visible;
                 listbox_Column.ItemsSource = CommCenter.Instance.GetColumnsListModel().ColumnItems;
@@ -1395,6 +1446,10 @@ namespace BRIVITRO
                      Column_ResumeUpdateBtnState();
                      ColumnItemSelected();
                     break;
+                case 2:
+                    Live_ResumeUpdateBtnState();
+                    LiveItemSelected();
+                    break;
                 default:
                     ProgressIndicatorIsVisible = false;
                     break;
@@ -1720,7 +1775,7 @@ namespace BRIVITRO
             // The pending flag is cleared on both success and failure. Only success marks
             // reminders as open, so a failure lets the user try again.
             m_bUpLoadIngLiveP = false;
-            if (args.ErrorCode == JALNORENErrorCode.Successful)
+            if (args.ErrorCode == ChanErrorCode.NoError)
             {
                 ShowChannelPrompt("设置", "预约直播提醒功能开启成功。");
                 AppNotifyManager.Instance.LivePIsOpen = true;

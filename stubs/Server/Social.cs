@@ -234,7 +234,7 @@ namespace Server
             return a.Name.Replace(" ", "_").ToLowerInvariant();
         }
 
-        // ---- Renren: graph.renren.com/oauth/token, api.renren.com/restserver.do (status.set, users.getInfo)
+        // ---- Renren: graph.renren.com/oauth/token, api.renren.com/restserver.do (blog.addBlog, users.getInfo)
 
         private Reply Renren(Request r)
         {
@@ -257,9 +257,9 @@ namespace Server
                 }
                 switch (r.Param("method"))
                 {
-                    case "status.set":
-                        Post(a, r.Param("status"));
-                        return Json(200, new { result = 1 });
+                    case "blog.addBlog":
+                        Post(a, r.Param("content"));
+                        return Json(200, new { id = DateTime.UtcNow.Ticks });
                     case "users.getInfo":
                         return Json(200, new[] { new { uid = a.Id, name = a.Name } });
                 }

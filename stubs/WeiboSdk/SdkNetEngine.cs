@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using System.Windows;
 using NetDefine;
 using TalbeVo;
 
@@ -102,7 +103,7 @@ namespace WeiboSdk
             }
         }
 
-        /// <summary>The callback comes on NetEngine's worker thread.</summary>
+        /// <summary>The callback comes on NetEngine's worker thread; the request counts as in flight for the UI pump until it returns.</summary>
         public bool RequestCmd(SdkRequestType requestType, CmdBase cmd, SdkCallback callback, DataType dataType)
         {
             ServiceType type;
@@ -114,24 +115,36 @@ namespace WeiboSdk
             {
                 type = ServiceType.GET_USER_INFO;
             }
-            if (cmd.acessToken == null)
-            {
-                cmd.acessToken = "";
-            }
             NetEngine.ifOAuth2 = (authOption == EumAuth.kWeiboOAuth2);
             NetEngine engine = new NetEngine();
             engine.otherCallBack = (t, res) =>
             {
-                if (callback != null)
+                try
                 {
-                    SdkResponse response = new SdkResponse();
-                    response.specificCode = res._errCode;
-                    response.content = res._content ?? "";
-                    response.errCode = ToErrCode(res._errCode);
-                    callback(requestType, response);
+                    if (callback != null)
+                    {
+                        SdkResponse response = new SdkResponse();
+                        response.specificCode = res._errCode;
+                        response.content = res._content ?? "";
+                        response.errCode = ToErrCode(res._errCode);
+                        callback(requestType, response);
+                    }
+                }
+                finally
+                {
+                    PhoneRuntime.WorkCompleted();
                 }
             };
-            return engine.NetRequest(type, cmd, dataType);
+            PhoneRuntime.WorkStarted();
+            try
+            {
+                return engine.NetRequest(type, cmd, dataType);
+            }
+            catch (Exception)
+            {
+                PhoneRuntime.WorkCompleted();
+                throw;
+            }
         }
 
         internal static SdkErrCode ToErrCode(string code)
@@ -167,9 +180,10 @@ namespace WeiboSdk
             }, callback);
         }
 
-        /// <summary>POSTs the form to the token endpoint on a worker thread; calls back there with the JSON reply.</summary>
+        /// <summary>POSTs the form to the token endpoint on a worker thread, counted as in flight; calls back there with the JSON reply.</summary>
         internal static void RequestToken(Dictionary<string, string> form, LoginBack callback)
         {
+            PhoneRuntime.WorkStarted();
             Task.Run(() =>
             {
                 SdkErrCode code;
@@ -212,9 +226,16 @@ namespace WeiboSdk
                         }
                     }
                 }
-                if (callback != null)
+                try
                 {
-                    callback(code, body);
+                    if (callback != null)
+                    {
+                        callback(code, body);
+                    }
+                }
+                finally
+                {
+                    PhoneRuntime.WorkCompleted();
                 }
             });
         }

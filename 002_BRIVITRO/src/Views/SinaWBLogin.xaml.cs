@@ -38,7 +38,7 @@ namespace BRIVITRO.Views
             TalbeVo.ServiceData.AppKey = "YOUR_APP_KEY";
             TalbeVo.ServiceData.AppSecret = "YOUR_APP_SECRET";
             WeiboSdk.SdkData.RedirectUri = "http://weibo.com";
-            WeiboSdk.SdkNetEngine.AuthOption = EumAuth.OAuth2__0;
+            WeiboSdk.SdkNetEngine.AuthOption = EumAuth.kWeiboOAuth2;
 
             InitializeComponent();
             this.Loaded += new RoutedEventHandler(SinaWBLogin_Loaded);
@@ -122,7 +122,7 @@ namespace BRIVITRO.Views
         //新增回调函数
         private void loginBack(SdkErrCode errCode, string JsonResponse)
         {
-            if (errCode == SdkErrCode.OK)
+            if (errCode == SdkErrCode.WB_SUCCESS)
             {
                 // Each token is copied only when present, so a missing field keeps the earlier App
                 // value.
