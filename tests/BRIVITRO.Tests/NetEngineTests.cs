@@ -6,15 +6,14 @@ using Xunit;
 
 namespace BRIVITRO.Tests
 {
-    [Collection("program")]
     public class NetEngineTests
     {
         [Fact]
         public void PostedStatusComesBackParsed()
         {
-            using (StandInServer server = StandInServer.Start())
+            TestPhone.Ensure();
+            StandInServer server = PhoneHost.Phone.Server;
             {
-                server.UseAsProxy();
                 NetEngine.ifOAuth2 = true;
                 NetEngine engine = new NetEngine();
                 object result = null;

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Windows;
+using PhoneHost;
+using Xunit;
+
+// The program's singletons and its UI thread are process-wide: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BRIVITRO.Tests
+{
+    /// <summary>
+    /// The phone as the host runs it, started once for all tests: the server stand-in, the app launched
+    /// on MainPage, the isolated store in a folder of its own.
+    /// </summary>
+    public static class TestPhone
+    {
+        static bool started;
+
+        /// <summary>Makes the calling thread the UI thread; starts and launches the program the first time.</summary>
+        public static void Ensure()
+        {
+            PhoneRuntime.Install();
+            if (started) return;
+            started = true;
+            IsolatedStoragePath.Root = Path.Combine(Path.GetTempPath(), "brivitro-tests-" + Guid.NewGuid().ToString("N"));
+            Phone.Start();
+            Phone.Launch();
+        }
+
+        /// <summary>Opens a page the way a navigation does and pumps until it settled.</summary>
+        public static void Open(string uri)
+        {
+            Phone.Frame.Navigate(new Uri(uri, UriKind.Relative));
+            Phone.Pump();
+        }
+    }
+}
