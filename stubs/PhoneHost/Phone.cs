@@ -61,7 +61,7 @@ namespace PhoneHost
         {
             switch (step)
             {
-                case "open": case "tap": return 2;
+                case "open": case "tap": case "scroll": return 2;
                 case "pick": case "type": return 3;
                 case "menu": return 4;
                 default: return 1;
@@ -77,6 +77,7 @@ namespace PhoneHost
                 case "pick": PhoneFinger.Pick(Page, args[at + 1], int.Parse(args[at + 2])); Pump(); return 3;
                 case "menu": Check(PhoneFinger.ItemMenu(Page, args[at + 1], int.Parse(args[at + 2]), args[at + 3]), args[at + 3]); Pump(); return 4;
                 case "tap": Check(PhoneFinger.Tap(Page, args[at + 1]), args[at + 1]); Pump(); return 2;
+                case "scroll": PhoneFinger.Scroll(Page, args[at + 1]); Pump(); return 2;
                 case "type": PhoneFinger.Type(Page, args[at + 1], args[at + 2]); Pump(); return 3;
                 case "back":
                     if (!Frame.PressBack() || PhoneRuntime.ExitRequested) PhoneApplicationService.Current.RaiseClosing();

@@ -1,0 +1,103 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using BRIVITRO.UserWP7Control;
+using PhoneHost;
+using Server;
+using Xunit;
+
+namespace BRIVITRO.Tests
+{
+    public class MainPageTests
+    {
+        static ListBox List(string name)
+        {
+            return (ListBox)PhoneFinger.Find(Phone.Page, name);
+        }
+
+        static MainPage Home()
+        {
+            TestPhone.Ensure();
+            TestPhone.Open("/MainPage.xaml");
+            return (MainPage)Phone.Page;
+        }
+
+        [Fact]
+        public void HomeShowsNewestVideosAndHeadlines()
+        {
+            Home();
+            Catalogue catalogue = Phone.Server.Catalogue;
+            string[] newest = catalogue.Videos.OrderByDescending(v => v.AddTimeMs).Take(15).Select(v => v.Name).ToArray();
+            Assert.Equal(newest, List("HomeListBox").Items.Cast<VodItem>().Select(v => v.Name).ToArray());
+            Assert.Equal(catalogue.HeadPictures.Count, CommCenter.Instance.GetHomeDataModel().HeadPicItems.Count);
+            Assert.Contains("[headline] " + catalogue.HeadPictures[0].Des, Phone.DescribePage());
+        }
+
+        [Fact]
+        public void RefreshFetchesTheListAgain()
+        {
+            Home();
+            VodItem first = (VodItem)List("HomeListBox").Items[0];
+            UploadPlayCounts.UpLoad("http://203.0.113.10/fcgi-bin/wplaylog", first.Id);
+            Phone.Pump();
+
+            Assert.True(PhoneFinger.Tap(Phone.Page, "refresh"));
+            Phone.Pump();
+
+            VodItem again = (VodItem)List("HomeListBox").Items[0];
+            Assert.Equal(first.Id, again.Id);
+            Assert.Equal(first.PlayCounts + 1, again.PlayCounts);
+        }
+
+        [Fact]
+        public void LiveListShowsEachChannelsCurrentProgramme()
+        {
+            Home();
+            PhoneFinger.Pick(Phone.Page, "MPanorama", 2);
+            Phone.Pump();
+            PhoneRuntime.ElapseTimers(System.TimeSpan.FromSeconds(21));
+            Phone.Pump();
+
+            ChannelItem[] channels = List("listbox_Live").Items.Cast<ChannelItem>().ToArray();
+            Assert.Equal(Phone.Server.Catalogue.Channels.Select(c => c.Name), channels.Select(c => c.Name));
+            Assert.All(channels, c => Assert.False(string.IsNullOrEmpty(c.CurProgram)));
+        }
+
+        [Fact]
+        public void ColumnListShowsTheColumns()
+        {
+            Home();
+            PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
+            Phone.Pump();
+
+            Assert.Equal(Phone.Server.Catalogue.Columns.Select(c => c.Name), List("listbox_Column").Items.Cast<ColumnItem>().Select(c => c.Name));
+        }
+
+        [Fact]
+        public void FailedRefreshShowsErrorBarAndRetryLoads()
+        {
+            Home();
+            StartTests.CutNetwork();
+            try
+            {
+                PhoneFinger.Tap(Phone.Page, "refresh");
+                Phone.Pump();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+            }
+            ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "HomeErrorBar");
+            Assert.Equal(Visibility.Visible, bar.Visibility);
+            Assert.Equal(App.ErrorString, bar.SubText);
+            Assert.Equal(Visibility.Collapsed, List("HomeListBox").Visibility);
+
+            PhoneFinger.Descendants(bar).OfType<Button>().Single().RaiseClick();
+            Phone.Pump();
+
+            Assert.Equal(Visibility.Collapsed, bar.Visibility);
+            Assert.Equal(Visibility.Visible, List("HomeListBox").Visibility);
+            Assert.Equal(15, List("HomeListBox").Items.Count);
+        }
+    }
+}
