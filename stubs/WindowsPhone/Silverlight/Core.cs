@@ -610,6 +610,8 @@ namespace System.Windows
         {
             current = this;
             Resources = new ResourceDictionary();
+            // the phone theme's accent colour (blue)
+            Resources["PhoneAccentBrush"] = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xFF, 0x1B, 0xA1, 0xE2));
             ApplicationLifetimeObjects = new List<object>();
             Host = new SilverlightHost();
         }
