@@ -716,6 +716,7 @@ namespace BRIVITRO
         /// </summary>
         public bool DelAllFavoritesRecord()
         {
+            List<ulong> ids = new List<ulong>(DataManager.Instance.GetAllColRecordsId());
             bool isSucc = DataManager.Instance.DelAllCollectionRecord();
             
             if (isSucc)
@@ -725,7 +726,7 @@ namespace BRIVITRO
                     m_FavDataModel.DelAllCollectionRecord();
                 }
 
-                UpLoadFavCounts_DelAll(DataManager.Instance.GetAllColRecordsId());
+                UpLoadFavCounts_DelAll(ids);
                 return true;
             }
 

@@ -7,8 +7,6 @@ using System.Windows.Data;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
 using BRIVITRO.UserWP7Control;
-using ClickAnalysis;
-using BRIVITRO.Models;
 using Microsoft.SilverlightMediaFramework.Core.Media;
 
 using System.Windows.Media;
@@ -301,7 +299,7 @@ namespace BRIVITRO
         private void DownLoadDataCompleted(object sender, CustomCompletedEventArgs e)
         {
             ProgressIndicatorIsVisible = Visibility.Collapsed;
-            if (e.State == ModelErrorCode.NoError)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 SMFPlayerIsVisible = 1;
                 // On success the channel is read from the shared request helper, not from the

@@ -390,6 +390,7 @@ namespace BRIVITRO
         /// </summary>
         public void ResetDataBase()
         {
+            m_CollVodIdList.Clear();
             try
             {
                 DeleteDatabase();

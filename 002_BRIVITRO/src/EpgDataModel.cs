@@ -129,6 +129,7 @@ namespace BRIVITRO
             m_CompletedHandler = handler;
             m_ResolveHandler = resolveHandler;
             m_sChannelName = sChannelName;
+            m_ProgramList = new List<ProgramItem>();
             // The full value is stored, but EpgDate reads back only its Date part.
             m_EpgDate = ReqDate;
 

@@ -62,7 +62,7 @@ namespace PhoneHost
             switch (step)
             {
                 case "open": case "tap": case "scroll": return 2;
-                case "pick": case "type": return 3;
+                case "pick": case "type": case "press": return 3;
                 case "menu": return 4;
                 default: return 1;
             }
@@ -77,6 +77,7 @@ namespace PhoneHost
                 case "pick": PhoneFinger.Pick(Page, args[at + 1], int.Parse(args[at + 2])); Pump(); return 3;
                 case "menu": Check(PhoneFinger.ItemMenu(Page, args[at + 1], int.Parse(args[at + 2]), args[at + 3]), args[at + 3]); Pump(); return 4;
                 case "tap": Check(PhoneFinger.Tap(Page, args[at + 1]), args[at + 1]); Pump(); return 2;
+                case "press": Check(PhoneFinger.ItemButton(Page, args[at + 1], int.Parse(args[at + 2])), args[at + 1]); Pump(); return 3;
                 case "scroll": PhoneFinger.Scroll(Page, args[at + 1]); Pump(); return 2;
                 case "type": PhoneFinger.Type(Page, args[at + 1], args[at + 2]); Pump(); return 3;
                 case "back":
@@ -173,13 +174,13 @@ namespace PhoneHost
         /// <summary>An item by its first name-like property.</summary>
         public static string Text(object item)
         {
-            foreach (string p in new[] { "Name", "Title", "ProgramName", "Des", "KeyWord", "Description" })
+            foreach (string p in new[] { "Name", "Title", "ProgramName", "ProgramMsg", "Des", "KeyWord", "Description" })
             {
                 PropertyInfo pi = item.GetType().GetProperty(p);
                 if (pi != null && pi.GetIndexParameters().Length == 0)
                 {
                     string text = Convert.ToString(pi.GetValue(item));
-                    foreach (string q in new[] { "CurProgram", "Account", "ChannelName", "LocalDateTime", "PlayTime" })
+                    foreach (string q in new[] { "CurProgram", "Account", "ChannelName", "LocalDateTime", "PlayTime", "StartLTime", "IsLive" })
                     {
                         PropertyInfo qi = item.GetType().GetProperty(q);
                         if (qi != null) text += " | " + qi.GetValue(item);

@@ -37,6 +37,9 @@ namespace Coding4Fun.Phone.Controls
     /// <summary>Show prints "[Toast] Title: Message"; the host can tap it with RaiseTap.</summary>
     public class ToastPrompt : PopUp<string, PopUpResult>
     {
+        /// <summary>The toast shown last (a finger taps it while it is open).</summary>
+        public static ToastPrompt Current { get; private set; }
+
         public string Title { get; set; }
         public string Message { get; set; }
         public TextWrapping TextWrapping { get; set; }
@@ -46,6 +49,7 @@ namespace Coding4Fun.Phone.Controls
         public override void Show()
         {
             base.Show();
+            Current = this;
             PhoneRuntime.Log("Toast", (string.IsNullOrEmpty(Title) ? "" : Title + ": ") + Message);
         }
     }

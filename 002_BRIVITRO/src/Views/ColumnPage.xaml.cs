@@ -320,9 +320,9 @@ namespace BRIVITRO.Views
         //完成加载请求数据结束回掉
         private void DownLoadDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            // Any state other than Loaded is treated as failure and shows the error bar in place
-            // of the list.
-            if (e.State == DataModelState.Loaded)
+            // Any state other than ReqSuccessed is treated as failure and shows the error bar in
+            // place of the list.
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ColumnListBoxIsVisible = Visibility.Visible;
                 listbox_Column.ItemsSource = CommCenter.Instance.GetColumnDataModel().VodItems;
@@ -344,7 +344,7 @@ namespace BRIVITRO.Views
         //完成点击更新请求数据结束回掉
         private void UpdateDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == DataModelState.Loaded)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 // The list is assigned only when it was hidden, e.g. after an earlier error;
                 // otherwise it already shows the model's collection.
@@ -561,11 +561,11 @@ namespace BRIVITRO.Views
             }
             else
             {
+                ComMethod.InitTileCreateHepler();
                 TileCreateHepler createHelper = ComMethod.m_TileCreateHepler;
                 StandardTileData tileData = new StandardTileData();//设置标准新版磁贴
                 tileData.Title = "BRIVITRO";
 
-                ComMethod.InitTileCreateHepler();
                 string PromptStr = "正在为" + item.Name + "栏目定制磁贴。";
                 ComMethod.ShowTileCreatePrompt("定制磁贴", PromptStr);
 

@@ -425,7 +425,7 @@ namespace BRIVITRO.Views
         }
         private void DownLoadColItemCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Successed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 m_ColumnItem = CommCenter.Instance.GetColItemnReqHelper().ColItem;
                 initImageBrush();
@@ -453,9 +453,9 @@ namespace BRIVITRO.Views
         }
         private void DownLoadDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            // States other than Successed and ReqFailed leave the list and error bar unchanged,
+            // States other than ReqSuccessed and ReqFailed leave the list and error bar unchanged,
             // but still hide the progress indicator and re-enable refresh.
-            if (e.State == CompletedState.Successed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 // 显示DataListBox
                 ColumnListBoxIsVisible = Visibility.Visible;
@@ -494,7 +494,7 @@ namespace BRIVITRO.Views
         }
         private void UpdateDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Successed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 // 显示DataListBox
                 ColumnListBoxIsVisible = Visibility.Visible;

@@ -345,7 +345,7 @@ namespace BRIVITRO.Views
             // The flag is cleared on both success and failure. LivePIsOpen is set only on success.
             m_bUpLoadIngLiveP = false;
 
-            if (args.ErrorCode == ServerErrorCode.NoError)
+            if (args.ErrorCode == ChanErrorCode.NoError)
             {
                 ShowChannelPrompt("设置", "预约直播提醒功能开启成功。");
 
@@ -594,7 +594,7 @@ namespace BRIVITRO.Views
         /// </summary>
         private void DownLoadTodayEpgDataCompleted(Object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.NoError || e.State == CompletedState.Loaded)
+            if (e.State == CompletedState.ReqSuccessed || e.State == CompletedState.Loaded)
             {
                 EpgTodayLBoxIsVisible = Visibility.Visible;
 
@@ -856,7 +856,7 @@ namespace BRIVITRO.Views
         /// </summary>
         private void DownLoadTomrowEpgDataCompleted(Object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.NoError || e.State == CompletedState.Loaded)
+            if (e.State == CompletedState.ReqSuccessed || e.State == CompletedState.Loaded)
             {
                 EpgTomrowLBoxIsVisible = Visibility.Visible;
 

@@ -216,7 +216,7 @@ namespace BRIVITRO.Views
         /// <summary>
         /// Decides what to redo after a tombstone from the restored commands. An unfinished first
         /// request is reissued. An unfinished paging request shows the existing items and reissues
-        /// paging. Otherwise the page shows whatever state the shared model reached; Loading does
+        /// paging. Otherwise the page shows whatever state the shared model reached; UnLoaded does
         /// nothing.
         /// </summary>
         private void Tombstone_ReqData()
@@ -234,7 +234,7 @@ namespace BRIVITRO.Views
             {
                 switch (CommCenter.Instance.GetHomeMoreDataModel().ModelState)
                 {
-                    case DataModelState.Loading:
+                    case DataModelState.UnLoaded:
                         break;
                     case DataModelState.Loaded:
                         ShowData();
@@ -329,7 +329,7 @@ namespace BRIVITRO.Views
 
         private void DownLoadDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.ReqSucceeded)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ListBoxIsVisible = Visibility.Visible;
 

@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using BRIVITRO.B2CSrv;
 using BRIVITRO.UserWP7Control;
 using Coding4Fun.Phone.Controls;
 
@@ -191,12 +190,12 @@ namespace BRIVITRO.Views
                
             Binding binding = new Binding("ProgressIndicatorIsVisible");
             binding.Source = this;
-            SystemTray.ProgressIndicator.SetBinding
-                (ProgressIndicator.IsVisibleProperty, binding);
+            BindingOperations.SetBinding
+                (SystemTray.ProgressIndicator, ProgressIndicator.IsVisibleProperty, binding);
             // One boolean drives both visibility and indeterminate animation, so the bar spins
             // only while shown.
-            SystemTray.ProgressIndicator.SetBinding
-                (ProgressIndicator.IsIndeterminateProperty, binding);          
+            BindingOperations.SetBinding
+                (SystemTray.ProgressIndicator, ProgressIndicator.IsIndeterminateProperty, binding);          
         }
 
         private void ShowData()
@@ -234,7 +233,7 @@ namespace BRIVITRO.Views
         private void LPDataChangeCallBack(object sender, CustomCompletedEventArgs e)
         {
             SetRefreshBtnEnabled(true);
-            if (e.State == CompletedState.Successed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ShowData();
             }
@@ -376,7 +375,7 @@ namespace BRIVITRO.Views
         {
             SetRefreshBtnEnabled(true);
             SetDelAllBtnEnabled(false);
-            if (e.State == CompletedState.Successed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ShowDelAllSuccessPrompt();
                 SetDelAllBtnEnabled(false);

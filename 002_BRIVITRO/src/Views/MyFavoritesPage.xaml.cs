@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using BRIVITRO.Components;
 using System.Windows.Data;
 
 namespace BRIVITRO.Views
@@ -280,7 +279,7 @@ namespace BRIVITRO.Views
         /// </summary>
         private void DownLoadLFavDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == DataModelState.Loaded)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 FavListBoxIsVisible = Visibility.Visible;
                 listbox_Fav.ItemsSource = CommCenter.Instance.GetFavDataModel().ExpVodItems;

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Navigation;
 using BRIVITRO.UserWP7Control;
-using BRIVITRO.ViewModels;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 

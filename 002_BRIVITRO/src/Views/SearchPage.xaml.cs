@@ -235,7 +235,7 @@ namespace BRIVITRO.Views
         {
             switch (e.State)
             {
-                case CompletedState.ReqSucceed:
+                case CompletedState.ReqSuccessed:
                     ListBox_KeyWord.ItemsSource = CommCenter.Instance.GetKeyWordsModel().KeyWordItems;
 
                     break;

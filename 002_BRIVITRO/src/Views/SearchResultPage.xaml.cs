@@ -403,7 +403,7 @@ namespace BRIVITRO.Views
             CountText.Text = App.SearchCount.ToString();
             m_nSearchCount = App.SearchCount;
 
-            if (e.State == CompletedState.Completed)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 ListBoxIsVisible = Visibility.Visible;
                 listbox_SResult.ItemsSource = CommCenter.Instance.GetSearchResultModel().VodItems;
@@ -414,7 +414,7 @@ namespace BRIVITRO.Views
                 ErrorBarIsVisible = Visibility.Visible;
                 showErrorBar(e.ErrorCode);
             }
-            // Every outcome, including states other than Completed and ReqFailed, hides the tray
+            // Every outcome, including states other than ReqSuccessed and ReqFailed, hides the tray
             // indicator.
             ProgressIndicatorIsVisible = false;
         }

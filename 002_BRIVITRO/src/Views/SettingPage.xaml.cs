@@ -299,7 +299,7 @@ namespace BRIVITRO.Views
 
         private void EpgChanlnelCallBack(object sender, ChannelEventArgs args)
         {
-            if (args.ErrorCode == EnumErrorCode.Sucess)
+            if (args.ErrorCode == ChanErrorCode.NoError)
             {
                 // Success toggles the stored state instead of setting the requested value, relying
                 // on the request always being the opposite of the current state.
@@ -394,7 +394,7 @@ namespace BRIVITRO.Views
 
         private void LivePCallBack(object sender, ChannelEventArgs args)
         {
-            if (args.ErrorCode == EnumErrorCode.Sucess)
+            if (args.ErrorCode == ChanErrorCode.NoError)
             {
                 // Success toggles the stored state, relying on the request always being the
                 // opposite of the current state.

@@ -217,9 +217,9 @@ namespace BRIVITRO.Views
         }
         private void DownLoadPlayTopDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            // Both Loading and Loaded count as success. Loading appears to mean data is usable
-            // while more may follow, so the list is shown at once.
-            if (e.State == CompletedState.Loading || e.State == CompletedState.Loaded)
+            // Both ReqSuccessed and Loaded count as success: Loaded means the model already held
+            // the list, so it is shown without a new request.
+            if (e.State == CompletedState.ReqSuccessed || e.State == CompletedState.Loaded)
             {
                 PlayTopLBoxIsVisible = Visibility.Visible;                
                 listbox_PlayTop.ItemsSource = CommCenter.Instance.GetPlayTopDataModel().VodItems;
@@ -241,9 +241,9 @@ namespace BRIVITRO.Views
         }
         private void UpdatePlayTopDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            // Only Loading and ReqFailed change the UI here. Any other state only re-enables the
+            // Only ReqSuccessed and ReqFailed change the UI here. Any other state only re-enables the
             // button and clears the flags.
-            if (e.State == CompletedState.Loading)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 PlayTopLBoxIsVisible = Visibility.Visible;                
                 listbox_PlayTop.ItemsSource = CommCenter.Instance.GetPlayTopDataModel().VodItems;
@@ -553,7 +553,7 @@ namespace BRIVITRO.Views
         }
         private void DownLoadFavTopDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Loading || e.State == CompletedState.Loaded)
+            if (e.State == CompletedState.ReqSuccessed || e.State == CompletedState.Loaded)
             {
                 FavTopLBoxIsVisible = Visibility.Visible;
                 listbox_FavTop.ItemsSource = CommCenter.Instance.GetFavTopDataModel().VodItems;
@@ -572,7 +572,7 @@ namespace BRIVITRO.Views
         }
         private void UpdateFavTopDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == CompletedState.Loading)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 FavTopLBoxIsVisible = Visibility.Visible;                
                 listbox_FavTop.ItemsSource = CommCenter.Instance.GetFavTopDataModel().VodItems;

@@ -11,13 +11,10 @@ using CustomControl;
 using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using BRIVITRO.UserWP7Control;
-using BRIVITRO.CommandProcess;
-using BRIVITRO.DataModel;
-using BRIVITRO.CommunicationCenter;
 
 using System.Windows.Threading;
 
-namespace BRIVITRO
+namespace BRIVITRO.Views
 {
     public partial class VodpPlayer : PhoneApplicationPage
     {
@@ -277,7 +274,7 @@ namespace BRIVITRO
         /// </summary>
         private void DownLoadVodUrlCompleted(object sender, CustomCompletedEventArgs e)
         {
-            if (e.State == ModelState.Success)
+            if (e.State == CompletedState.ReqSuccessed)
             {
                 MediaElementIsVisible = Visibility.Visible;
                 vodplayer.Source = new Uri(CommCenter.Instance.GetVodUrlModel().GetCurUrl());

@@ -144,9 +144,14 @@ namespace Microsoft.Phone.Controls
         public PivotItem Item { get; private set; }
     }
 
-    /// <summary>Selects its first item when items arrive (without raising SelectionChanged); a pick raises it.</summary>
+    /// <summary>Selects its first item when items arrive (without raising SelectionChanged); a pick raises it. When it first loads it raises
+    /// SelectionChanged for the item shown, unless a selection was already raised, as the phone's pivot does.</summary>
     public class Pivot : Selector
     {
+        bool raised;
+
+        public Pivot() { Loaded += (s, e) => { if (!raised && SelectedItem != null) OnSelectionChanged(new SelectionChangedEventArgs(new List<object>(), new List<object> { SelectedItem }) { OriginalSource = this }); }; }
+
         public object Title { get; set; }
         public DataTemplate TitleTemplate { get; set; }
         public DataTemplate HeaderTemplate { get; set; }
@@ -163,6 +168,7 @@ namespace Microsoft.Phone.Controls
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
+            raised = true;
             foreach (object o in e.RemovedItems) if (o is PivotItem) { if (UnloadingPivotItem != null) UnloadingPivotItem(this, new PivotItemEventArgs((PivotItem)o)); if (UnloadedPivotItem != null) UnloadedPivotItem(this, new PivotItemEventArgs((PivotItem)o)); }
             foreach (object o in e.AddedItems) if (o is PivotItem && LoadingPivotItem != null) LoadingPivotItem(this, new PivotItemEventArgs((PivotItem)o));
             base.OnSelectionChanged(e);

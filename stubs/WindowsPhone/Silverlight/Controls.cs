@@ -14,6 +14,7 @@ namespace System.Windows.Controls
     public enum ScrollBarVisibility { Disabled = 0, Auto = 1, Hidden = 2, Visible = 3 }
     public enum SelectionMode { Single = 0, Multiple = 1, Extended = 2 }
     public enum ClickMode { Release = 0, Press = 1, Hover = 2 }
+    public enum ManipulationMode { System = 0, Control = 1 }
 
     public class ControlTemplate : FrameworkTemplate { public Type TargetType { get; set; } }
     public class ItemsPanelTemplate : FrameworkTemplate { }
@@ -196,6 +197,7 @@ namespace System.Windows.Controls
 
         public ScrollBarVisibility VerticalScrollBarVisibility { get { return (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); } set { SetValue(VerticalScrollBarVisibilityProperty, value); } }
         public ScrollBarVisibility HorizontalScrollBarVisibility { get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); } set { SetValue(HorizontalScrollBarVisibilityProperty, value); } }
+        public ManipulationMode ManipulationMode { get; set; }
         public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility v) { element.SetValue(VerticalScrollBarVisibilityProperty, v); }
         public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility v) { element.SetValue(HorizontalScrollBarVisibilityProperty, v); }
 

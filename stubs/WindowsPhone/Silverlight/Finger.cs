@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Coding4Fun.Phone.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
@@ -26,7 +27,7 @@ namespace System.Windows
             return page.FindName(name) as FrameworkElement ?? Descendants(page).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
         }
 
-        /// <summary>Taps what is named or labelled so: an element by x:Name, an app-bar button or menu item by Text, a button by its text, a text block by its text. False if nothing matches.</summary>
+        /// <summary>Taps what is named or labelled so: an element by x:Name (a phone text box: its action icon; a canvas holding only a button: that button), an app-bar button or menu item by Text, a button by its text, a text block by its text, the toast on screen by its title or message. False if nothing matches.</summary>
         public static bool Tap(PhoneApplicationPage page, string nameOrText)
         {
             FrameworkElement e = Find(page, nameOrText);
@@ -57,6 +58,13 @@ namespace System.Windows
                     return true;
                 }
             }
+            ToastPrompt toast = ToastPrompt.Current;
+            if (toast != null && toast.IsOpen && (toast.Title == nameOrText || toast.Message == nameOrText))
+            {
+                toast.RaiseTap();
+                toast.Hide();
+                return true;
+            }
             return false;
         }
 
@@ -68,10 +76,13 @@ namespace System.Windows
 
         static void TapElement(FrameworkElement e)
         {
-            ButtonBase b = e as ButtonBase;
+            Canvas c = e as Canvas;
+            ButtonBase b = e as ButtonBase ?? (c != null && c.Children.Count == 1 ? c.Children[0] as ButtonBase : null);
             MenuItem m = e as MenuItem;
+            PhoneTextBox t = e as PhoneTextBox;
             if (b != null) b.RaiseClick();
             else if (m != null) m.RaiseClick();
+            else if (t != null) t.RaiseActionIconTapped();
             else e.RaiseTap();
         }
 
@@ -81,6 +92,27 @@ namespace System.Windows
             Selector s = Find(page, name) as Selector;
             if (s == null) throw new ArgumentException("No list, panorama or pivot named " + name);
             s.SelectedIndex = index;
+        }
+
+        /// <summary>Flicks the named list to the end of its content (its scroll viewer comes to rest there).</summary>
+        public static void Scroll(PhoneApplicationPage page, string name)
+        {
+            FrameworkElement list = Find(page, name);
+            if (list == null) throw new ArgumentException("No list named " + name);
+            ScrollViewer viewer = Descendants(list).OfType<ScrollViewer>().First();
+            viewer.RaiseScroll(viewer.ScrollableHeight);
+        }
+
+        /// <summary>Taps the button inside the item at this index in the named list (a live channel's guide button). False if the item has none.</summary>
+        public static bool ItemButton(PhoneApplicationPage page, string listName, int index)
+        {
+            ItemsControl list = Find(page, listName) as ItemsControl;
+            if (list == null) throw new ArgumentException("No list named " + listName);
+            FrameworkElement item = list.RealizeItem(index);
+            ButtonBase b = item == null ? null : Descendants(item).OfType<ButtonBase>().FirstOrDefault();
+            if (b == null) return false;
+            b.RaiseClick();
+            return true;
         }
 
         /// <summary>Opens the context menu of the item at this index in the named list and taps its entry with this header. False if the item has no such entry.</summary>
