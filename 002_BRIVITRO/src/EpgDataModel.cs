@@ -129,6 +129,8 @@ namespace BRIVITRO
             m_CompletedHandler = handler;
             m_ResolveHandler = resolveHandler;
             m_sChannelName = sChannelName;
+            // The list held belongs to the channel and day asked before; a request that fails or is
+            // cancelled must not leave it standing for this one.
             m_ProgramList = new List<ProgramItem>();
             // The full value is stored, but EpgDate reads back only its Date part.
             m_EpgDate = ReqDate;

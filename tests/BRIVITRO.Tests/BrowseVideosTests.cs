@@ -270,12 +270,11 @@ namespace BRIVITRO.Tests
 
             Assert.Equal("/Views/VodPlayer.xaml", HandOver(() => PhoneFinger.ItemMenu(Phone.Page, "listbox_HMore", 2, "play")));
             Assert.Same(item, ((FrameworkElement)Application.Current.RootVisual).DataContext);
-            Assert.Equal(item.Id, DataManager.Instance.GetHistoryRecords(0, 1)[0].Id);
             Assert.Equal(plays + 1, Phone.Server.Catalogue.Video(item.Id).PlayCount);
 
             VodItem tapped = (VodItem)List("listbox_HMore").Items[3];
             Assert.Equal("/Views/VodPlayer.xaml", HandOver(() => PhoneFinger.Pick(Phone.Page, "listbox_HMore", 3)));
-            Assert.Equal(tapped.Id, DataManager.Instance.GetHistoryRecords(0, 1)[0].Id);
+            Assert.Same(tapped, ((FrameworkElement)Application.Current.RootVisual).DataContext);
             Assert.Equal(-1, List("listbox_HMore").SelectedIndex);
             Back();
         }

@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using BRIVITRO.UserWP7Control;
 using CustomControl;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.SilverlightMediaFramework.Core;
 using PhoneHost;
@@ -29,11 +28,7 @@ namespace BRIVITRO.Tests
         /// <summary>MainPage's live list, the way the user reaches it.</summary>
         static ChannelItem[] LiveList()
         {
-            TestPhone.Ensure();
-            // A new MainPage shows the live list only when it fetches it: a list the model already holds
-            // answers Loaded, which MainPage's live callback ignores. So the held list is dropped first.
-            CommCenter.Instance.GetLiveDataModel().ChannelItems.Clear();
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
             PhoneFinger.Pick(Phone.Page, "MPanorama", 2);
             Phone.Pump();
             return List("listbox_Live").Items.Cast<ChannelItem>().ToArray();
@@ -95,7 +90,7 @@ namespace BRIVITRO.Tests
             TestPhone.Ensure();
             RemindersOn();
             AppNotifyManager.Instance.EpgPushIsOpen = true;
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
             Assert.True(PhoneFinger.Tap(Phone.Page, "settings"));
             Phone.Pump();
             Assert.Equal("/Views/SettingPage.xaml", Phone.Frame.CurrentSource.OriginalString);
@@ -161,8 +156,12 @@ namespace BRIVITRO.Tests
             Assert.Contains("[Media] open " + ch.Url, PhoneRuntime.Messages);
             Assert.Equal("正在打开直播流...", ((TextBlock)PhoneFinger.Find(Phone.Page, "WaitBoxText")).Text);
             Assert.Equal(Visibility.Collapsed, PhoneFinger.Find(Phone.Page, "WaitBox").Visibility);
+            SMFPlayer player = (SMFPlayer)PhoneFinger.Find(Phone.Page, "Smfplayer");
+            PhoneFinger.Tap(Phone.Page, "画面");
+            PhoneFinger.Tap(Phone.Page, "画面");
+            Assert.Equal(Stretch.None, player.Playlist[0].VideoStretchMode);
 
-            ((SMFPlayer)PhoneFinger.Find(Phone.Page, "Smfplayer")).RaiseMediaFailed("stream gone");
+            player.RaiseMediaFailed("stream gone");
             Phone.Pump();
             Assert.True(Logged("抱歉，播放直播失败"));
         }
@@ -194,10 +193,8 @@ namespace BRIVITRO.Tests
         [Fact]
         public void PinningAColumnCreatesItsTile()
         {
-            TestPhone.Ensure();
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
             PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
-            Assert.True(PhoneFinger.Tap(Phone.Page, "refresh"));
             Phone.Pump();
             ColumnItem[] columns = List("listbox_Column").Items.Cast<ColumnItem>().ToArray();
             Unpin(columns[0].Name);

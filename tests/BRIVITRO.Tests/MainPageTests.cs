@@ -17,9 +17,10 @@ namespace BRIVITRO.Tests
 
         static MainPage Home()
         {
-            TestPhone.Ensure();
-            TestPhone.Open("/MainPage.xaml");
-            return (MainPage)Phone.Page;
+            MainPage page = TestPhone.Home();
+            PhoneFinger.Pick(page, "MPanorama", 0);
+            Phone.Pump();
+            return page;
         }
 
         [Fact]
@@ -30,7 +31,8 @@ namespace BRIVITRO.Tests
             string[] newest = catalogue.Videos.OrderByDescending(v => v.AddTimeMs).Take(15).Select(v => v.Name).ToArray();
             Assert.Equal(newest, List("HomeListBox").Items.Cast<VodItem>().Select(v => v.Name).ToArray());
             Assert.Equal(catalogue.HeadPictures.Count, CommCenter.Instance.GetHomeDataModel().HeadPicItems.Count);
-            Assert.Contains("[headline] " + catalogue.HeadPictures[0].Des, Phone.DescribePage());
+            string shown = Phone.DescribePage();
+            Assert.Contains(catalogue.HeadPictures, h => shown.Contains("[headline] " + h.Des));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace BRIVITRO.Tests
         static PhoneApplicationPage Home()
         {
             TestPhone.Ensure();
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
             return Phone.Page;
         }
 

@@ -22,7 +22,7 @@ namespace BRIVITRO.Tests
         static void Home()
         {
             TestPhone.Ensure();
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
         }
 
         static void Step(Action act)

@@ -53,7 +53,7 @@ namespace BRIVITRO.Tests
 
         static void Home()
         {
-            TestPhone.Open("/MainPage.xaml");
+            TestPhone.Home();
         }
 
         /// <summary>Requests fail to connect while this runs (the proxy points at a closed port).</summary>

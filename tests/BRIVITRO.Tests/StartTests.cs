@@ -42,8 +42,7 @@ namespace BRIVITRO.Tests
         [Fact]
         public void TombstoneGivesTheModelsBack()
         {
-            TestPhone.Open("/MainPage.xaml");
-            TestPhone.Ensure();
+            TestPhone.Home();
             HomeDataModel home = CommCenter.Instance.GetHomeDataModel();
             Assert.Equal(DataModelState.Loaded, home.ModelState);
             CutNetwork();

@@ -29,6 +29,21 @@ namespace BRIVITRO.Tests
             Phone.Launch();
         }
 
+        /// <summary>
+        /// Back to the start page the launch opened. A MainPage opened anew shows the column and live
+        /// lists only if it is the first to load them, so tests use the launched one.
+        /// </summary>
+        public static MainPage Home()
+        {
+            Ensure();
+            while (Phone.Frame.CanGoBack)
+            {
+                Phone.Frame.GoBack();
+                Phone.Pump();
+            }
+            return (MainPage)Phone.Page;
+        }
+
         /// <summary>Opens a page the way a navigation does and pumps until it settled.</summary>
         public static void Open(string uri)
         {

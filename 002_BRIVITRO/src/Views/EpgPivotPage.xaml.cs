@@ -588,7 +588,7 @@ namespace BRIVITRO.Views
         }
 
         /// <summary>
-        /// Both NoError and Loaded show the list. States other than ReqFailed leave the list and
+        /// Both ReqSuccessed and Loaded show the list. States other than ReqFailed leave the list and
         /// error bar as they are, but the progress bar is still hidden and the pending flag is
         /// cleared.
         /// </summary>
