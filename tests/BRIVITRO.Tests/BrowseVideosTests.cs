@@ -16,14 +16,8 @@ using Xunit;
 namespace BRIVITRO.Tests
 {
     /// <summary>More home videos, a headline's videos and a column's videos, as the main page opens them.</summary>
-    public class BrowseVideosTests : IDisposable
+    public class BrowseVideosTests
     {
-        /// <summary>A main page opened anew (only tests do that) shows the column list only when the model holds none: it is left empty for the tests that follow.</summary>
-        public void Dispose()
-        {
-            CommCenter.Instance.GetColumnsListModel().ColumnItems.Clear();
-        }
-
         static ListBox List(string name)
         {
             return (ListBox)PhoneFinger.Find(Phone.Page, name);
@@ -51,19 +45,10 @@ namespace BRIVITRO.Tests
             Phone.Pump();
         }
 
-        static void Home()
-        {
-            TestPhone.Ensure();
-            if (Phone.Frame.CurrentSource == null || Phone.Frame.CurrentSource.OriginalString != "/MainPage.xaml")
-            {
-                TestPhone.Open("/MainPage.xaml");
-            }
-        }
-
-        /// <summary>The main page's column list. A main page made anew (only tests do that) does not show the list its model already holds: it is refreshed then.</summary>
+        /// <summary>The start page's column list. A main page made anew (some tests make one) does not show the list its model already holds: it is refreshed then.</summary>
         static ColumnItem[] Columns()
         {
-            Home();
+            TestPhone.Home();
             PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
             Phone.Pump();
             if (List("listbox_Column").Items.Count == 0)
@@ -137,7 +122,7 @@ namespace BRIVITRO.Tests
         [Fact]
         public void HomeMoreShowsTheNextVideosAndMoreAtTheEnd()
         {
-            Home();
+            TestPhone.Home();
             Assert.True(PhoneFinger.Tap(Phone.Page, "more"));
             Phone.Pump();
 
@@ -157,7 +142,7 @@ namespace BRIVITRO.Tests
         [Fact]
         public void HeadlineOpensItsVideosUnderItsDescription()
         {
-            Home();
+            TestPhone.Home();
             FrameworkElement canvas = PhoneFinger.Find(Phone.Page, "canvas");
             for (int i = 0; i < 5 && ((HeadPicItem)canvas.DataContext).Type == HeadPicItemType.Pic; i++)
             {
@@ -262,7 +247,7 @@ namespace BRIVITRO.Tests
         [Fact]
         public void PlayHandsTheVideoToThePlayerAndCountsIt()
         {
-            Home();
+            TestPhone.Home();
             PhoneFinger.Tap(Phone.Page, "more");
             Phone.Pump();
             VodItem item = (VodItem)List("listbox_HMore").Items[2];
@@ -335,7 +320,7 @@ namespace BRIVITRO.Tests
             Assert.Equal("/Views/AboutPivotPage.xaml?Default=About", HandOver(() => PhoneFinger.Tap(Phone.Page, "关于")));
             Back();
 
-            Home();
+            TestPhone.Home();
             PhoneFinger.Tap(Phone.Page, "more");
             Phone.Pump();
             Assert.Equal("/Views/AboutPivotPage.xaml?Default=FBack", HandOver(() => PhoneFinger.Tap(Phone.Page, "feedback")));

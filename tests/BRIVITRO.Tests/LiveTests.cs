@@ -31,6 +31,15 @@ namespace BRIVITRO.Tests
             TestPhone.Home();
             PhoneFinger.Pick(Phone.Page, "MPanorama", 2);
             Phone.Pump();
+            if (List("listbox_Live").Items.Count == 0)
+            {
+                // Another MainPage loaded the list first: the list the model holds answers Loaded, which
+                // MainPage's live callback ignores. A new MainPage with the list dropped fetches it again.
+                CommCenter.Instance.GetLiveDataModel().ChannelItems.Clear();
+                TestPhone.Open("/MainPage.xaml");
+                PhoneFinger.Pick(Phone.Page, "MPanorama", 2);
+                Phone.Pump();
+            }
             return List("listbox_Live").Items.Cast<ChannelItem>().ToArray();
         }
 
@@ -195,6 +204,7 @@ namespace BRIVITRO.Tests
         {
             TestPhone.Home();
             PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
+            Assert.True(PhoneFinger.Tap(Phone.Page, "refresh"));
             Phone.Pump();
             ColumnItem[] columns = List("listbox_Column").Items.Cast<ColumnItem>().ToArray();
             Unpin(columns[0].Name);

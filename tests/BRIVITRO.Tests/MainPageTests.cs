@@ -48,7 +48,8 @@ namespace BRIVITRO.Tests
 
             VodItem again = (VodItem)List("HomeListBox").Items[0];
             Assert.Equal(first.Id, again.Id);
-            Assert.Equal(first.PlayCounts + 1, again.PlayCounts);
+            Assert.True(again.PlayCounts > first.PlayCounts);
+            Assert.Equal(Phone.Server.Catalogue.Video(first.Id).PlayCount, again.PlayCounts);
         }
 
         [Fact]
