@@ -184,6 +184,7 @@ namespace BRIVITRO
         #region/*Fields***************************/
         private long m_nCurBeginTime;
         private int m_nMoreItems;
+        private int m_nStartCount;
         private readonly int m_stnMaxRequestItems = 15;
         private WebClient m_WebClient;
 
@@ -223,7 +224,7 @@ namespace BRIVITRO
             }
             m_CompletedHandler = handler;
             m_ResolveHandle = resolveHandler;
-      
+            m_nStartCount = nStart;
             reqData(url, nStart, UpLoadStringCompletedCallBack);
         }
 
@@ -231,9 +232,8 @@ namespace BRIVITRO
         {
             m_CompletedHandler = handler;
             m_ResolveHandle = resolveHandler;
-            // Here the next offset is taken from the number of items already held, not from
-            // m_nMoreItems.
-            var nStart = m_VodList == null ? 0 : m_VodList.Count;
+            // The next offset follows the items already held, which start where the first page did.
+            var nStart = m_nStartCount + (m_VodList == null ? 0 : m_VodList.Count);
             reqData(url, nStart, MoreULStringCompletedCallBack);
         }
 

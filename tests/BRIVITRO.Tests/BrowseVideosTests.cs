@@ -129,11 +129,9 @@ namespace BRIVITRO.Tests
             Assert.StartsWith("/Views/HomeShowPage.xaml?StartCount=15&BTime=", Phone.Frame.CurrentSource.OriginalString);
             Assert.Equal(Newest(v => true).Skip(15).Take(15).Select(v => v.Name), Names(List("listbox_HMore")));
 
-            string[] first = Names(List("listbox_HMore"));
             PhoneFinger.Scroll(Phone.Page, "listbox_HMore");
             Phone.Pump();
-            Assert.Equal(30, List("listbox_HMore").Items.Count);
-            Assert.Equal(first, Names(List("listbox_HMore")).Take(15));
+            Assert.Equal(Newest(v => true).Skip(15).Take(30).Select(v => v.Name), Names(List("listbox_HMore")));
 
             Back();
             Assert.Empty(CommCenter.Instance.GetHomeMoreDataModel().VodItems);

@@ -404,10 +404,10 @@ namespace System.Data.Linq
             }
             Generated = Columns.FirstOrDefault(k => k.Attr.IsDbGenerated && DbValue.SqlType(k.Type) == "INTEGER");
             Discriminator = Columns.FirstOrDefault(k => k.Attr.IsDiscriminator);
-            Keys = Generated != null ? new List<MetaColumn> { Generated } : Columns.Where(k => k.Attr.IsPrimaryKey).ToList();
+            Keys = Columns.Where(k => k.Attr.IsPrimaryKey).ToList();
             if (Keys.Count == 0)
             {
-                Keys = Columns;
+                Keys = Generated != null ? new List<MetaColumn> { Generated } : Columns;
             }
         }
 
