@@ -340,7 +340,7 @@ namespace BRIVITRO.Tests
             };
             foreach (var p in pages)
             {
-                StartTests.CutNetwork();
+                TestPhone.CutNetwork();
                 try
                 {
                     OpenWith(p.Uri, p.Item);

@@ -130,7 +130,7 @@ namespace BRIVITRO.Tests
             ChannelItem[] live = LiveList();
             int index = Array.FindIndex(live, c => c.Name != CommCenter.Instance.GetTodayEpgDataModel().ChannelName);
             Channel ch = Phone.Server.Catalogue.Channels.Single(c => c.Name == live[index].Name);
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 PhoneFinger.ItemButton(Phone.Page, "listbox_Live", index);
@@ -221,7 +221,7 @@ namespace BRIVITRO.Tests
             TestPhone.Ensure();
             Channel ch = Phone.Server.Catalogue.Channels[3];
             ((FrameworkElement)Application.Current.RootVisual).DataContext = null;
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 TestPhone.Open("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(ch.Name));
@@ -333,7 +333,7 @@ namespace BRIVITRO.Tests
             Phone.Pump();
             Assert.Contains(List("listbox_LiveP").Items.Cast<LivePromptItem>(), i => i.ProgramId == 88001 && i.ProgramName == "Kite Hour");
 
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 PhoneFinger.Tap(Phone.Page, "刷新");
@@ -404,7 +404,7 @@ namespace BRIVITRO.Tests
             Settings();
             Switch("直播提醒推送", true);
             PhoneRuntime.Messages.Clear();
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 PhoneFinger.Tap(Phone.Page, "直播提醒推送");

@@ -80,7 +80,7 @@ namespace BRIVITRO.Tests
         public void FailedRefreshShowsErrorBarAndRetryLoads()
         {
             Home();
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 PhoneFinger.Tap(Phone.Page, "refresh");

@@ -150,7 +150,7 @@ namespace BRIVITRO.Tests
         {
             PhoneApplicationPage home = Home();
             VodItem item = HomeItem(2);
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 PhoneFinger.Pick(home, "HomeListBox", 2);

@@ -51,7 +51,7 @@ namespace BRIVITRO.Tests
 
         static void Offline(Action act)
         {
-            StartTests.CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 Step(act);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -59,11 +57,7 @@ namespace BRIVITRO.Tests
         /// <summary>Requests fail to connect while this runs (the proxy points at a closed port).</summary>
         static void Unreachable(Action act)
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
+            TestPhone.CutNetwork();
             try
             {
                 act();

@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Shell;
@@ -11,16 +9,6 @@ namespace BRIVITRO.Tests
 {
     public class StartTests
     {
-        /// <summary>Points the proxy at a port nobody listens on: every request fails as with no network.</summary>
-        public static void CutNetwork()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
-        }
-
         [Fact]
         public void LaunchingLoadsShareFormatAndBookedReminders()
         {
@@ -45,7 +33,7 @@ namespace BRIVITRO.Tests
             TestPhone.Home();
             HomeDataModel home = CommCenter.Instance.GetHomeDataModel();
             Assert.Equal(DataModelState.Loaded, home.ModelState);
-            CutNetwork();
+            TestPhone.CutNetwork();
             try
             {
                 Phone.Tombstone();

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows;
 using PhoneHost;
 using Xunit;
@@ -42,6 +44,16 @@ namespace BRIVITRO.Tests
                 Phone.Pump();
             }
             return (MainPage)Phone.Page;
+        }
+
+        /// <summary>Points the proxy at a port nobody listens on: every request fails as with no network.</summary>
+        public static void CutNetwork()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
         }
 
         /// <summary>Opens a page the way a navigation does and pumps until it settled.</summary>
