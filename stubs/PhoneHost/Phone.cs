@@ -1,6 +1,5 @@
 // Stand-in of the phone's part: starts the server stand-in, runs the app on one UI thread and acts as a user's finger.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -68,25 +67,25 @@ namespace PhoneHost
             }
         }
 
-        /// <summary>Runs one step (DESIGN.md "The start"); returns how many arguments it took.</summary>
-        public static int Step(string[] args, int at)
+        /// <summary>Runs one step (DESIGN.md "The start"), the step's name at args[at], and pumps until it settled.</summary>
+        public static void Step(string[] args, int at)
         {
             switch (args[at])
             {
-                case "open": Frame.Navigate(new Uri(args[at + 1], UriKind.Relative)); Pump(); return 2;
-                case "pick": PhoneFinger.Pick(Page, args[at + 1], int.Parse(args[at + 2])); Pump(); return 3;
-                case "menu": Check(PhoneFinger.ItemMenu(Page, args[at + 1], int.Parse(args[at + 2]), args[at + 3]), args[at + 3]); Pump(); return 4;
-                case "tap": Check(PhoneFinger.Tap(Page, args[at + 1]), args[at + 1]); Pump(); return 2;
-                case "press": Check(PhoneFinger.ItemButton(Page, args[at + 1], int.Parse(args[at + 2])), args[at + 1]); Pump(); return 3;
-                case "scroll": PhoneFinger.Scroll(Page, args[at + 1]); Pump(); return 2;
-                case "type": PhoneFinger.Type(Page, args[at + 1], args[at + 2]); Pump(); return 3;
+                case "open": Frame.Navigate(new Uri(args[at + 1], UriKind.Relative)); break;
+                case "pick": PhoneFinger.Pick(Page, args[at + 1], int.Parse(args[at + 2])); break;
+                case "menu": Check(PhoneFinger.ItemMenu(Page, args[at + 1], int.Parse(args[at + 2]), args[at + 3]), args[at + 3]); break;
+                case "tap": Check(PhoneFinger.Tap(Page, args[at + 1]), args[at + 1]); break;
+                case "press": Check(PhoneFinger.ItemButton(Page, args[at + 1], int.Parse(args[at + 2])), args[at + 1]); break;
+                case "scroll": PhoneFinger.Scroll(Page, args[at + 1]); break;
+                case "type": PhoneFinger.Type(Page, args[at + 1], args[at + 2]); break;
                 case "back":
                     if (!Frame.PressBack() || PhoneRuntime.ExitRequested) PhoneApplicationService.Current.RaiseClosing();
-                    Pump();
-                    return 1;
-                case "tombstone": Tombstone(); return 1;
+                    break;
+                case "tombstone": Tombstone(); return;
                 default: throw new ArgumentException("unknown step: " + args[at]);
             }
+            Pump();
         }
 
         static void Check(bool found, string what)

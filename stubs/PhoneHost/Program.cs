@@ -14,8 +14,10 @@ namespace PhoneHost
             Console.Write(Phone.DescribePage());
             for (int at = 0; at < args.Length && !System.Windows.PhoneRuntime.ExitRequested;)
             {
-                Console.WriteLine("> " + string.Join(" ", args, at, Math.Min(args.Length - at, Phone.Arity(args[at]))));
-                at += Phone.Step(args, at);
+                int arity = Math.Min(args.Length - at, Phone.Arity(args[at]));
+                Console.WriteLine("> " + string.Join(" ", args, at, arity));
+                Phone.Step(args, at);
+                at += arity;
                 Console.Write(Phone.DescribePage());
             }
             Phone.Server.Dispose();
