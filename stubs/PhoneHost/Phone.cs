@@ -22,10 +22,13 @@ namespace PhoneHost
         public static PhoneApplicationFrame Frame { get { return App.RootFrame; } }
         public static PhoneApplicationPage Page { get { return Frame.Content as PhoneApplicationPage; } }
 
-        /// <summary>Starts the server stand-in, points the proxy at it and creates the app on this (UI) thread.</summary>
-        public static void Start()
+        /// <summary>
+        /// Starts the server stand-in (keeping what it is told in the state file, if one is given), points the
+        /// proxy at it and creates the app on this (UI) thread.
+        /// </summary>
+        public static void Start(string serverState = null)
         {
-            Server = StandInServer.Start();
+            Server = StandInServer.Start(0, serverState);
             Server.UseAsProxy();
             PhoneRuntime.Install();
             App = new App();

@@ -8,7 +8,8 @@ namespace PhoneHost
         public static int Main(string[] args)
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
-            Phone.Start();
+            // The phone's local data: the isolated store, and beside it what the server stand-in was told.
+            Phone.Start(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.IsolatedStorage.IsolatedStoragePath.Root.TrimEnd('/')), "server-state.json"));
             Phone.Launch();
             Console.Write(Phone.DescribeLaunch());
             Console.Write(Phone.DescribePage());

@@ -12,7 +12,8 @@ namespace Server
 {
     public sealed partial class StandInServer
     {
-        private sealed class Account
+        /// <summary>A user of one of the social sites; on the Weibo site also its profile (WeiboSite.cs).</summary>
+        public sealed partial class Account
         {
             public string Service;
             public string Name;
@@ -21,10 +22,13 @@ namespace Server
         }
 
         private static readonly string[] s_Names = { "Quiet Heron", "Amber Finch", "Slate Otter", "Willow Kite" };
-        private readonly List<Account> m_Accounts = new List<Account>();
-        private readonly Dictionary<string, Account> m_Tokens = new Dictionary<string, Account>();
-        private readonly Dictionary<string, Account> m_Refresh = new Dictionary<string, Account>();
-        private readonly Dictionary<string, Account> m_Clients = new Dictionary<string, Account>();
+
+        /// <summary>The account a token map holds for the key, or null.</summary>
+        private Account Find(Dictionary<string, long> map, string key)
+        {
+            long id;
+            return key != null && map.TryGetValue(key, out id) ? m_Accounts.FirstOrDefault(x => x.Id == id) : null;
+        }
 
         public string IssueToken(string service, string user)
         {
@@ -49,12 +53,12 @@ namespace Server
         /// <summary>The account a sign-in from this client gets: one invented user per service and client id.</summary>
         private Account ForClient(string service, string client)
         {
-            Account a;
-            if (!m_Clients.TryGetValue(service + "|" + client, out a))
+            Account a = Find(m_State.Clients, service + "|" + client);
+            if (a == null)
             {
-                int n = m_Clients.Count(x => x.Value.Service == service);
+                int n = m_State.Clients.Keys.Count(x => x.StartsWith(service + "|"));
                 a = AccountOf(service, s_Names[n % s_Names.Length] + (n < s_Names.Length ? "" : " " + (n / s_Names.Length + 1)));
-                m_Clients[service + "|" + client] = a;
+                m_State.Clients[service + "|" + client] = a.Id;
             }
             return a;
         }
@@ -62,14 +66,14 @@ namespace Server
         private string NewToken(Account a)
         {
             string t = Guid.NewGuid().ToString("N");
-            m_Tokens[t] = a;
+            m_State.Tokens[t] = a.Id;
             return t;
         }
 
         private Account TokenUser(string service, string token)
         {
-            Account a;
-            return token != null && m_Tokens.TryGetValue(token, out a) && a.Service == service ? a : null;
+            Account a = Find(m_State.Tokens, token);
+            return a != null && a.Service == service ? a : null;
         }
 
         private SocialPost Post(Account a, string text)
@@ -91,89 +95,6 @@ namespace Server
             return (long)(t - new DateTime(1970, 1, 1)).TotalSeconds;
         }
 
-        // ---- Weibo open API: /statuses/update, /users/show, /account/verify_credentials, as .xml or .json
-
-        private Reply Sina(Request r)
-        {
-            string path = r.Url.AbsolutePath;
-            bool json = path.EndsWith(".json");
-            int dot = path.LastIndexOf('.');
-            string op = dot > 0 ? path.Substring(0, dot) : path;
-            string auth = r.Header("Authorization");
-            lock (m_Gate)
-            {
-                Account a = TokenUser("sina", auth.StartsWith("OAuth2 ") ? auth.Substring(7).Trim() : r.Param("access_token"));
-                if (a == null)
-                {
-                    return SinaError(403, path, json, "40302:Error: auth faild!");
-                }
-                if (op == "/statuses/update" && r.Method == "POST")
-                {
-                    string text = r.Param("status");
-                    if (text == "")
-                    {
-                        return SinaError(400, path, json, "40012:Error: content is null!");
-                    }
-                    SocialPost p = Post(a, text);
-                    string id = (3400000000L + m_Posts.Count).ToString();
-                    string created = p.Time.ToString("ddd MMM dd HH:mm:ss +0000 yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                    if (json)
-                    {
-                        return Json(200, new { created_at = created, id = id, text = p.Text, favorited = false, truncated = false, user = SinaUserJson(a) });
-                    }
-                    return SinaXml(new XElement("status", new XElement("created_at", created), new XElement("id", id), new XElement("text", p.Text),
-                        new XElement("favorited", "false"), new XElement("truncated", "false"), SinaUserXml(a)));
-                }
-                if (op == "/users/show" || op == "/account/verify_credentials")
-                {
-                    Account u = a;
-                    if (op == "/users/show")
-                    {
-                        u = m_Accounts.FirstOrDefault(x => x.Service == "sina"
-                            && (x.Id.ToString() == r.Param("user_id") || (r.Param("user_id") == "" && x.Name == r.Param("screen_name"))));
-                    }
-                    if (u == null)
-                    {
-                        return SinaError(400, path, json, "20003:Error: User does not exists!");
-                    }
-                    return json ? Json(200, SinaUserJson(u)) : SinaXml(SinaUserXml(u));
-                }
-            }
-            return SinaError(404, path, json, "40004:Error: unknown request!");
-        }
-
-        private Reply SinaError(int status, string path, bool json, string error)
-        {
-            string code = status.ToString();
-            if (json)
-            {
-                return Json(status, new { request = path, error_code = code, error = error });
-            }
-            return SinaXml(new XElement("hash", new XElement("request", path), new XElement("error_code", code), new XElement("error", error)), status);
-        }
-
-        private static Reply SinaXml(XElement e, int status = 200)
-        {
-            return Reply.Text(status, "text/xml; charset=utf-8", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + e.ToString(SaveOptions.DisableFormatting));
-        }
-
-        private object SinaUserJson(Account a)
-        {
-            return new
-            {
-                id = a.Id.ToString(), screen_name = a.Name, name = a.Name, profile_image_url = Catalogue.Host + "/img/u" + a.Id + ".png",
-                statuses_count = m_Posts.Count(x => x.Service == "sina" && x.User == a.Name), followers_count = 0, friends_count = 0
-            };
-        }
-
-        private XElement SinaUserXml(Account a)
-        {
-            return new XElement("user", new XElement("id", a.Id), new XElement("screen_name", a.Name), new XElement("name", a.Name),
-                new XElement("profile_image_url", Catalogue.Host + "/img/u" + a.Id + ".png"),
-                new XElement("followers_count", 0), new XElement("friends_count", 0),
-                new XElement("statuses_count", m_Posts.Count(x => x.Service == "sina" && x.User == a.Name)));
-        }
-
         /// <summary>POST https://api.weibo.com/oauth2/access_token (a code or password grant per client_id, or a refresh_token grant).</summary>
         private Reply SinaToken(Request r)
         {
@@ -182,7 +103,7 @@ namespace Server
                 Account a;
                 if (r.Param("grant_type") == "refresh_token")
                 {
-                    m_Refresh.TryGetValue(r.Param("refresh_token"), out a);
+                    a = Find(m_State.Refresh, r.Param("refresh_token"));
                 }
                 else
                 {
@@ -193,7 +114,7 @@ namespace Server
                     return Json(400, new { error = "invalid_grant", error_code = 21325, error_description = "refresh token unknown" });
                 }
                 string refresh = Guid.NewGuid().ToString("N");
-                m_Refresh[refresh] = a;
+                m_State.Refresh[refresh] = a.Id;
                 return Json(200, new { access_token = NewToken(a), expires_in = 604800, remind_in = "604800", uid = a.Id.ToString(), refresh_token = refresh });
             }
         }

@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Server
@@ -47,6 +48,10 @@ namespace Server
         public string Target;
         public Uri Url;
         public string Body = "";
+        public byte[] Raw = new byte[0];
+        /// <summary>The files of a multipart body by field name: file name and content.</summary>
+        public Dictionary<string, KeyValuePair<string, byte[]>> Files { get { Param(""); return m_Files; } }
+        private readonly Dictionary<string, KeyValuePair<string, byte[]>> m_Files = new Dictionary<string, KeyValuePair<string, byte[]>>();
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> m_Params;
 
@@ -68,6 +73,10 @@ namespace Server
                 {
                     AddFields(Body);
                 }
+                else if (form.StartsWith("multipart/form-data"))
+                {
+                    AddParts(form.Substring(form.IndexOf("boundary=") + 9).Trim('"'));
+                }
             }
             string v;
             return m_Params.TryGetValue(name, out v) ? v : "";
@@ -81,6 +90,53 @@ namespace Server
                 string k = WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq));
                 m_Params[k] = eq < 0 ? "" : WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
+        }
+
+        /// <summary>Each part of a multipart body: a file into Files, a field into the parameters.</summary>
+        private void AddParts(string boundary)
+        {
+            byte[] mark = Encoding.ASCII.GetBytes("--" + boundary);
+            int at = IndexOf(Raw, mark, 0);
+            while (at >= 0)
+            {
+                int start = at + mark.Length + 2;
+                int next = IndexOf(Raw, mark, start);
+                if (next < 0)
+                {
+                    break;
+                }
+                int head = IndexOf(Raw, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
+                string headers = Encoding.UTF8.GetString(Raw, start, head - start);
+                byte[] content = Raw.Skip(head + 4).Take(next - 2 - head - 4).ToArray();
+                string name = Regex.Match(headers, "name=\"([^\"]*)\"").Groups[1].Value;
+                Match file = Regex.Match(headers, "filename=\"([^\"]*)\"");
+                if (file.Success)
+                {
+                    m_Files[name] = new KeyValuePair<string, byte[]>(file.Groups[1].Value, content);
+                }
+                else
+                {
+                    m_Params[name] = Encoding.UTF8.GetString(content);
+                }
+                at = next;
+            }
+        }
+
+        private static int IndexOf(byte[] data, byte[] what, int from)
+        {
+            for (int i = from; i <= data.Length - what.Length; i++)
+            {
+                int k = 0;
+                while (k < what.Length && data[i + k] == what[k])
+                {
+                    k++;
+                }
+                if (k == what.Length)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         public static Request Read(Stream s, string scheme)
@@ -114,7 +170,8 @@ namespace Server
             {
                 Copy(s, body, int.Parse(r.Header("Content-Length")));
             }
-            r.Body = Encoding.UTF8.GetString(body.ToArray());
+            r.Raw = body.ToArray();
+            r.Body = Encoding.UTF8.GetString(r.Raw);
             return r;
         }
 
@@ -189,11 +246,6 @@ namespace Server
         private readonly object m_Gate = new object();
         private readonly ConcurrentDictionary<string, X509Certificate2> m_Certs = new ConcurrentDictionary<string, X509Certificate2>();
         private readonly ConcurrentDictionary<string, bool> m_Thumbprints = new ConcurrentDictionary<string, bool>();
-        private readonly List<string> m_Feedback = new List<string>();
-        private readonly List<TileRegistration> m_Tiles = new List<TileRegistration>();
-        private readonly Dictionary<string, List<Reminder>> m_Reminders = new Dictionary<string, List<Reminder>>();
-        private readonly Dictionary<string, string> m_Switches = new Dictionary<string, string>();
-        private readonly List<SocialPost> m_Posts = new List<SocialPost>();
 
         public int Port { get; private set; }
         public Uri ProxyUri { get { return new Uri("http://127.0.0.1:" + Port + "/"); } }
@@ -222,11 +274,13 @@ namespace Server
             }
         }
 
-        public static StandInServer Start(int port = 0)
+        /// <summary>Starts on the port (any free one for 0); with a state file, what it is told is kept there across runs.</summary>
+        public static StandInServer Start(int port = 0, string stateFile = null)
         {
             var s = new StandInServer();
             string dir = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             s.Catalogue = Catalogue.Load(Path.Combine(dir, "catalogue.json"));
+            s.LoadState(stateFile);
             s.m_Listener = new TcpListener(IPAddress.Loopback, port);
             s.m_Listener.Start();
             s.Port = ((IPEndPoint)s.m_Listener.LocalEndpoint).Port;
@@ -282,7 +336,9 @@ namespace Server
                     }
                     if (r != null)
                     {
-                        Dispatch(r).Send(s);
+                        Reply reply = Dispatch(r);
+                        SaveState();
+                        reply.Send(s);
                     }
                     s.Dispose();
                 }
@@ -324,7 +380,11 @@ namespace Server
                 case "api.t.sina.com.cn":
                     return Sina(r);
                 case "api.weibo.com":
-                    return r.Url.AbsolutePath == "/oauth2/access_token" ? SinaToken(r) : Reply.NotFound();
+                    return r.Url.AbsolutePath == "/oauth2/access_token" ? SinaToken(r) : Push(r);
+                case "api.weibo.cn":
+                    return Inner(r);
+                case "file.api.weibo.com":
+                    return WeiPan(r);
                 case "open.t.qq.com":
                     return Tencent(r);
                 case "api.renren.com":
