@@ -286,6 +286,25 @@ namespace Server
             public DateTime Created = DateTime.UtcNow;
         }
 
+        private readonly System.Security.Cryptography.RSA m_InnerKey = System.Security.Cryptography.RSA.Create(1024);
+
+        /// <summary>The public half of the inner login's key, as hexadecimal modulus and exponent: a client ships these.</summary>
+        public string InnerKeyModulus { get { return Convert.ToHexString(m_InnerKey.ExportParameters(false).Modulus); } }
+        public string InnerKeyExponent { get { return Convert.ToHexString(m_InnerKey.ExportParameters(false).Exponent); } }
+
+        /// <summary>A password the inner login sent: Base64 of its RSA (PKCS#1) encryption with the public half; null when it does not decrypt.</summary>
+        private string InnerPassword(string base64)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(m_InnerKey.Decrypt(Convert.FromBase64String(base64), System.Security.Cryptography.RSAEncryptionPadding.Pkcs1));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         /// <summary>Where the site serves a kept file.</summary>
         public const string FileHost = "http://api.t.sina.com.cn/files/";
 
