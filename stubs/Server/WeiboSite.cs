@@ -24,6 +24,10 @@ namespace Server
         /// <summary>From (a user) keeps To (a status) as a favourite.</summary>
         public List<WLink> Favorites = new List<WLink>();
         public List<WFile> Files = new List<WFile>();
+        /// <summary>Direct messages, of the open API and of the inner API alike.</summary>
+        public List<WMessage> Messages = new List<WMessage>();
+        /// <summary>A user's lists (follow groups), of the open API and of the inner API alike.</summary>
+        public List<WList> Lists = new List<WList>();
 
         public long NextId()
         {
@@ -55,6 +59,25 @@ namespace Server
         public DateTime Created;
         /// <summary>The comment this one replies to, or 0.</summary>
         public long ReplyTo;
+    }
+
+    public sealed class WMessage
+    {
+        public long Id;
+        public long From;
+        public long To;
+        public string Text = "";
+        public DateTime Created;
+    }
+
+    public sealed class WList
+    {
+        public long Id;
+        public long Owner;
+        public string Name = "";
+        public string Description = "";
+        public string Mode = "public";
+        public List<long> Members = new List<long>();
     }
 
     public sealed class WLink
