@@ -60,7 +60,7 @@ namespace PhoneHost
         {
             switch (step)
             {
-                case "open": case "tap": case "scroll": return 2;
+                case "open": case "tap": case "scroll": case "wait": return 2;
                 case "pick": case "type": case "press": return 3;
                 case "menu": return 4;
                 default: return 1;
@@ -79,6 +79,11 @@ namespace PhoneHost
                 case "press": Check(PhoneFinger.ItemButton(Page, args[at + 1], int.Parse(args[at + 2])), args[at + 1]); break;
                 case "scroll": PhoneFinger.Scroll(Page, args[at + 1]); break;
                 case "type": PhoneFinger.Type(Page, args[at + 1], args[at + 2]); break;
+                case "wait":
+                    // The queue and the timers run as they come due until that much time has passed.
+                    TimeSpan span = TimeSpan.FromSeconds(double.Parse(args[at + 1], System.Globalization.CultureInfo.InvariantCulture));
+                    PhoneRuntime.PumpUntilIdle(span, span);
+                    break;
                 case "back":
                     if (!Frame.PressBack() || PhoneRuntime.ExitRequested) PhoneApplicationService.Current.RaiseClosing();
                     break;

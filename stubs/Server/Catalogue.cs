@@ -105,10 +105,24 @@ namespace Server
         }
 
         /// <summary>
-        /// The channel's schedule on the given day; ids are yyyyMMdd * 1000 + channel * 10 + slot, so
-        /// they stay the same for every request of that day.
+        /// The channel's guide for a UTC day, as the app reads one: the programme already running when
+        /// the day begins, then those starting within it. Starts are UTC+8 wall time, where the UTC day
+        /// runs from 08:00 to 08:00 the next day; "yyyy-MM-dd HH:mm" texts sort as they read.
         /// </summary>
         public IEnumerable<Programme> ProgrammesOf(Channel ch, DateTime day)
+        {
+            string from = day.Date.AddHours(8).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+            string to = day.Date.AddHours(32).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+            List<Programme> wall = Enumerable.Range(-1, 3).SelectMany(k => ScheduleOf(ch, day.AddDays(k))).ToList();
+            int first = wall.FindLastIndex(p => string.CompareOrdinal(p.Start, from) <= 0);
+            return wall.Skip(first).TakeWhile(p => string.CompareOrdinal(p.Start, to) < 0);
+        }
+
+        /// <summary>
+        /// The channel's schedule on the given UTC+8 day; ids are yyyyMMdd * 1000 + channel * 10 + slot, so
+        /// a programme keeps its id in every request.
+        /// </summary>
+        IEnumerable<Programme> ScheduleOf(Channel ch, DateTime day)
         {
             ulong dayKey = ulong.Parse(day.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             for (int slot = 0; slot < ch.Programmes.Count; slot++)

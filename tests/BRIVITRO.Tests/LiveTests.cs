@@ -90,19 +90,23 @@ namespace BRIVITRO.Tests
             return s;
         }
 
-        /// <summary>
-        /// Settings from MainPage's menu, both pushes on: a switch starts from the state its push had when
-        /// the page type was first used, and one that starts on while its push is off asks to turn it on.
-        /// </summary>
+        /// <summary>Settings from MainPage's menu: each page starts from the pushes' present state.</summary>
+        static Views.SettingPage OpenSettings()
+        {
+            TestPhone.Home();
+            Assert.True(PhoneFinger.Tap(Phone.Page, "settings"));
+            Phone.Pump();
+            Assert.Equal("/Views/SettingPage.xaml", Phone.Frame.CurrentSource.OriginalString);
+            return (Views.SettingPage)Phone.Page;
+        }
+
+        /// <summary>Settings with both pushes on.</summary>
         static void Settings()
         {
             TestPhone.Ensure();
             RemindersOn();
             AppNotifyManager.Instance.EpgPushIsOpen = true;
-            TestPhone.Home();
-            Assert.True(PhoneFinger.Tap(Phone.Page, "settings"));
-            Phone.Pump();
-            Assert.Equal("/Views/SettingPage.xaml", Phone.Frame.CurrentSource.OriginalString);
+            OpenSettings();
         }
 
         [Fact]
@@ -114,6 +118,12 @@ namespace BRIVITRO.Tests
             Assert.Equal(Phone.Server.Catalogue.ProgrammesOf(ch, DateTime.UtcNow.Date).Select(p => p.Name), today.Select(p => p.ProgramMsg));
             ProgramItem current = today.Single(p => p.IsLive);
             Assert.Equal(today.Last(p => p.StartUTCDateTime <= DateTime.UtcNow), current);
+            // at every hour of the UTC day the app's rule marks what the UTC+8 daily schedule has on air
+            for (DateTime t = DateTime.UtcNow.Date; t < DateTime.UtcNow.Date.AddDays(1); t = t.AddMinutes(30))
+            {
+                string onAir = ch.Programmes.LastOrDefault(p => TimeSpan.Parse(p.Substring(0, 5)) <= t.AddHours(8).TimeOfDay) ?? ch.Programmes.Last();
+                Assert.Equal(onAir.Substring(6), today.Last(p => p.StartUTCDateTime <= t).ProgramMsg);
+            }
             Image banner = PhoneFinger.Descendants(Phone.Page).OfType<Image>().First();
             Assert.Equal(ch.EpgPicUrl, banner.Source.ToString());
 
@@ -371,12 +381,14 @@ namespace BRIVITRO.Tests
             Assert.False(AppNotifyManager.Instance.LivePIsOpen);
             Assert.Equal("closeall", Phone.Server.ReminderSwitch(uri));
             Assert.Equal(new[] { "关闭", "开启" }, StateTexts());
+            Assert.False(OpenSettings().LivePIsOpen);
 
             Assert.True(PhoneFinger.Tap(Phone.Page, "直播提醒推送"));
             Phone.Pump();
             Assert.True(AppNotifyManager.Instance.LivePIsOpen);
             Assert.Equal("openall", Phone.Server.ReminderSwitch(uri));
             Assert.Equal(new[] { "开启", "开启" }, StateTexts());
+            Assert.True(OpenSettings().LivePIsOpen);
         }
 
         [Fact]
@@ -391,11 +403,13 @@ namespace BRIVITRO.Tests
             Assert.False(AppNotifyManager.Instance.EpgPushIsOpen);
             Assert.Equal("closeall", Phone.Server.Tiles.Last(t => t.Uri == uri).Type);
             Assert.Equal(new[] { "开启", "关闭" }, StateTexts());
+            Assert.False(OpenSettings().EpgPushIsOpen);
 
             Assert.True(PhoneFinger.Tap(Phone.Page, "节目单推送"));
             Phone.Pump();
             Assert.True(AppNotifyManager.Instance.EpgPushIsOpen);
             Assert.Equal("openall", Phone.Server.Tiles.Last(t => t.Uri == uri).Type);
+            Assert.True(OpenSettings().EpgPushIsOpen);
         }
 
         [Fact]

@@ -63,7 +63,10 @@ namespace BRIVITRO.Tests
 
             ChannelItem[] channels = List("listbox_Live").Items.Cast<ChannelItem>().ToArray();
             Assert.Equal(Phone.Server.Catalogue.Channels.Select(c => c.Name), channels.Select(c => c.Name));
-            Assert.All(channels, c => Assert.False(string.IsNullOrEmpty(c.CurProgram)));
+            // each shows the programme its guide marks as on air
+            Catalogue catalogue = Phone.Server.Catalogue;
+            Assert.Equal(catalogue.Channels.Select(c => "正在直播：" + catalogue.ProgrammesOf(c, System.DateTime.UtcNow.Date)
+                .Last(p => new ProgramItem { StartTime = p.Start }.StartUTCDateTime <= System.DateTime.UtcNow).Name), channels.Select(c => c.CurProgram));
         }
 
         [Fact]

@@ -139,6 +139,8 @@ namespace BRIVITRO.Tests
             string message = string.Format(Phone.Server.Catalogue.ShareFormat, item.Name);
             Assert.Equal(message, ((TextBox)PhoneFinger.Find(Phone.Page, "ShareTextBox")).Text);
             Assert.Equal(0, Phone.Server.Posts.Count - posts);
+            message += " 推荐一下";
+            PhoneFinger.Type(Phone.Page, "ShareTextBox", message);
 
             Assert.True(PhoneFinger.Tap(Phone.Page, "发送"));
             Phone.Pump();

@@ -20,8 +20,8 @@ namespace BRIVITRO.Views
         //直播提醒字符串
         public static readonly DependencyProperty LivePSubTextProperty = DependencyProperty.Register("LivePSubText", typeof(string), typeof(SettingPage), new PropertyMetadata(""));
         /// <summary>
-        /// The default comes from the notify manager when the type is first initialized, not when a
-        /// page is created.
+        /// Each page sets it, as EpgPushIsOpen, from the notify manager when it is created; the
+        /// default is only the state when the type was first initialized.
         /// </summary>
         public bool LivePIsOpen
         {
@@ -80,6 +80,8 @@ namespace BRIVITRO.Views
         public SettingPage()
         {
             InitializeComponent();
+            LivePIsOpen = AppNotifyManager.Instance.LivePIsOpen;
+            EpgPushIsOpen = AppNotifyManager.Instance.EpgPushIsOpen;
             this.Loaded += SettingPage_Loaded;
             
         }

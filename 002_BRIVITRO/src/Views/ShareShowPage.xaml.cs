@@ -111,7 +111,7 @@ namespace BRIVITRO.Views
         {
             ShareData sd = new ShareData();
             sd.Subject = "BRIVITRO旗舰版";
-            sd.Message = m_sMsg;
+            sd.Message = ShareTextBox.Text;
 
             // The page goes back right after the send call, so it does not wait for the send
             // result.
