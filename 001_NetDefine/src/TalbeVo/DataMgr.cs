@@ -134,12 +134,12 @@ namespace TalbeVo
         }
 
         /// <summary>
-        /// Writes the users marked AutoSave to the isolated store, tokens encrypted.
+        /// Writes the users marked AutoSave to the isolated store, tokens encrypted; the current user last, so the next start picks it.
         /// </summary>
         public void SaveJsonAccount()
         {
             JAccount stored = new JAccount();
-            foreach (JUserInfor info in account.Users.Where(u => u.OpenUser == null || u.OpenUser.AutoSave))
+            foreach (JUserInfor info in account.Users.Where(u => u.OpenUser == null || u.OpenUser.AutoSave).OrderBy(u => u == Find(currentUsername)))
             {
                 if (info.OpenUser != null)
                 {

@@ -43,7 +43,7 @@ namespace TalbeVo
 
                     Logger.Info(errInfo + "-ServerType:" + type.ToString() + "NetType:" + netType);
                 }
-                if (response.UnKnowException != null)
+                else if (response.UnKnowException != null)
                 {
                     string errInfo = "网络异常";
                     result = new NetDefine.ErrorRes { ErrCode = "005", ErrInfo = errInfo };
@@ -676,10 +676,7 @@ namespace TalbeVo
             {
                 ifUseDefalutEmerg = true;
             }
-            else
-            {
-                stream = response.ContentStream;
-            }
+            stream = response.ContentStream;
 
             if (type == NetDefine.ServiceType.FREE_LOOK || type == NetDefine.ServiceType.HOT_REPOST || type == NetDefine.ServiceType.HOT_COMMENT)
             {

@@ -575,7 +575,7 @@ namespace TalbeVo
 
                                 string fileTypeString = Path.GetExtension(modifyUser._portraitPath);
                                 string name = Path.GetFileName(modifyUser._portraitPath);
-                                if ("png" == fileTypeString)
+                                if (".png" == fileTypeString)
                                 {
                                     sendException("image type not support png.");
                                     return null;
@@ -1092,7 +1092,7 @@ namespace TalbeVo
                         string fileTypeString = Path.GetExtension(uploadMessage._picPath);
 
                         string name = Path.GetFileName(uploadMessage._picPath);
-                        if ("png" == fileTypeString)
+                        if (".png" == fileTypeString)
                         {
                             request.AddFile("pic", name, uploadMessage._picPath, "image/png");
                         }
@@ -2352,7 +2352,7 @@ namespace TalbeVo
                         }
                         if (searchMsg._endtime.Length > 0)
                         {
-                            request.AddParameter("endtime ", searchMsg._endtime);
+                            request.AddParameter("endtime", searchMsg._endtime);
                         }
                         if (searchMsg._page.Length > 0)
                         {
@@ -2368,7 +2368,7 @@ namespace TalbeVo
                         }
                         if (searchMsg._base_app.Length > 0)
                         {
-                            request.AddParameter("base_app ", searchMsg._base_app);
+                            request.AddParameter("base_app", searchMsg._base_app);
                         }
                     }
                     break;

@@ -26,7 +26,8 @@ namespace TalbeVo.Model.JObjectDefine
                     int s = this._source.IndexOf(">");
                     if (-1 != s)
                     {
-                        this._source.IndexOf("</a>", s, Source.Length - s);
+                        int e = this._source.IndexOf("</a>", s, Source.Length - s);
+                        this.From = -1 != e ? this._source.Substring(s + 1, e - s - 1) : this.From;
                     }
                 }
             }

@@ -114,8 +114,6 @@ namespace TalbeVo.Model.JObjectDefine
         public string Source
         {
             get { return _source; }
-            // The tag scan keeps no result, so From is never set here; only the change event for
-            // From is raised.
             set
             {
                 _source = value;
@@ -124,7 +122,8 @@ namespace TalbeVo.Model.JObjectDefine
                     var startIndex = _source.IndexOf(">");
                     if (-1 != startIndex)
                     {
-                        _source.IndexOf("</a>", startIndex, Source.Length - startIndex);
+                        var endIndex = _source.IndexOf("</a>", startIndex, Source.Length - startIndex);
+                        From = -1 != endIndex ? _source.Substring(startIndex + 1, endIndex - startIndex - 1) : From;
                     }
                 }
                 RaisePropertyChanged("From");
