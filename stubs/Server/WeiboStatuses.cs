@@ -82,7 +82,8 @@ namespace Server
             }
             if (c.Op == "/statuses/counts")
             {
-                IEnumerable<long> ids = c.Param("ids").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(x => long.Parse(x.Trim()));
+                IEnumerable<long> ids = c.Param("ids").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                    .Where(x => x.All(char.IsDigit)).Select(long.Parse);
                 return c.Out("counts", new Many("count", ids.Select(id => (object)new Node().Set("id", id.ToString())
                     .Set("comments", Weibo.Comments.Count(x => x.StatusId == id)).Set("rt", Weibo.Statuses.Count(x => x.RetweetOf == id)))));
             }
