@@ -35,7 +35,15 @@ namespace Example
                 ServiceData.AppSecret = "example-secret";
                 ServiceData.RsaN = server.InnerKeyModulus;
                 ServiceData.RsaE = server.InnerKeyExponent;
-                return args[0] == "login" && args.Length == 3 ? Login(args[1], args[2]) : Request(args);
+                try
+                {
+                    return args[0] == "login" && args.Length == 3 ? Login(args[1], args[2]) : Request(args);
+                }
+                catch (ArgumentException e)
+                {
+                    Console.WriteLine(e.Message);
+                    return 2;
+                }
             }
         }
 
