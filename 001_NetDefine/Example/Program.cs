@@ -7,6 +7,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using System.Xml.Serialization;
 using NetDefine;
 using Server;
 using TalbeVo;
@@ -124,8 +125,30 @@ namespace Example
             }
             Wait(() => done);
             Console.WriteLine(ok ? "ok" : "failed");
+            if (ok && type == ServiceType.GET_EMOTIONS && parsed is string)
+            {
+                parsed = KeepEmotions((string)parsed);
+            }
             Print(parsed, "");
             return ok ? 0 : 1;
+        }
+
+        /// <summary>Keeps the emotions of an XML reply in an EmotionDataContext in the isolated store (in place of those kept before); what it reads back.</summary>
+        static Emotion[] KeepEmotions(string xml)
+        {
+            Emotions got = (Emotions)new XmlSerializer(typeof(Emotions)).Deserialize(new StringReader(xml));
+            using (EmotionDataContext db = new EmotionDataContext("isostore:/Emotions.sdf"))
+            {
+                if (!db.DatabaseExists())
+                {
+                    db.CreateDatabase();
+                }
+                db.Emotions.DeleteAllOnSubmit(db.Emotions.ToList());
+                db.SubmitChanges();
+                db.Emotions.InsertAllOnSubmit(got._Emotions ?? new Emotion[0]);
+                db.SubmitChanges();
+                return db.Emotions.ToArray();
+            }
         }
 
         /// <summary>Sets a public field or property of the cmd by name: text, number, flag, enum, a list by commas, or a stream from a file.</summary>

@@ -219,6 +219,8 @@ namespace Server
         public int Status = 200;
         public string Type = "text/plain; charset=utf-8";
         public byte[] Body = new byte[0];
+        /// <summary>Where a redirect (302) points, or null.</summary>
+        public string Location;
 
         public static Reply Text(int status, string type, string text)
         {
@@ -232,9 +234,9 @@ namespace Server
 
         public void Send(Stream s)
         {
-            string reason = Status == 200 ? "OK" : Status == 400 ? "Bad Request" : Status == 403 ? "Forbidden" : "Not Found";
+            string reason = Status == 200 ? "OK" : Status == 302 ? "Found" : Status == 400 ? "Bad Request" : Status == 403 ? "Forbidden" : "Not Found";
             Request.Write(s, "HTTP/1.1 " + Status + " " + reason + "\r\nContent-Type: " + Type + "\r\nContent-Length: " + Body.Length
-                + "\r\nConnection: close\r\n\r\n");
+                + (Location != null ? "\r\nLocation: " + Location : "") + "\r\nConnection: close\r\n\r\n");
             s.Write(Body, 0, Body.Length);
             s.Flush();
         }

@@ -493,7 +493,6 @@ namespace TalbeVo
 
                             //单一信息，带收件人Direct Messages
                             case NetDefine.ServiceType.SEND_DIRECT_MESSAGE:
-                            case NetDefine.ServiceType.MESSAGES_WITH:
                                 {
                                     JDirectMessage jMessage_u = JsonConvert.DeserializeObject<JDirectMessage>(content);
 
@@ -504,6 +503,7 @@ namespace TalbeVo
                             //批量信息，带收件人Direct Messages
                             case NetDefine.ServiceType.DIRECT_MESSAGES:
                             case NetDefine.ServiceType.DIRECT_MESSAGES_SENT:
+                            case NetDefine.ServiceType.MESSAGES_WITH:
                                 {
                                     List<JDirectMessage> jMessageCMem = JsonConvert.DeserializeObject<List<JDirectMessage>>(content);
                                     result = jMessageCMem;

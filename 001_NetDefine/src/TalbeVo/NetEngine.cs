@@ -1586,7 +1586,7 @@ namespace TalbeVo
                         {
                             request.AddParameter("count", normalMsg._count);
                         }
-                        else if (normalMsg._page.Length > 0)
+                        if (normalMsg._page.Length > 0)
                         {
                             request.AddParameter("page", normalMsg._page);
                         }
@@ -3089,11 +3089,11 @@ namespace TalbeVo
                             if (queryMid._ids.Length == 1)
                             {
                                 idsStr = queryMid._ids[0];
-                                request.AddParameter("is_batch", "1");
+                                request.AddParameter("is_batch", "0");
                             }
                             else
                             {
-                                request.AddParameter("is_batch", "0");
+                                request.AddParameter("is_batch", "1");
                                 for (int i = 0; i < queryMid._ids.Length; i++)
                                 {
                                     idsStr += queryMid._ids[i];
@@ -3358,6 +3358,7 @@ namespace TalbeVo
                                     insideCallBack = (e1, e2, e3, e4) => { };
 
                                     NetDefine.BatchCmd cmd = new NetDefine.BatchCmd();
+                                    Array.Resize(ref _idsArray, count + 1);
                                     cmd.idsArray = _idsArray;
 
                                     NetRequest(type, cmd);
