@@ -158,7 +158,8 @@ namespace Server
                 case "/friendships/exists":
                     {
                         Account a = Named(c, "user_a", "user_a"), b = Named(c, "user_b", "user_b");
-                        return c.Out("friends", Weibo.Follows.Any(x => x.From == a.Id && x.To == b.Id));
+                        bool follows = Weibo.Follows.Any(x => x.From == a.Id && x.To == b.Id);
+                        return c.Out("friends", new Dual { Xml = follows, Json = new Node().Set("friends", follows) });
                     }
                 case "/friendships/show":
                     {
@@ -430,7 +431,7 @@ namespace Server
             found = c.Param("sort") == "2" ? found.OrderByDescending(x => Weibo.Follows.Count(f => f.To == x.Id)) : found.OrderBy(x => x.Id);
             int n = (int)c.Num("count", 20), page = (int)Math.Max(1, c.Num("page", 1));
             var users = new Many("user", found.Skip((page - 1) * n).Take(n).Select(x => UserNode(x, c.Me)));
-            return c.Out("searchResult", new Dual { Xml = new Node().Set("users", users), Json = users });
+            return c.Out("searchResult", new Dual { Xml = new Node().Set("users", new Node().Set("user", users)), Json = users });
         }
 
         /// <summary>/{uid}/lists (the user's lists; another's private ones hidden) and /{uid}/lists/{id}/statuses (its members' statuses, feature 1 originals, 2 with pictures).</summary>
