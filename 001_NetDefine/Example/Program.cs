@@ -83,7 +83,7 @@ namespace Example
             }
             if (send != null)
             {
-                cmd = new CmdBase().Deserialize(send);
+                cmd = cmd.Deserialize(send);
                 if (cmd == null)
                 {
                     Console.WriteLine("nothing kept in " + send);

@@ -406,7 +406,7 @@ namespace NetDefine
                 {
                     isHasLocation = false;
                 }
-                return true;
+                return (bool)isHasLocation;
             }
         }
 
