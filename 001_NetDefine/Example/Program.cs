@@ -161,7 +161,7 @@ namespace Example
             }
         }
 
-        /// <summary>A reply's public properties, a list item by item, its own objects one level down.</summary>
+        /// <summary>A reply's public properties and fields, a list item by item, its own objects one level down.</summary>
         static void Print(object o, string indent)
         {
             if (o == null || o is string || o.GetType().IsPrimitive)
@@ -179,12 +179,12 @@ namespace Example
                 }
                 return;
             }
-            foreach (PropertyInfo p in o.GetType().GetProperties().Where(x => x.GetIndexParameters().Length == 0))
+            foreach (MemberInfo p in o.GetType().GetProperties().Where(x => x.GetIndexParameters().Length == 0).Concat<MemberInfo>(o.GetType().GetFields()))
             {
                 object v;
                 try
                 {
-                    v = p.GetValue(o);
+                    v = p is PropertyInfo ? ((PropertyInfo)p).GetValue(o) : ((FieldInfo)p).GetValue(o);
                 }
                 catch (Exception)
                 {
