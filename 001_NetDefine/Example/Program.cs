@@ -125,14 +125,22 @@ namespace Example
                 parsed = result;
                 done = true;
             };
-            bool sent = type == ServiceType.BATCH_DELETE_DIRECT_MESSAGE ? engine.GeniusRequest(type, cmd) : engine.NetRequest(type, cmd, dataType);
+            if (type == ServiceType.BATCH_DELETE_DIRECT_MESSAGE)
+            {
+                // GeniusRequest sends in batches and answers each through otherCallBack alone.
+                engine.otherCallBack = (t, raw) => Console.WriteLine("batch: " + (raw._errCode == "0" ? "ok" : "failed " + raw._errCode + " " + raw._specificCode));
+                bool batched = engine.GeniusRequest(type, cmd);
+                Wait(() => true);
+                return batched ? 0 : 1;
+            }
+            bool sent = engine.NetRequest(type, cmd, dataType);
             if (!sent && !done)
             {
                 Console.WriteLine("not sent");
                 return 1;
             }
-            Wait(() => done);
-            Console.WriteLine(ok ? "ok" : "failed");
+            Wait(() => true);
+            Console.WriteLine(ok ? "ok" : done ? "failed" : "no answer");
             if (ok && type == ServiceType.GET_EMOTIONS && parsed is string)
             {
                 parsed = KeepEmotions((string)parsed);
@@ -182,11 +190,11 @@ namespace Example
             }
         }
 
-        /// <summary>Runs the UI queue (where the replies' models notify) until the condition holds, 30 s at most.</summary>
+        /// <summary>Runs the UI queue (where the replies' models notify) until the condition holds and no request is in flight, 30 s at most.</summary>
         static void Wait(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            while ((!condition() || PhoneRuntime.InFlight > 0) && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 PhoneRuntime.PumpUntilIdle(TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(100));
             }

@@ -131,15 +131,23 @@ namespace Hammock
         public bool HasElevatedPermissions { get; set; }
         public event EventHandler<FileProgressEventArgs> FileProgress;
 
-        /// <summary>Sends on a worker thread and calls back there, as on the phone.</summary>
+        /// <summary>Sends on a worker thread and calls back there, as on the phone; in flight until the callback returned.</summary>
         public IAsyncResult BeginRequest(RestRequest request, RestCallback callback)
         {
+            System.Windows.PhoneRuntime.WorkStarted();
             return Task.Run(() =>
             {
-                RestResponse response = Send(request);
-                if (callback != null)
+                try
                 {
-                    callback(request, response, null);
+                    RestResponse response = Send(request);
+                    if (callback != null)
+                    {
+                        callback(request, response, null);
+                    }
+                }
+                finally
+                {
+                    System.Windows.PhoneRuntime.WorkCompleted();
                 }
             });
         }
