@@ -56,6 +56,21 @@ namespace BRIVITRO.Tests
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
         }
 
+        /// <summary>Sends one NetEngine request as a caller does and waits for the parsed reply; ok tells whether NetEngine reported success.</summary>
+        public static object Request(NetDefine.ServiceType type, NetDefine.CmdBase cmd, out bool ok, NetDefine.DataType dataType = NetDefine.DataType.XML)
+        {
+            Ensure();
+            TalbeVo.NetEngine engine = new TalbeVo.NetEngine();
+            object result = null;
+            bool success = false;
+            System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false);
+            engine.insideCallBack = (t, s, parsed, state) => { success = s; result = parsed; done.Set(); };
+            Assert.True(engine.NetRequest(type, cmd, dataType));
+            Assert.True(done.WaitOne(10000));
+            ok = success;
+            return result;
+        }
+
         /// <summary>Opens a page the way a navigation does and pumps until it settled.</summary>
         public static void Open(string uri)
         {

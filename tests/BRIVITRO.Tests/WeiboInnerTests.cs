@@ -32,24 +32,10 @@ namespace BRIVITRO.Tests
             NetEngine.ifOAuth2 = oauth2;
         }
 
-        /// <summary>Sends one request and waits for the parsed reply; ok tells whether NetEngine reported success.</summary>
-        static object Send(ServiceType type, CmdBase cmd, out bool ok, DataType dataType = DataType.XML)
-        {
-            NetEngine engine = new NetEngine();
-            object result = null;
-            bool success = false;
-            ManualResetEvent done = new ManualResetEvent(false);
-            engine.insideCallBack = (t, s, parsed, state) => { success = s; result = parsed; done.Set(); };
-            Assert.True(engine.NetRequest(type, cmd, dataType));
-            Assert.True(done.WaitOne(10000));
-            ok = success;
-            return result;
-        }
-
         static T Ok<T>(ServiceType type, CmdBase cmd, DataType dataType = DataType.XML)
         {
             bool ok;
-            object result = Send(type, cmd, out ok, dataType);
+            object result = TestPhone.Request(type, cmd, out ok, dataType);
             Assert.True(ok, type + " failed: " + (result is ErrorRes ? ((ErrorRes)result).ErrInfo : result is InnErrorRes ? ((InnErrorRes)result).ErrMsg : "" + result));
             return Assert.IsType<T>(result);
         }

@@ -33,13 +33,8 @@ namespace BRIVITRO.Tests
         /// <summary>Sends one request and waits for its parsed reply, which must be a success.</summary>
         static object Send(ServiceType type, CmdBase cmd, DataType format = DataType.XML)
         {
-            NetEngine engine = new NetEngine();
-            object result = null;
-            bool ok = false;
-            ManualResetEvent done = new ManualResetEvent(false);
-            engine.insideCallBack = (t, success, parsed, state) => { ok = success; result = parsed; done.Set(); };
-            Assert.True(engine.NetRequest(type, cmd, format));
-            Assert.True(done.WaitOne(10000));
+            bool ok;
+            object result = TestPhone.Request(type, cmd, out ok, format);
             Assert.True(ok, result is ErrorRes ? ((ErrorRes)result).ErrCode + " " + ((ErrorRes)result).ErrInfo : "failed");
             return result;
         }

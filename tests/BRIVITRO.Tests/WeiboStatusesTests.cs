@@ -16,14 +16,8 @@ namespace BRIVITRO.Tests
         /// <summary>Sends one request and waits for the parsed reply: success and the result.</summary>
         static KeyValuePair<bool, object> Send(ServiceType type, CmdBase cmd, DataType dataType = DataType.XML)
         {
-            TestPhone.Ensure();
-            bool ok = false;
-            object result = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            NetEngine engine = new NetEngine();
-            engine.insideCallBack = (t, success, parsed, state) => { ok = success; result = parsed; done.Set(); };
-            Assert.True(engine.NetRequest(type, cmd, dataType));
-            Assert.True(done.WaitOne(10000));
+            bool ok;
+            object result = TestPhone.Request(type, cmd, out ok, dataType);
             return new KeyValuePair<bool, object>(ok, result);
         }
 
