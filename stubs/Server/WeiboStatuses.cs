@@ -76,6 +76,25 @@ namespace Server
                 Weibo.Favorites.RemoveAll(x => x.To == s.Id);
                 return c.Out("status", n);
             }
+            if (c.Op == "/favorites/create" && post)
+            {
+                WStatus s = StatusOf(c.Num("id"));
+                if (Weibo.Favorites.Any(x => x.From == c.User().Id && x.To == s.Id))
+                {
+                    throw new WeiboError(403, "40303:Error: already favorited!");
+                }
+                Weibo.Favorites.Add(new WLink { From = c.Me.Id, To = s.Id });
+                return c.Out("status", StatusNode(s, c.Me));
+            }
+            if (c.Tail("/favorites/destroy") >= 0 && post)
+            {
+                WStatus s = StatusOf(c.Tail("/favorites/destroy"));
+                if (Weibo.Favorites.RemoveAll(x => x.From == c.User().Id && x.To == s.Id) == 0)
+                {
+                    throw new WeiboError(400, "20101:Error: not in your favorites!");
+                }
+                return c.Out("status", StatusNode(s, c.Me));
+            }
             if (c.Op == "/statuses/repost" && post)
             {
                 return c.Out("status", StatusNode(Repost(c.User(), StatusOf(c.Num("id")), c.Param("status"), c.Param("is_comment")), c.Me));

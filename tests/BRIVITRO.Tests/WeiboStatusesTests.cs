@@ -108,6 +108,19 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void FavouriteIsListedUntilCancelled()
+        {
+            NetEngine.ifOAuth2 = true;
+            string token = Token("Amber Keeper");
+            Status status = (Status)Send(ServiceType.UPLOAD_MESSAGE, new UploadMessage { _status = "keep this one", acessToken = Token("Willow Poster") }).Value;
+            Assert.True(Assert.IsType<Status>(Send(ServiceType.ADD_FAVORITE, new BlogID { _blogID = status.Id, acessToken = token }).Value).Favorited);
+            Assert.Equal("keep this one", Assert.Single(Assert.IsType<Statuses>(Send(ServiceType.GET_FAVORITES, new NormalMessages { acessToken = token }).Value).Status).Text);
+
+            Assert.True(Send(ServiceType.CANCLE_FAVORITE, new BlogID { _blogID = status.Id, acessToken = token }, DataType.JSON).Key);
+            Assert.Empty(Assert.IsType<List<JStatus>>(Send(ServiceType.GET_FAVORITES, new NormalMessages { acessToken = token }, DataType.JSON).Value));
+        }
+
+        [Fact]
         public void SearchFindsByWordWithinTheTimeGiven()
         {
             NetEngine.ifOAuth2 = true;
