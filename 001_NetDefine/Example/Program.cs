@@ -1,7 +1,6 @@
 // The library's example: a caller of TalbeVo.NetEngine. It starts the server stand-in, signs in or sends one request, and prints the parsed reply.
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -50,15 +49,14 @@ namespace Example
 
         static int Login(string user, string password)
         {
-            bool done = false, ok = false;
+            bool ok = false;
             string code = "";
             new NetEngine().XAuthLogin(user, password, true, (success, errCode, message) =>
             {
                 ok = success;
                 code = errCode + " " + message;
-                done = true;
             });
-            Wait(() => done);
+            Settle();
             if (!ok)
             {
                 Console.WriteLine("login failed: " + code);
@@ -130,7 +128,7 @@ namespace Example
                 // GeniusRequest sends in batches and answers each through otherCallBack alone.
                 engine.otherCallBack = (t, raw) => Console.WriteLine("batch: " + (raw._errCode == "0" ? "ok" : "failed " + raw._errCode + " " + raw._specificCode));
                 bool batched = engine.GeniusRequest(type, cmd);
-                Wait(() => true);
+                Settle();
                 return batched ? 0 : 1;
             }
             bool sent = engine.NetRequest(type, cmd, dataType);
@@ -139,7 +137,7 @@ namespace Example
                 Console.WriteLine("not sent");
                 return 1;
             }
-            Wait(() => true);
+            Settle();
             Console.WriteLine(ok ? "ok" : done ? "failed" : "no answer");
             if (ok && type == ServiceType.GET_EMOTIONS && parsed is string)
             {
@@ -190,14 +188,10 @@ namespace Example
             }
         }
 
-        /// <summary>Runs the UI queue (where the replies' models notify) until the condition holds and no request is in flight, 30 s at most.</summary>
-        static void Wait(Func<bool> condition)
+        /// <summary>Runs the UI queue (where the replies' models notify) until no request is in flight and it is idle, 30 s at most.</summary>
+        static void Settle()
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while ((!condition() || PhoneRuntime.InFlight > 0) && watch.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                PhoneRuntime.PumpUntilIdle(TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(100));
-            }
+            PhoneRuntime.PumpUntilIdle(TimeSpan.FromMilliseconds(20), TimeSpan.FromSeconds(30));
         }
 
         /// <summary>A reply's public properties and fields, a list item by item, its own objects one level down.</summary>

@@ -111,11 +111,6 @@ namespace Server
         /// <summary>The latest client getlatestversion.php answers: version, download, description, date (invented).</summary>
         private static readonly string[] s_Version = { "3.2.1", "http://app.example/weibo/wp7", "Quicker pictures and a quieter timeline", "2013-05-20" };
 
-        private static string Portrait(Account a)
-        {
-            return Catalogue.Host + "/img/u" + a.Id + ".png";
-        }
-
         /// <summary>One page by the inner API's page (from 1) and pagesize (20 by default).</summary>
         private static List<T> Page<T>(IEnumerable<T> items, Call c)
         {

@@ -448,12 +448,20 @@ namespace Server
             return m_Accounts.FirstOrDefault(x => x.Id == id && x.Service == "sina");
         }
 
+        /// <summary>The client a status or comment was sent from, as the open API links it.</summary>
+        private const string SourceLink = "<a href=\"http://app.example/weibo\">Weibo Stand-in</a>";
+
+        private static string Portrait(Account a)
+        {
+            return Catalogue.Host + "/img/u" + a.Id + ".png";
+        }
+
         /// <summary>A user as the open API shows it to the viewer (who may be null).</summary>
         private Node UserNode(Account a, Account viewer)
         {
             return new Node().Set("id", a.Id.ToString()).Set("screen_name", a.Name).Set("name", a.Name).Set("province", a.Province)
                 .Set("city", a.City).Set("location", a.Location).Set("description", a.Description).Set("url", a.Url)
-                .Set("profile_image_url", Catalogue.Host + "/img/u" + a.Id + ".png").Set("domain", a.Domain).Set("gender", a.Gender)
+                .Set("profile_image_url", Portrait(a)).Set("domain", a.Domain).Set("gender", a.Gender)
                 .Set("followers_count", Weibo.Follows.Count(x => x.To == a.Id)).Set("friends_count", Weibo.Follows.Count(x => x.From == a.Id))
                 .Set("statuses_count", Weibo.Statuses.Count(x => x.UserId == a.Id))
                 .Set("favourites_count", Weibo.Favorites.Count(x => x.From == a.Id)).Set("created_at", Created(a.Created))
@@ -465,9 +473,8 @@ namespace Server
         private Node StatusNode(WStatus s, Account viewer, bool withUser = true)
         {
             Account u = UserById(s.UserId);
-            const string app = "<a href=\"http://app.example/weibo\">Weibo Stand-in</a>";
             var n = new Node().Set("created_at", Created(s.Created)).Set("id", s.Id.ToString()).Set("text", s.Text)
-                .Set("source", new Dual { Xml = XElement.Parse(app), Json = app })
+                .Set("source", new Dual { Xml = XElement.Parse(SourceLink), Json = SourceLink })
                 .Set("favorited", viewer != null && Weibo.Favorites.Any(x => x.From == viewer.Id && x.To == s.Id)).Set("truncated", false)
                 .Set("in_reply_to_status_id", "").Set("in_reply_to_user_id", "").Set("in_reply_to_screen_name", "");
             if (s.Pic != 0)
@@ -498,9 +505,8 @@ namespace Server
         /// <summary>A comment with its user, its status and the comment it replies to.</summary>
         private Node CommentNode(WComment m, Account viewer)
         {
-            const string app = "<a href=\"http://app.example/weibo\">Weibo Stand-in</a>";
             var n = new Node().Set("created_at", Created(m.Created)).Set("id", m.Id.ToString()).Set("text", m.Text)
-                .Set("source", new Dual { Xml = XElement.Parse(app), Json = app });
+                .Set("source", new Dual { Xml = XElement.Parse(SourceLink), Json = SourceLink });
             Account u = UserById(m.UserId);
             if (u != null)
             {
