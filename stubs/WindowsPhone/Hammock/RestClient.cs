@@ -125,6 +125,7 @@ namespace Hammock
     public class RestClient
     {
         private HttpWebRequest current;
+        private volatile bool stopped;
 
         public string Authority { get; set; }
         public IWebCredentials Credentials { get; set; }
@@ -152,8 +153,10 @@ namespace Hammock
             });
         }
 
+        /// <summary>From now on this client sends nothing: an aborted request is answered as one that got no answer.</summary>
         public void StopRequest()
         {
+            stopped = true;
             HttpWebRequest r = current;
             if (r != null)
             {
@@ -206,6 +209,10 @@ namespace Hammock
 
                 HttpWebRequest web = (HttpWebRequest)WebRequest.Create(url);
                 current = web;
+                if (stopped)
+                {
+                    web.Abort();
+                }
                 web.Method = method;
                 web.AutomaticDecompression = request.DecompressionMethods;
                 if (request.UserAgent != null)
@@ -250,7 +257,8 @@ namespace Hammock
                     WriteMultipart(web, pairs, files, enc);
                 }
 
-                using (HttpWebResponse r = (HttpWebResponse)web.GetResponse())
+                // The waiting GetResponse does not heed Abort; the task does, also for a body written before it.
+                using (HttpWebResponse r = (HttpWebResponse)web.GetResponseAsync().GetAwaiter().GetResult())
                 {
                     Fill(response, r, enc);
                 }
@@ -296,7 +304,7 @@ namespace Hammock
                     Write(s, enc, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Name + "\"; filename=\"" + f.FileName
                         + "\"\r\nContent-Type: " + f.ContentType + "\r\n\r\n");
                     int written = 0;
-                    while (written < f.Data.Length)
+                    while (written < f.Data.Length && !stopped)
                     {
                         int n = Math.Min(8192, f.Data.Length - written);
                         s.Write(f.Data, written, n);
