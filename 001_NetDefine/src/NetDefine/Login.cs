@@ -99,12 +99,13 @@ namespace NetDefine
 
         public void RaiseUnreadChanged()
         {
-            // For changes made inside the current counter without replacing it. Only Unread is
-            // notified here, not TotalCount.
+            // For changes made inside the current counter without replacing it. TotalCount is
+            // derived from it, so it is notified too.
             Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
                 //更新friendView未读信息
                 RaisePropertyChanged("Unread");
+                RaisePropertyChanged("TotalCount");
             });
         }
 

@@ -11,8 +11,8 @@ namespace TalbeVo
 {
     /// <summary>
     /// Keeps the signed-in users and their tokens. The account is held in memory and written to
-    /// the isolated store by SaveJsonAccount; the tokens are stored only AES-encrypted with a key
-    /// drawn from the device id.
+    /// the isolated store by SaveJsonAccount; the tokens and password are stored only
+    /// AES-encrypted with a key drawn from the device id.
     /// </summary>
     public class DataMgr
     {
@@ -134,7 +134,7 @@ namespace TalbeVo
         }
 
         /// <summary>
-        /// Writes the users marked AutoSave to the isolated store, tokens encrypted; the current user last, so the next start picks it.
+        /// Writes the users marked AutoSave to the isolated store, tokens and password encrypted; the current user last, so the next start picks it.
         /// </summary>
         public void SaveJsonAccount()
         {
@@ -145,6 +145,7 @@ namespace TalbeVo
                 {
                     info.OpenUser.accessToken_Aes = Encrypt(info.OpenUser.accessToken);
                     info.OpenUser.accessTokenSecrect_Aes = Encrypt(info.OpenUser.accessTokenSecrect);
+                    info.OpenUser.LPW_Aes = Encrypt(info.OpenUser.LPW);
                 }
                 if (info.InnerUser != null)
                 {
@@ -219,6 +220,7 @@ namespace TalbeVo
                         {
                             info.OpenUser.accessToken = Decrypt(info.OpenUser.accessToken_Aes);
                             info.OpenUser.accessTokenSecrect = Decrypt(info.OpenUser.accessTokenSecrect_Aes);
+                            info.OpenUser.LPW = Decrypt(info.OpenUser.LPW_Aes);
                         }
                         if (info.InnerUser != null)
                         {

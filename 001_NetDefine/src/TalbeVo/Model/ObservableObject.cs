@@ -63,8 +63,10 @@ namespace TalbeVo.Model
 
                 var expression = body.Expression as ConstantExpression;
 
-                // The sender is the instance the lambda reads the member from, as in "() => Prop".
-                handler(expression.Value, new PropertyChangedEventArgs(body.Member.Name));
+                // The sender is the instance the lambda reads the member from, as in "() => Prop";
+                // this object when that is no constant (a static member, or one reached through a
+                // field or local).
+                handler(expression != null ? expression.Value : this, new PropertyChangedEventArgs(body.Member.Name));
             }
         }
     }

@@ -11,7 +11,7 @@ namespace TalbeVo.Model.JObjectDefine
 {
     using SinaBase;
     /// <summary>
-    /// The two serializers see different members. LID, LPW, AutoSave, the two _Aes arrays and
+    /// The two serializers see different members. LID, AutoSave, the three _Aes arrays and
     /// Status go only to JSON; the DataMember members go to both.
     /// </summary>
     [DataContract]
@@ -20,8 +20,10 @@ namespace TalbeVo.Model.JObjectDefine
     {
         [JsonProperty("LID")]
         public string LID { get; set; }
-        [JsonProperty("LPW")]
+        [JsonIgnore]
         public string LPW { get; set; }
+        [JsonProperty("LPW_Aes")]
+        public byte[] LPW_Aes { get; set; }
         //当登录成功时是否自动保存此用户
         bool autoSave = true;
 
@@ -33,8 +35,8 @@ namespace TalbeVo.Model.JObjectDefine
         }
 
         /// <summary>
-        /// The plain tokens are never written to JSON. Only the _Aes byte arrays are, so a JSON
-        /// round trip keeps just those.
+        /// The plain tokens and password are never written to JSON. Only the _Aes byte arrays
+        /// are, so a JSON round trip keeps just those.
         /// </summary>
         [JsonIgnore]
         public string accessToken { get; set; }
@@ -374,11 +376,12 @@ namespace TalbeVo.Model.JObjectDefine
 
         public void RaiseUnreadChanged()
         {
-            // This is for counters changed inside the current Unread object, and only "Unread" is
-            // raised.
+            // This is for counters changed inside the current Unread object; "TotalCount" is
+            // raised too, as it is derived from them.
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 this.RaisePropertyChanged("Unread");
+                this.RaisePropertyChanged("TotalCount");
             });
         }
 
