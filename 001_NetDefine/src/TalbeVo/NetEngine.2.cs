@@ -63,6 +63,10 @@ namespace TalbeVo
                                 err = (NetDefine.ErrorRes)serializer.Deserialize(response.ContentStream);
                                 result = err;
                             }
+                            else
+                            {
+                                throw new Exception();
+                            }
                         }
                         else
                         {

@@ -32,7 +32,7 @@ namespace TalbeVo
         #region Member
         private const string publicApiUrl = "://api.t.sina.com.cn";
         private const string publciPushUrl = "http://api.weibo.com";
-        private const string innerApiUrl = "http://api.weibo.cn";
+        private const string innerApiUrl = "https://api.weibo.cn";
         private const string weipanApiUrl = "http://file.api.weibo.com";
 
         private const string fromForVersion = "10104020";//Version
@@ -306,7 +306,7 @@ namespace TalbeVo
 
             if (ifOAuth2)
             {
-                request.AddHeader("Authorization", string.Format("OAuth2 {0}", data.acessToken));
+                request.AddHeader("Authorization", string.Format("OAuth2 {0}", data != null ? data.acessToken : ""));
             }
             else
             {
@@ -331,7 +331,7 @@ namespace TalbeVo
                         }
                         ifAuth = cmd.isAuth;
                     }
-                    else if(!string.IsNullOrEmpty(data.acessToken))
+                    else if(data != null && !string.IsNullOrEmpty(data.acessToken))
                     {
                         ifAuth = true;
                     }
