@@ -388,7 +388,7 @@ namespace Server
             Account from = UserById(m.From), to = UserById(m.To);
             var n = new Node().Set("created_at", Created(m.Created)).Set("id", m.Id.ToString()).Set("text", m.Text)
                 .Set("sender_id", m.From.ToString()).Set("recipient_id", m.To.ToString())
-                .Set("senderScreenName", from == null ? null : from.Name).Set("recipient_screen_name", to == null ? null : to.Name);
+                .Set("sender_screen_name", from == null ? null : from.Name).Set("recipient_screen_name", to == null ? null : to.Name);
             if (from != null)
             {
                 n.Set("sender", UserNode(from, viewer));

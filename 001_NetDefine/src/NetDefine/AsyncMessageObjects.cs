@@ -43,7 +43,7 @@ namespace NetDefine
         public string SenderId { get; set; }
         [XmlElement("recipient_id")]
         public string RecipientId { get; set; }
-        [XmlElement("senderScreenName")]
+        [XmlElement("sender_screen_name")]
         public string SenderScreenName { get; set; }
         [XmlElement("recipient_screen_name")]
         public string RecipientScreenName { get; set; }

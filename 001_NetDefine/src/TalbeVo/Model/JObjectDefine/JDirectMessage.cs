@@ -28,7 +28,7 @@ namespace TalbeVo.Model.JObjectDefine
         public string RecipientId { get; set; }
 
         ///消息的发送者
-        [JsonProperty("senderScreenName")]
+        [JsonProperty("sender_screen_name")]
         public string SenderScreenName { get; set; }
 
         ///消息的接收者
