@@ -192,8 +192,8 @@ namespace NetDefine
                 // A nick over 21 UTF-8 bytes is cut to 7 characters plus "...". No UTF-16 char
                 // encodes to more than 3 bytes, so passing 21 bytes takes at least 8 characters
                 // and Substring(0, 7) stays in range. For example, 8 CJK characters take 24 bytes
-                // and show as the first 7 plus "...".
-                int len = Encoding.UTF8.GetByteCount(_nick);
+                // and show as the first 7 plus "...". A missing nick stays null.
+                int len = null == _nick ? 0 : Encoding.UTF8.GetByteCount(_nick);
                 if (len > 21)
                 {
                     return _nick.Substring(0, 7) + "...";

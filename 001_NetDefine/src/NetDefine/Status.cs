@@ -115,7 +115,8 @@ namespace NetDefine
             {
                 // Paragraph separators (U+2029) are stripped from both ends of the returned text,
                 // while the stored value keeps them. Separators inside the text are left alone.
-                return _text.Trim(new char[] {'\u2029'});
+                // A text never set stays null.
+                return null == _text ? null : _text.Trim(new char[] {'\u2029'});
             }
             set
             {
@@ -259,8 +260,8 @@ namespace NetDefine
                     // but "39.9", "1 2 3" or a double space give false.
                     if (points.Length == 2)  //数据格式正确:超过两位应该数据错误
                     {                        
-                        double latitude = Convert.ToDouble(points[0]);
-                        double longitude = Convert.ToDouble(points[1]);
+                        double latitude = Convert.ToDouble(points[0], System.Globalization.CultureInfo.InvariantCulture);
+                        double longitude = Convert.ToDouble(points[1], System.Globalization.CultureInfo.InvariantCulture);
 
                         // Only the pair 0 0 counts as no location. A single zero still counts,
                         // e.g. "0 116.4" gives true.

@@ -191,11 +191,11 @@ namespace TalbeVo.Model.JObjectDefine
                         double longitude = 0;
                         double latitude = 0;
                         
-                        // Conversion uses the current culture and throws on unparsable text. A
-                        // point at exactly 0,0 counts as no location, but one zero coordinate
-                        // alone still counts.
-                        longitude= System.Convert.ToDouble(GeoInfo._value[0]);
-                        latitude = System.Convert.ToDouble(GeoInfo._value[1]);
+                        // Conversion reads dot-decimal text whatever the culture and throws on
+                        // unparsable text. A point at exactly 0,0 counts as no location, but one
+                        // zero coordinate alone still counts.
+                        longitude= System.Convert.ToDouble(GeoInfo._value[0], System.Globalization.CultureInfo.InvariantCulture);
+                        latitude = System.Convert.ToDouble(GeoInfo._value[1], System.Globalization.CultureInfo.InvariantCulture);
                         if (longitude != 0 || latitude != 0)
                         { 
                             _isHasLocation = true;
@@ -308,18 +308,18 @@ namespace TalbeVo.Model.JObjectDefine
         
         /// <summary>
         /// Both coordinates must be nonzero here, stricter than IsHasLocation; e.g. "0","31.2"
-        /// gives "" here yet counts as a location there. Output uses the current culture's number
-        /// format.
+        /// gives "" here yet counts as a location there. Input and output are dot-decimal whatever
+        /// the culture.
         /// </summary>
         public override string ToString()
         {
             if (_value != null && _value.Count == 2)
             {
-                double longitude = System.Convert.ToDouble(_value[0]);
-                double latitude = System.Convert.ToDouble(_value[1]);
+                double longitude = System.Convert.ToDouble(_value[0], System.Globalization.CultureInfo.InvariantCulture);
+                double latitude = System.Convert.ToDouble(_value[1], System.Globalization.CultureInfo.InvariantCulture);
                 if (longitude != 0 && latitude != 0)
                 {
-                    return longitude.ToString() + "," + latitude.ToString();
+                    return longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
