@@ -326,7 +326,7 @@ namespace NetDefine
 
         /// <summary>
         /// Thumbnail URL of a single picture attachment, or for an outgoing message the local
-        /// filePath when fileName ends in lowercase .jpg or .png. The outgoing branch also runs
+        /// filePath when fileName ends in .jpg or .png, in any case. The outgoing branch also runs
         /// when a value is already cached, but it only overwrites on a match.
         /// </summary>
         public string AttachPicUrl
@@ -345,7 +345,7 @@ namespace NetDefine
                 {
                     // fileName must not be null here. The default empty string matches neither
                     // extension.
-                    if (MsgToSend.fileName.EndsWith(".jpg") || MsgToSend.fileName.EndsWith(".png"))
+                    if (MsgToSend.fileName.EndsWith(".jpg", StringComparison.CurrentCultureIgnoreCase) || MsgToSend.fileName.EndsWith(".png", StringComparison.CurrentCultureIgnoreCase))
                     {
                         _attachPicUrl = MsgToSend.filePath;
                     }
@@ -703,7 +703,7 @@ namespace NetDefine
         /// <summary>
         /// Notifications are posted to the UI dispatcher with BeginInvoke, so setters can run on
         /// upload threads. Listeners run later and read the value current at that time, not at the
-        /// time of the set.
+        /// time of the set; those that left by then are not called.
         /// </summary>
         public void RaisePropertyChanged(string propertyName)
         {
@@ -711,7 +711,11 @@ namespace NetDefine
             {
                 Deployment.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
-                    this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                    PropertyChangedEventHandler handler = this.PropertyChanged;
+                    if (handler != null)
+                    {
+                        handler(this, new PropertyChangedEventArgs(propertyName));
+                    }
                 }));
             }
         }
