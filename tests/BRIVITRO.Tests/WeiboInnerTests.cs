@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Xml.Serialization;
 using NetDefine;
 using PhoneHost;
 using Server;
@@ -74,6 +79,36 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void BlogEntryWithoutNickReadsAsNone()
+        {
+            Rss rss = (Rss)new XmlSerializer(typeof(Rss)).Deserialize(new StringReader("<rss><mblog><mblogid>5</mblogid></mblog></rss>"));
+            Assert.Null(rss.Mblog[0].Nick);
+        }
+
+        [Fact]
+        public void InnerApiIsReachedOverTls()
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/");
+            try
+            {
+                Task<TcpClient> accepted = proxy.AcceptTcpClientAsync();
+                Assert.True(new NetEngine().NetRequest(ServiceType.GET_USERINFO_INNER, new GetUserInfoInner()));
+                Assert.True(accepted.Wait(10000));
+                using (TcpClient c = accepted.Result)
+                {
+                    Assert.StartsWith("CONNECT api.weibo.cn:443 ", new StreamReader(c.GetStream()).ReadLine());
+                }
+            }
+            finally
+            {
+                proxy.Stop();
+                server.UseAsProxy();
+            }
+        }
+
+        [Fact]
         public void GroupMadeUserAddedAndTheGroupsStatuses()
         {
             string member = server.IssueToken("sina", "Reed Warbler");
@@ -110,6 +145,25 @@ namespace BRIVITRO.Tests
             Assert.False(page.Msg[0].IsHasLocation);
             InnMsgs since = Ok<InnMsgs>(ServiceType.MSG_BY_SINCEID, new NormalMessages { _id = from, _sinceID = sent.Msg.MsgID, _count = "10" });
             Assert.Equal("Bring a coat", Assert.Single(since.Msg).Content);
+        }
+
+        [Fact]
+        public void OutgoingPictureWithAnUppercaseExtensionIsShown()
+        {
+            Msg msg = new Msg { MsgToSend = new MsgSend { fileName = "HARBOUR.JPG", filePath = "shots/HARBOUR.JPG" } };
+            Assert.True(msg.IsHasPic);
+            Assert.Equal("shots/HARBOUR.JPG", msg.AttachPicUrl);
+        }
+
+        [Fact]
+        public void ChangeQueuedBeforeTheLastListenerLeftIsDropped()
+        {
+            MsgSend msg = new MsgSend();
+            PropertyChangedEventHandler listener = (s, e) => { };
+            msg.PropertyChanged += listener;
+            msg.SendedSize = 512;
+            msg.PropertyChanged -= listener;
+            PhoneRuntime.RunPending();
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace BRIVITRO.Tests
             Send(ServiceType.SEND_DIRECT_MESSAGE, new SendDirectMessage { _screenName = "Far Reader", _messageText = "first letter", acessToken = a });
             DirectMessage sent = (DirectMessage)Send(ServiceType.SEND_DIRECT_MESSAGE, new SendDirectMessage { _screenName = "Far Reader", _messageText = "second letter", acessToken = a });
             Assert.Equal("Far Reader", sent.RecipientScreenName);
+            Assert.Equal("Pen Friend", sent.SenderScreenName);
 
             DirectMessages inbox = (DirectMessages)Send(ServiceType.DIRECT_MESSAGES, new NormalMessages { _count = "1", _page = "2", acessToken = b });
             Assert.Equal("first letter", Assert.Single(inbox.messages).Text);
@@ -108,6 +109,13 @@ namespace BRIVITRO.Tests
 
             HotTrends trends = (HotTrends)Send(ServiceType.HOURLYHOT_TRENDS_OPEN, new CmdBase { acessToken = a });
             Assert.Contains(trends.Trends, t => t.name == "lantern walk");
+        }
+
+        [Fact]
+        public void HourlyTrendsAreAnsweredWithoutACmd()
+        {
+            NetEngine.ifOAuth2 = false;
+            Assert.IsType<HotTrends>(Send(ServiceType.HOURLYHOT_TRENDS_OPEN, null));
         }
 
         [Fact]

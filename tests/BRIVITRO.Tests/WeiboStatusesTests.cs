@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using NetDefine;
 using Server;
 using TalbeVo;
@@ -74,6 +78,46 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void KeptAccountHoldsNoPlainPassword()
+        {
+            TestPhone.Ensure();
+            JUser user = new JUser { LID = "Tern Keeper", LPW = "harbour-93", AutoSave = true, accessToken = "t", accessTokenSecrect = "s" };
+            DataMgr.getInstance().SaveJsonLoginUser(user, false);
+            try
+            {
+                DataMgr.getInstance().SaveJsonAccount();
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (StreamReader kept = new StreamReader(store.OpenFile("JsonAccount.dat", FileMode.Open)))
+                {
+                    Assert.DoesNotContain("harbour-93", kept.ReadToEnd());
+                }
+            }
+            finally
+            {
+                user.AutoSave = false;
+                DataMgr.getInstance().ClearTempUsers();
+                DataMgr.getInstance().ClearTempData();
+                DataMgr.getInstance().SaveJsonAccount();
+            }
+        }
+
+        [Fact]
+        public void VerifyWithoutACmdInOAuth2IsAnsweredAsAFailure()
+        {
+            NetEngine.ifOAuth2 = true;
+            KeyValuePair<bool, object> verify = Send(ServiceType.VERIFY_CREDENTIALS, null);
+            Assert.False(verify.Key);
+            Assert.IsType<ErrorRes>(verify.Value);
+        }
+
+        [Fact]
+        public void StatusWithoutTextReadsAsNone()
+        {
+            Status status = (Status)new XmlSerializer(typeof(Status)).Deserialize(new StringReader("<status><id>7</id></status>"));
+            Assert.Null(status.Text);
+        }
+
+        [Fact]
         public void PostedStatusIsInTheHomeTimelineInXmlAndJson()
         {
             NetEngine.ifOAuth2 = true;
@@ -88,6 +132,25 @@ namespace BRIVITRO.Tests
             JStatus first = Assert.IsType<List<JStatus>>(json.Value)[0];
             Assert.Equal("river at dusk", first.Text);
             Assert.Equal("Weibo Stand-in", first.From);
+        }
+
+        [Fact]
+        public void LocatedStatusHasItsLocationInACommaDecimalCulture()
+        {
+            NetEngine.ifOAuth2 = true;
+            string token = Token("Gull Mapper");
+            Send(ServiceType.UPLOAD_MESSAGE, new UploadMessage { _status = "pier at noon", _lat = "39.9", _long = "116.4", acessToken = token });
+            JStatus first = Assert.IsType<List<JStatus>>(Send(ServiceType.USER_TIMELINE, new NormalMessages { _count = "1", acessToken = token }, DataType.JSON).Value)[0];
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                Assert.True(first.IsHasLocation);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
