@@ -104,8 +104,9 @@ namespace BRIVITRO
 
         void UpLoadStringCompletedCallBack(object sender, System.Net.UploadStringCompletedEventArgs e)
         {
-            // A cancel with no error is reported as a cancel, not a failure.
-            if (e.Cancelled && e.Error == null)
+            // A cancel with no error is reported as a cancel, not a failure; so is the answer of a
+            // client that a newer request cancelled and dropped, whatever error it carries.
+            if ((e.Cancelled && e.Error == null) || sender != m_WebClient)
             {
                 OnCanceled();
                 return;
