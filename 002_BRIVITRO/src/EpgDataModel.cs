@@ -74,7 +74,7 @@ namespace BRIVITRO
 
                 filter();
 
-                return m_ProgramList;  
+                return m_FilterList;  
             }
 
             return m_ProgramList;
@@ -205,7 +205,7 @@ namespace BRIVITRO
                 playlist.RemoveAt(playlist.Count - 1);
                 foreach (var item in playlist)
                 {
-                    item.IsExpired = false;
+                    item.IsExpired = true;
                     item.IsLivePrompt = false;
                     item.IsLive = false;
                 }
