@@ -1087,12 +1087,14 @@ namespace BRIVITRO
                 Microsoft.Phone.Shell.PhoneApplicationService.Current.State.Remove(m_sFavTopDataModelKey);
             }
 
-            // Unlike initColumnDataModel, this restore does not subscribe FavChanged. A restored
-            // column model therefore does not receive favourite changes until the field is
-            // rebuilt.
             if (Microsoft.Phone.Shell.PhoneApplicationService.Current.State.ContainsKey(m_sColumnDataModelKey))
             {
                 m_ColumnDataModel = Microsoft.Phone.Shell.PhoneApplicationService.Current.State[m_sColumnDataModelKey] as ColumnDataModel;
+                if (m_ColumnDataModel != null)
+                {
+                    DataManager.Instance.FavChanged += m_ColumnDataModel.FavChangReceive;
+                }
+
                 Microsoft.Phone.Shell.PhoneApplicationService.Current.State.Remove(m_sColumnDataModelKey);
             }
 
