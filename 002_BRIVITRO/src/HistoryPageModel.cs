@@ -104,9 +104,10 @@ namespace BRIVITRO
             {
                 if (m_TempList != null)
                 {
-                    // The first load replaces the collection object, so any view must rebind to
-                    // ExpVodItems after this completes.
-                    m_ExpVodList = new ObservableCollection<ExpandVodItem>(m_TempList);
+                    // The load replaces the collection object, so any view must rebind to
+                    // ExpVodItems after this completes. The page read follows the entries already
+                    // held (a load started while a cancel was pending), so they are kept before it.
+                    m_ExpVodList = new ObservableCollection<ExpandVodItem>(m_ExpVodList.Concat(m_TempList));
                     m_TempList = null;
                 }
                 
