@@ -93,12 +93,12 @@ namespace BRIVITRO
         }
 
         /// <summary>
-        /// Groups are built once, on first call, from the current videos; a later successful fetch
-        /// does not rebuild them.
+        /// Groups are built once, on the first call that finds videos, from the current videos; a
+        /// later successful fetch does not rebuild them.
         /// </summary>
         public ObservableCollection<VodItemInCategory> GetVodGroupItems()
         {
-            if (m_VodCategoryList == null)
+            if (m_VodCategoryList == null || m_VodCategoryList.Count == 0)
             {
                 vodByCategory();
             }
