@@ -164,14 +164,15 @@ namespace BRIVITRO
 
         protected virtual void CompletedNotify(object sender, CustomCompletedEventArgs e)
         {
-            if (m_CompletedHandler != null)
-            {
-                m_CompletedHandler(sender, e);
-            }
-
             // Clearing the handler makes each notification one-shot; a new request must supply a
-            // handler again.
+            // handler again. It is cleared before the call, so a request the handler starts keeps
+            // its own.
+            DownLoadDataCompletedNotify handler = m_CompletedHandler;
             m_CompletedHandler = null;
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
         }
 
         /// <summary>
@@ -285,10 +286,11 @@ namespace BRIVITRO
             if (e.Error == null && m_ResolveHandler != null)
             {
                 // sync resolve
-                m_KeywordList = m_ResolveHandler(e.Result);
+                List<KeyWordItem> list = m_ResolveHandler(e.Result);
 
-                if (m_KeywordList != null)
+                if (list != null)
                 {
+                    m_KeywordList = list;
                     OnSucceed();
 
                     m_ResolveHandler = null;
