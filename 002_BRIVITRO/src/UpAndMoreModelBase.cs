@@ -189,9 +189,12 @@ namespace BRIVITRO
         /// </summary>
         protected void ClearData()
         {
-            // m_VodList must not be null here. The list is cleared in place, so views bound to the
-            // collection see it empty.
-            m_VodList.Clear();
+            // The list is cleared in place, so views bound to the collection see it empty; a list
+            // never loaded is still null.
+            if (m_VodList != null)
+            {
+                m_VodList.Clear();
+            }
             m_ResolveHandle = null;
             m_CompletedHandler = null;
             m_ModelState = DataModelState.UnLoaded;
