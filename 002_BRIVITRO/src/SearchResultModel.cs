@@ -48,9 +48,12 @@ namespace BRIVITRO
             m_CompletedHandler = handler;
             m_ResolveHandle = resolveHandler;
             m_sKeyWord = sKeyWord;
+            // The paging offset belongs to the earlier search: more after a failed first page
+            // starts at 0.
+            m_nMoreItems = 0;
 
-            // A new search always starts at offset 0; the paging offset is reset only when the
-            // first page succeeds.
+            // A new search always starts at offset 0; the paging offset is set to the page size
+            // when the first page succeeds.
             reqData(url, sKeyWord, 0, UpLoadStringCompletedCallBack);
         }
 
