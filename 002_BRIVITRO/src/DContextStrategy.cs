@@ -250,8 +250,10 @@ namespace BRIVITRO
             bool bRet = true;
             try
             {
-                IEnumerator it = Collection.GetEnumerator();
-                it.Reset();
+                using (IEnumerator<FavVodItem> it = Collection.GetEnumerator())
+                {
+                    it.Reset();
+                }
 
                 Collection.InsertOnSubmit(item);
                 base.SubmitChanges();
