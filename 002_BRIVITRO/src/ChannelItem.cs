@@ -109,13 +109,16 @@ namespace BRIVITRO
             get { return m_sCurProgram; }
             set
             {
+                // The stored text is the prefix plus the given value; a value that already carries
+                // the prefix (read back, or restored) is taken as it is, and the check compares
+                // the prefixed text.
+                if (value == null || !value.StartsWith("正在直播：", StringComparison.Ordinal))
+                {
+                    value = "正在直播：" + value;
+                }
                 if (value != m_sCurProgram)
                 {
-                    // The stored text is the prefix plus the given value, and the check above
-                    // compares against that prefixed text. Assigning the same raw value twice
-                    // therefore still stores and notifies, and reading back yields the prefixed
-                    // string.
-                    m_sCurProgram = "正在直播：" + value;
+                    m_sCurProgram = value;
                     NotifyPropertyChanged("CurProgram");
                 }
             }

@@ -56,7 +56,8 @@ namespace BRIVITRO
                     if(DateTime.TryParse(compStr, out dt))
                     {
                         // The parsed value is converted separately into the universal and the
-                        // local field; no change notification is raised for either here.
+                        // local field; the change is announced for them and the texts formatted
+                        // from them.
                         m_sStartUtcTime = dt;
                         m_sStartUtcTime = m_sStartUtcTime.ToUniversalTime();
                         string strut = m_sStartUtcTime.ToString("yyyy-MM-dd HH:mm:ss");
@@ -65,6 +66,10 @@ namespace BRIVITRO
                
                         m_StartLocalTime = m_StartLocalTime.ToLocalTime();
                         string strLoc = m_StartLocalTime.ToString("yyyy-MM-dd HH:mm:ss"); 
+                        NotifyPropertyChanged("StartUTCDateTime");
+                        NotifyPropertyChanged("StartLDateTime");
+                        NotifyPropertyChanged("StartLDateTimeStr");
+                        NotifyPropertyChanged("StartLTime");
                     }
                 }
             }
