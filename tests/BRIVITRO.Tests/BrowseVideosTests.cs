@@ -138,6 +138,19 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void HomeGroupsAskedBeforeTheFetchFollowTheVideos()
+        {
+            TestPhone.Ensure();
+            HomeDataModel model = new HomeDataModel();
+            Assert.Empty(model.GetVodGroupItems());
+            model.GetData("http://203.0.113.10/fcgi-bin/wvodlist", HomeDataResolve.ResolveData, null);
+            Phone.Pump();
+
+            Assert.NotEmpty(model.VodItems);
+            Assert.Equal(model.VodItems.Select(v => v.Column).Distinct(), model.GetVodGroupItems().Select(g => g.Key));
+        }
+
+        [Fact]
         public void HeadlineOpensItsVideosUnderItsDescription()
         {
             TestPhone.Home();
@@ -156,6 +169,19 @@ namespace BRIVITRO.Tests
             Assert.Equal(picture.Videos.Select(id => Phone.Server.Catalogue.Video(id).Name), Names(List("listbox_Vod")));
             Assert.Equal(Names(List("listbox_Vod"))[0], Shown("listbox_Vod", 0));
             Back();
+        }
+
+        [Fact]
+        public void ColumnListRefetchedWhileLoadingKeepsTheNewAnswer()
+        {
+            int count = Columns().Length;
+            List<CompletedState> states = new List<CompletedState>();
+            CommCenter.Instance.UpdateColumnsListData((s, e) => states.Add(e.State));
+            CommCenter.Instance.UpdateColumnsListData((s, e) => states.Add(e.State));
+            Phone.Pump();
+
+            Assert.Equal(new[] { CompletedState.ReqSuccessed }, states);
+            Assert.Equal(count, CommCenter.Instance.GetColumnsListModel().ColumnItems.Count);
         }
 
         [Fact]
@@ -362,6 +388,23 @@ namespace BRIVITRO.Tests
                 Assert.NotEmpty(List(p.List).Items);
                 Back();
             }
+        }
+
+        [Fact]
+        public void ColumnRestoredInANewProcessFollowsFavourites()
+        {
+            TestPhone.Ensure();
+            ColumnDataModel model = new ColumnDataModel();
+            model.GetData("http://203.0.113.10/fcgi-bin/wcolumnlist", Phone.Server.Catalogue.Columns[1].Name, VodDataResolve.ResolveData, null);
+            Phone.Pump();
+            PhoneApplicationService.Current.State["ColumnDataModel"] = model;
+            CommCenter.Instance.Activated();
+            VodItem item = model.VodItems.First(v => !v.IsFav);
+
+            Assert.True(new CommonMethod().AddFavItem(new VodItem { Id = item.Id, Name = item.Name, VodUrl = item.VodUrl }));
+            Phone.Pump();
+
+            Assert.True(item.IsFav);
         }
 
         [Fact]

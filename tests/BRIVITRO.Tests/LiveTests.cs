@@ -115,14 +115,17 @@ namespace BRIVITRO.Tests
             Channel ch = Guide(1);
 
             ProgramItem[] today = List("listbox_TodayEpg").Items.Cast<ProgramItem>().ToArray();
-            Assert.Equal(Phone.Server.Catalogue.ProgrammesOf(ch, DateTime.UtcNow.Date).Select(p => p.Name), today.Select(p => p.ProgramMsg));
+            ProgramItem[] all = CommCenter.Instance.GetTodayEpgDataModel().ProgramItems.ToArray();
+            Assert.Equal(Phone.Server.Catalogue.ProgrammesOf(ch, DateTime.UtcNow.Date).Select(p => p.Name), all.Select(p => p.ProgramMsg));
             ProgramItem current = today.Single(p => p.IsLive);
-            Assert.Equal(today.Last(p => p.StartUTCDateTime <= DateTime.UtcNow), current);
+            Assert.Equal(all.Last(p => p.StartUTCDateTime <= DateTime.UtcNow), current);
+            // the shows that ended before the current one are not listed
+            Assert.Equal(all.SkipWhile(p => p != current), today);
             // at every hour of the UTC day the app's rule marks what the UTC+8 daily schedule has on air
             for (DateTime t = DateTime.UtcNow.Date; t < DateTime.UtcNow.Date.AddDays(1); t = t.AddMinutes(30))
             {
                 string onAir = ch.Programmes.LastOrDefault(p => TimeSpan.Parse(p.Substring(0, 5)) <= t.AddHours(8).TimeOfDay) ?? ch.Programmes.Last();
-                Assert.Equal(onAir.Substring(6), today.Last(p => p.StartUTCDateTime <= t).ProgramMsg);
+                Assert.Equal(onAir.Substring(6), all.Last(p => p.StartUTCDateTime <= t).ProgramMsg);
             }
             Image banner = PhoneFinger.Descendants(Phone.Page).OfType<Image>().First();
             Assert.Equal(ch.EpgPicUrl, banner.Source.ToString());
@@ -158,8 +161,23 @@ namespace BRIVITRO.Tests
             Phone.Pump();
 
             Assert.Equal(Visibility.Collapsed, bar.Visibility);
-            Assert.Equal(Phone.Server.Catalogue.ProgrammesOf(ch, DateTime.UtcNow.Date).Select(p => p.Name),
-                List("listbox_TodayEpg").Items.Cast<ProgramItem>().Select(p => p.ProgramMsg));
+            ProgramItem[] all = CommCenter.Instance.GetTodayEpgDataModel().ProgramItems.ToArray();
+            Assert.Equal(Phone.Server.Catalogue.ProgrammesOf(ch, DateTime.UtcNow.Date).Select(p => p.Name), all.Select(p => p.ProgramMsg));
+            Assert.Equal(all.SkipWhile(p => !p.IsLive), List("listbox_TodayEpg").Items.Cast<ProgramItem>());
+        }
+
+        [Fact]
+        public void TodaysGuideDropsAndFlagsTheShowsThatEnded()
+        {
+            TestPhone.Ensure();
+            DateTime now = DateTime.UtcNow, day = now;
+            ProgramItem[] shows = new[] { -3, -2, -1, 1 }.Select(h => new ProgramItem { StartTime = now.AddHours(8 + h).ToString("yyyy-MM-dd HH:mm") }).ToArray();
+            EpgDataModel model = new EpgDataModel();
+            model.GetData("http://203.0.113.10/fcgi-bin/wegplist", "Lumen-1", ref day, s => shows.ToList(), null);
+            Phone.Pump();
+
+            Assert.Equal(shows.Skip(2), model.GetItemsSource());
+            Assert.All(shows.Take(2), p => Assert.True(p.IsExpired));
         }
 
         [Fact]

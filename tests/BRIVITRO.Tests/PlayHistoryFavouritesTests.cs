@@ -206,6 +206,30 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void HistoryAskedForAgainWhileACancelledLoadRunsKeepsItsEntries()
+        {
+            TestPhone.Ensure();
+            foreach (Video v in Phone.Server.Catalogue.Videos.Take(17))
+            {
+                DateTime now = DateTime.Now;
+                CommCenter.Instance.AddHistoryRecord(new ExpandVodItem(Item(v), ref now));
+            }
+            HistoryPageModel model = CommCenter.Instance.GetHistoryDataModel();
+            model.Clear();
+            CommCenter.Instance.GetHistoryData(null);
+            Phone.Pump();
+            ulong[] held = model.ExpVodItems.Select(h => h.Id).ToArray();
+            Assert.NotEmpty(held);
+
+            CommCenter.Instance.GetMoreHistoryData(null);
+            model.CancelWorking();
+            CommCenter.Instance.GetHistoryData(null);
+            Phone.Pump();
+
+            Assert.Equal(held, model.ExpVodItems.Take(held.Length).Select(h => h.Id));
+        }
+
+        [Fact]
         public void HistoryDeletesOneEntryThenAll()
         {
             TestPhone.Ensure();

@@ -185,6 +185,21 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void HotKeywordsStayWhenARefetchDoesNotParse()
+        {
+            TestPhone.Ensure();
+            CommCenter.Instance.ReqKeyWordsData(null);
+            Phone.Pump();
+            KeyWordsModel model = CommCenter.Instance.GetKeyWordsModel();
+
+            // the answer comes cut short
+            model.GetData("http://203.0.113.10/fcgi-bin/wkwlist", s => KeyWordResolve.ResolveData(s.Substring(0, s.Length / 2)), null);
+            Phone.Pump();
+
+            Assert.Equal(Phone.Server.Catalogue.HotWords, model.KeyWordItems.Select(k => k.KeyWord));
+        }
+
+        [Fact]
         public void ATypedWordSearchesWithEnterOrTheActionIcon()
         {
             Home();
