@@ -123,8 +123,8 @@ namespace BRIVITRO
 
         private void reqData(string url, string sColumn, long nBTime, long nETime, UploadStringCompletedEventHandler handler)
         {
-            // Starting any request first cancels the one in flight. A cancelled callback then
-            // takes the cancel branch and does not touch the list.
+            // Starting any request first cancels the one in flight, whose answer then reaches no
+            // callback and does not touch the list.
             Cancel();
 
             try
@@ -161,6 +161,10 @@ namespace BRIVITRO
         {
             if (m_WebClient != null && m_WebClient.IsBusy)
             {
+                // Its answer, an error once cancelled, must not reach the callbacks that the next
+                // request uses.
+                m_WebClient.UploadStringCompleted -= UpLoadStringCompletedCallBack;
+                m_WebClient.UploadStringCompleted -= MoreULStringCompletedCallBack;
                 m_WebClient.CancelAsync();
                 // The client is dropped only when it was busy. An idle client stays referenced
                 // until the next request replaces it.

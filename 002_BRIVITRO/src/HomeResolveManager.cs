@@ -130,7 +130,9 @@ namespace BRIVITRO
 
         protected virtual void UpLoadStringCompletedCallBack(object sender, System.Net.UploadStringCompletedEventArgs e)
         {
-            if (e.Cancelled && e.Error == null)
+            // The answer of a client that a newer request cancelled and dropped is a cancel too,
+            // whatever error it carries.
+            if ((e.Cancelled && e.Error == null) || sender != m_WebClient)
             {
                 OnCanceled();
                 return;

@@ -138,6 +138,19 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void HomeRefreshedWhileLoadingKeepsTheNewAnswer()
+        {
+            TestPhone.Ensure();
+            List<CompletedState> states = new List<CompletedState>();
+            CommCenter.Instance.UpdateHomeData((s, e) => states.Add(e.State));
+            CommCenter.Instance.UpdateHomeData((s, e) => states.Add(e.State));
+            Phone.Pump();
+
+            Assert.Equal(new[] { CompletedState.ReqSuccessed }, states);
+            Assert.Equal(Newest(v => true).Take(15).Select(v => v.Id), CommCenter.Instance.GetHomeDataModel().VodItems.Select(v => v.Id));
+        }
+
+        [Fact]
         public void HomeGroupsAskedBeforeTheFetchFollowTheVideos()
         {
             TestPhone.Ensure();
@@ -211,6 +224,20 @@ namespace BRIVITRO.Tests
                 Assert.Equal(Newest(v => v.Column == name).Select(v => v.Name), Names(List("listbox_Column")));
                 Back();
             });
+        }
+
+        [Fact]
+        public void ColumnVideosRefreshedWhileLoadingKeepTheNewAnswer()
+        {
+            TestPhone.Ensure();
+            string name = Phone.Server.Catalogue.Columns[1].Name;
+            List<CompletedState> states = new List<CompletedState>();
+            CommCenter.Instance.UpdateColumnData(name, (s, e) => states.Add(e.State));
+            CommCenter.Instance.UpdateColumnData(name, (s, e) => states.Add(e.State));
+            Phone.Pump();
+
+            Assert.Equal(new[] { CompletedState.ReqSuccessed }, states);
+            Assert.Equal(Newest(v => v.Column == name).Take(15).Select(v => v.Id), CommCenter.Instance.GetColumnDataModel().VodItems.Select(v => v.Id));
         }
 
         [Fact]
