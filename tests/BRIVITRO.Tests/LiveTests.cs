@@ -313,8 +313,11 @@ namespace BRIVITRO.Tests
             Guide(0);
             RemindersOn();
             string uri = AppNotifyManager.Instance.ChannelUri;
-            PhoneFinger.ItemMenu(Phone.Page, "listbox_TodayEpg", 3, "预约提醒");
-            PhoneFinger.ItemMenu(Phone.Page, "listbox_TodayEpg", 4, "预约提醒");
+            // tomorrow's guide lists every show at any hour (today's drops those that ended)
+            PhoneFinger.Pick(Phone.Page, "EpgPivot", 1);
+            Phone.Pump();
+            Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_TomrowEpg", 3, "预约提醒"));
+            Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_TomrowEpg", 4, "预约提醒"));
             Phone.Pump();
             Assert.True(PhoneFinger.Tap(Phone.Page, "直播提醒"));
             Phone.Pump();
