@@ -93,12 +93,12 @@ namespace BRIVITRO
         }
 
         /// <summary>
-        /// Groups are built once, on first call, from the current videos; a later successful fetch
-        /// does not rebuild them.
+        /// Groups are built once, on the first call that finds videos, from the current videos; a
+        /// later successful fetch does not rebuild them.
         /// </summary>
         public ObservableCollection<VodItemInCategory> GetVodGroupItems()
         {
-            if (m_VodCategoryList == null)
+            if (m_VodCategoryList == null || m_VodCategoryList.Count == 0)
             {
                 vodByCategory();
             }
@@ -130,7 +130,9 @@ namespace BRIVITRO
 
         protected virtual void UpLoadStringCompletedCallBack(object sender, System.Net.UploadStringCompletedEventArgs e)
         {
-            if (e.Cancelled && e.Error == null)
+            // The answer of a client that a newer request cancelled and dropped is a cancel too,
+            // whatever error it carries.
+            if ((e.Cancelled && e.Error == null) || sender != m_WebClient)
             {
                 OnCanceled();
                 return;
