@@ -130,9 +130,11 @@ namespace BRIVITRO
             if(!e.Cancelled && e.Error == null)
             {
                 string strRet = e.Result;
-                // Everything before "<result>" is dropped so XElement.Load sees a single root. If
-                // the tag is absent, IndexOf returns -1 and Remove throws.
+                // Everything before "<result>" is dropped so XElement.Load sees a single root. A
+                // reply without the tag is ignored like one without a format element.
                 int index = strRet.IndexOf("<result>");
+                if (index < 0)
+                    return;
                 string strResult = strRet.Remove(0, index);
                 StringReader rdr = new StringReader(strResult);
                 XElement rootElement = XElement.Load(rdr);

@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -65,6 +71,37 @@ namespace BRIVITRO.Tests
             finally
             {
                 Phone.Server.UseAsProxy();
+            }
+        }
+
+        /// <summary>While this runs, the one request made is answered 200 with this page instead of the server's reply (as a Wi-Fi sign-in page does).</summary>
+        static void AnsweredWith(string page, Action act)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream s = client.GetStream();
+                    string head = "";
+                    while (!head.EndsWith("\r\n\r\n")) head += (char)s.ReadByte();
+                    if (head.Contains("100-continue")) s.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
+                    for (int n = int.Parse(Regex.Match(head, @"Content-Length: (\d+)", RegexOptions.IgnoreCase).Groups[1].Value); n > 0; n--) s.ReadByte();
+                    byte[] body = Encoding.UTF8.GetBytes(page);
+                    s.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
+                    s.Write(body);
+                }
+            });
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+                listener.Stop();
             }
         }
 
@@ -155,6 +192,26 @@ namespace BRIVITRO.Tests
             Assert.Contains("腾讯微博发送成功。", toast);
             Assert.Contains("人人网发送成功。", toast);
             UnbindAll();
+        }
+
+        [Fact]
+        public void AShareFormatReplyWithoutItsResultKeepsTheTextAndAsksAgain()
+        {
+            TestPhone.Ensure();
+            // as at a start before the server's format came
+            typeof(ShareMsgHelper).GetField("m_bIsServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            ShareMsgHelper.m_sFormat = "{0}";
+
+            AnsweredWith("<html><body>Sign in to use this Wi-Fi</body></html>", () =>
+            {
+                CommCenter.Instance.ReqShareMsg();
+                Phone.Pump();
+            });
+            Assert.Equal("{0}", ShareMsgHelper.m_sFormat);
+
+            CommCenter.Instance.ReqShareMsg();
+            Phone.Pump();
+            Assert.Equal(Phone.Server.Catalogue.ShareFormat, ShareMsgHelper.m_sFormat);
         }
 
         [Fact]
