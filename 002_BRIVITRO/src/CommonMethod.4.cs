@@ -791,8 +791,8 @@ namespace BRIVITRO
         public event EventHandler<ChannelEventArgs> CompletedHandler;
 
         /// <summary>
-        /// If notifications are not open yet, registration is started and the result arrives in
-        /// RegChannelCallBack; otherwise the server is told to switch all prompts on.
+        /// If notifications are not open yet, registration is started and RegChannelCallBack tells
+        /// the server once it is registered; otherwise the server is told to switch all prompts on.
         /// </summary>
         public void Open()
         {
@@ -842,6 +842,12 @@ namespace BRIVITRO
         {
             // Detached after one call for the same reason.
             AppNotifyManager.Instance.RegChanneComHander -= RegChannelCallBack;
+            if (bIsSuccessed)
+            {
+                CommCenter.Instance.GetUploadedTileHelper().CompletedHandler += UpLoadLivePromptCompleted;
+                CommCenter.Instance.UpLoadedTileInfo("", "", "openall");
+                return;
+            }
 
             var args = new ChannelEventArgs();
 

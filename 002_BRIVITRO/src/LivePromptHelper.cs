@@ -8,8 +8,8 @@ namespace BRIVITRO
 
         public void Open()
         {
-            // The first use registers the push channel, and its result is reported through
-            // RegChannelCallBack; no upload starts on that path.
+            // The first use registers the push channel; RegChannelCallBack uploads once it is
+            // registered, or reports the failure.
             if (!AppNotifyManager.Instance.IsOpen())
             {//没有初始化过MPN，先初始化
                 if (AppNotifyManager.Instance.Open())
@@ -68,6 +68,11 @@ namespace BRIVITRO
         {
             // One-shot handler: it is detached before the result is reported.
             AppNotifyManager.Instance.RegChanneComHander -= RegChannelCallBack;
+            if (bIsSuccessed)
+            {
+                upLoad();
+                return;
+            }
             ChannelEventArgs args = new ChannelEventArgs();
             if (!bIsSuccessed)
             {

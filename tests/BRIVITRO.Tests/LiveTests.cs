@@ -1,10 +1,13 @@
 using System;
+using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using BRIVITRO.UserWP7Control;
 using CustomControl;
+using Microsoft.Phone.Notification;
 using Microsoft.Phone.Shell;
 using Microsoft.SilverlightMediaFramework.Core;
 using PhoneHost;
@@ -81,6 +84,16 @@ namespace BRIVITRO.Tests
                 LivePromptManager.Instance.ReqLivePData();
                 Phone.Pump();
             }
+        }
+
+        /// <summary>As on a phone whose push channel was never opened: none open, no URI kept.</summary>
+        static void NoPushChannel()
+        {
+            BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            HttpNotificationChannel open = (HttpNotificationChannel)typeof(AppNotifyManager).GetField("pushChannel", field).GetValue(AppNotifyManager.Instance);
+            if (open != null) open.Close();
+            typeof(AppNotifyManager).GetField("m_sChannelUri", field).SetValue(AppNotifyManager.Instance, "");
+            IsolatedStorageSettings.ApplicationSettings.Remove("NotificationChannelUri");
         }
 
         static ToggleSwitch Switch(string label, bool state)
@@ -410,6 +423,27 @@ namespace BRIVITRO.Tests
             Assert.True(AppNotifyManager.Instance.EpgPushIsOpen);
             Assert.Equal("openall", Phone.Server.Tiles.Last(t => t.Uri == uri).Type);
             Assert.True(OpenSettings().EpgPushIsOpen);
+        }
+
+        [Fact]
+        public void SettingsSwitchesOnBeforeThePushChannelIsOpenRegisterOpenAllOnceItIs()
+        {
+            OpenSettings();
+            AppNotifyManager.Instance.LivePIsOpen = false;
+            AppNotifyManager.Instance.EpgPushIsOpen = false;
+            Switch("直播提醒推送", false);
+            Switch("节目单推送", false);
+
+            NoPushChannel();
+            Assert.True(PhoneFinger.Tap(Phone.Page, "直播提醒推送"));
+            Phone.Pump();
+            Assert.Equal("openall", Phone.Server.ReminderSwitch(AppNotifyManager.Instance.ChannelUri));
+
+            NoPushChannel();
+            Assert.True(PhoneFinger.Tap(Phone.Page, "节目单推送"));
+            Phone.Pump();
+            Assert.Equal("openall", Phone.Server.Tiles.Last(t => t.Uri == AppNotifyManager.Instance.ChannelUri).Type);
+            Assert.Equal(new[] { "开启", "开启" }, StateTexts());
         }
 
         [Fact]
