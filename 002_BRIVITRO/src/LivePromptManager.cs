@@ -332,16 +332,16 @@ namespace BRIVITRO
             m_LivePList = new ObservableCollection<LivePromptItem>(newlist);
         }
         /// <summary>
-        /// Any item whose operation is Add compares greater than the other, and all other pairs
-        /// count as equal.
+        /// An item whose operation is Add compares greater than one whose operation is not, and
+        /// all other pairs, two Add items included, count as equal.
         /// </summary>
         private int LivePCompare(LivePromptItem x, LivePromptItem y)
         {
-            if (x.LPOpeType == LPOperateType.Add)
+            if (x.LPOpeType == LPOperateType.Add && y.LPOpeType != LPOperateType.Add)
             {
                 return 1;
             }
-            if (y.LPOpeType == LPOperateType.Add)
+            if (y.LPOpeType == LPOperateType.Add && x.LPOpeType != LPOperateType.Add)
             {
                 return -1;
             }
