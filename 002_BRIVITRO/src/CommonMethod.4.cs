@@ -717,11 +717,9 @@ namespace BRIVITRO
             {
                 m_nSNum = 1000;
                 startPoll();
-                if (m_StartTimer != null)
-                {
-                    m_StartTimer.Stop();
-                }
-                // The start timer is one-shot: it stops and is dropped after its first tick.
+                // The start timer is one-shot: the timer that ticked stops, even when a later
+                // update has already put a newer one in the field, and is dropped.
+                ((DispatcherTimer)s).Stop();
                 m_StartTimer = null;
 
 
