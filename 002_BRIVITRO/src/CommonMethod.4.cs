@@ -87,6 +87,7 @@ namespace BRIVITRO
             {
                 Opacity = 1,
                 FontSize = 28,
+                Title = title,
                 Message = msg,
                 MillisecondsUntilHidden = 10000,
                 TextWrapping = TextWrapping.Wrap
