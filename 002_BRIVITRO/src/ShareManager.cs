@@ -130,8 +130,8 @@ namespace BRIVITRO
                     m_nBindShareCount++;
                     if (m_CallBackHandler == null)
                     {
-                        // callBack is kept only once and is never called. The result is shown
-                        // through the toast.
+                        // The first caller's callBack gets the combined result; without one, the
+                        // result is shown through the toast.
                         m_CallBackHandler = callBack;
                     }
                 }
@@ -165,7 +165,15 @@ namespace BRIVITRO
             // blocks every later combined message.
             if (m_nBindShareCount == 0)
             {
-                SendCallBack(m_sCallBackMsg);
+                if (m_CallBackHandler != null)
+                {
+                    m_CallBackHandler(this, m_sCallBackMsg);
+                    m_CallBackHandler = null;
+                }
+                else
+                {
+                    SendCallBack(m_sCallBackMsg);
+                }
                 m_sCallBackMsg="";
             }
         }
