@@ -165,7 +165,8 @@ namespace BRIVITRO
                     pushChannel.ShellToastNotificationReceived += PushChannel_ShellToastNotificationReceived;
                     pushChannel.ErrorOccurred += PushChannel_ErrorOccurred;
 
-                    if (string.IsNullOrEmpty(m_sChannelUri))
+                    // A channel whose URI is not assigned yet reports it through ChannelUriUpdated.
+                    if (string.IsNullOrEmpty(m_sChannelUri) && pushChannel.ChannelUri != null)
                     {
                         IsolatedStorageSettings.ApplicationSettings[m_sNotificationChannelUriKey]
                             = pushChannel.ChannelUri.ToString();
