@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Security;
 
 namespace BRIVITRO
 {
@@ -52,8 +53,8 @@ namespace BRIVITRO
             m_ResolveHandler = resolveHandler;
 
             string sContent = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><name>{2}</name></data>",
-                    App.DeviceUnId, App.DeviceUnId, sName);
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><name>{2}</name></data>",
+                    App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sName));
 
             WebClient client = new WebClient();
             client.UploadStringCompleted += UpLoadStringCompletedCallBack;

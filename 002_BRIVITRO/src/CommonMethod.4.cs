@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Security;
 
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -132,7 +133,7 @@ namespace BRIVITRO
     {
         public void UpLoadData(string sUrl, string sChannelUri, string sChannelName, string sKey, string sType="add")
         {
-            string sString = "<?xml version=1.0 encoding=utf-8?>" +
+            string sString = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<info>" +
                 "<imei>{0}</imei>" +
                 "<imsi>{1}</imsi>" +
@@ -144,7 +145,7 @@ namespace BRIVITRO
                 "<type>{5}</type>" +
                 "</data>";
 
-            string s = string.Format(sString, App.DeviceUnId, App.DeviceUnId, sChannelUri, sChannelName, sKey, sType);
+            string s = string.Format(sString, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri), SecurityElement.Escape(sChannelName), SecurityElement.Escape(sKey), sType);
             WebClient wc = new WebClient();
             wc.UploadStringCompleted +=
                 new UploadStringCompletedEventHandler(UpLoadStringCompletedCallBack);
@@ -264,7 +265,7 @@ namespace BRIVITRO
         {
             m_CompletedHandler = completedhandler;
             string sString =
-                         string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                         string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                              "<info>" +
                              "<imei>{0}</imei>" +
                              "<imsi>{1}</imsi>" +
@@ -276,7 +277,7 @@ namespace BRIVITRO
 
                          App.DeviceUnId,
                          App.DeviceUnId,
-                         sMsg
+                         SecurityElement.Escape(sMsg)
                          );
 
             m_WebClient = new WebClient();

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Net;
 using System.Linq;
 using System.Collections.Generic;
+using System.Security;
 using System.Xml.Serialization;
 using System.Windows.Threading;
 using System.Windows;
@@ -252,8 +253,8 @@ namespace BRIVITRO
             Cancel();
             m_bIsSyncing = true;
             string PostString =
-                string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri></data>",
-                              App.DeviceUnId, App.DeviceUnId, AppNotifyManager.Instance.ChannelUri);
+                string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri></data>",
+                              App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(AppNotifyManager.Instance.ChannelUri));
             m_WebClient = new WebClient();
             m_WebClient.UploadStringCompleted += handler;
             m_WebClient.UploadStringAsync(new Uri(url, UriKind.Absolute), PostString);

@@ -94,9 +94,9 @@ namespace BRIVITRO
             {
                 
 
-                // The keyword is placed into the body as given, without escaping.
+                // The keyword is escaped, so a '<' or '&' in it stays text.
                 string sString =
-                string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                     "<info>" +
                     "<imei>{0}</imei>" +
                     "<imsi>{1}</imsi>" +
@@ -110,7 +110,7 @@ namespace BRIVITRO
 
                 App.DeviceUnId,
                 App.DeviceUnId,
-                sKeyWord,
+                System.Security.SecurityElement.Escape(sKeyWord),
                 nStart,
                 m_stnMaxRequestItems);
 

@@ -118,7 +118,7 @@ namespace BRIVITRO
                 return;
 
             // The device id fills both the imei and imsi fields.
-            string sRequest = string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
+            string sRequest = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
                 App.DeviceUnId, App.DeviceUnId);
             WebClient webClient = new WebClient();
             webClient.UploadStringCompleted += UpLoadStringCompletedCallBack;

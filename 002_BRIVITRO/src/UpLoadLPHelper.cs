@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Net;
+using System.Security;
 
 namespace BRIVITRO
 {
@@ -36,9 +37,9 @@ namespace BRIVITRO
         {
             // This uses the same template as UpLoadData, with only the URI and type filled in. The
             // device id fills both the imei and the imsi fields.
-            string UploadPrompt = "<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri><epgid>{3}</epgid><progname>{4}</progname><utctime>{5}</utctime><loctime>{6}</loctime><type>{7}</type><livename>{8}</livename></data>";
+            string UploadPrompt = "<?xml version=\"1.0\" encoding=\"utf-8\"?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri><epgid>{3}</epgid><progname>{4}</progname><utctime>{5}</utctime><loctime>{6}</loctime><type>{7}</type><livename>{8}</livename></data>";
             string sUploadPrompt =
-                string.Format(UploadPrompt, App.DeviceUnId, App.DeviceUnId, sChannelUri,
+                string.Format(UploadPrompt, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri),
                               "", "", "", "", sType, "");
 
             startAnycWork(m_stLPOpUrl, sUploadPrompt);
@@ -50,11 +51,11 @@ namespace BRIVITRO
         /// </summary>
         private void UpLoadData(string sChannelUri, LivePromptItem item,string sType)
         {
-            // Item values are placed into the XML as they are, without escaping.
-            string UploadPrompt = "<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri><epgid>{3}</epgid><progname>{4}</progname><utctime>{5}</utctime><loctime>{6}</loctime><type>{7}</type><livename>{8}</livename></data>";
+            // The URI and the item's texts are escaped, so a '<' or '&' in them stays text.
+            string UploadPrompt = "<?xml version=\"1.0\" encoding=\"utf-8\"?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri><epgid>{3}</epgid><progname>{4}</progname><utctime>{5}</utctime><loctime>{6}</loctime><type>{7}</type><livename>{8}</livename></data>";
             string sUploadPrompt =
-                string.Format(UploadPrompt, App.DeviceUnId, App.DeviceUnId, sChannelUri,
-                              item.ProgramId, item.ProgramName, item.UtcDateTime, item.LocalDateTime, sType, item.ChannelName);
+                string.Format(UploadPrompt, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri),
+                              item.ProgramId, SecurityElement.Escape(item.ProgramName), item.UtcDateTime, item.LocalDateTime, sType, SecurityElement.Escape(item.ChannelName));
 
             startAnycWork(m_stLPOpUrl, sUploadPrompt);
         }

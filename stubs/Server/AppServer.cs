@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -25,13 +26,14 @@ namespace Server
             {
                 return Reply.NotFound();
             }
-            // The body is not well-formed XML: values are taken as raw text from inside <data>.
+            // The body is not well-formed XML: values are taken as text from inside <data>, their
+            // escaped characters read back.
             int at = r.Body.IndexOf("<data>");
             string d = at < 0 ? r.Body : r.Body.Substring(at);
             Func<string, string> v = tag =>
             {
                 Match m = Regex.Match(d, "<" + tag + ">(.*?)</" + tag + ">", RegexOptions.Singleline);
-                return m.Success ? m.Groups[1].Value : "";
+                return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
             };
             int start = (int)Num(v("start"));
             int count = (int)Num(v("count"));

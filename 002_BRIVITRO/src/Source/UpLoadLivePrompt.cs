@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Security;
 
 namespace BRIVITRO.Source
 {
@@ -10,7 +11,7 @@ namespace BRIVITRO.Source
         /// </summary>
         public static void UpLoad(string sUrl, string sChannelUri, string sChanName,string UtcTime,string LocalTime,string sType)
         {
-            string reqString = "<?xml version=1.0 encoding=utf-8?>"
+            string reqString = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
                     + "<info>"
                     + "<imei>{0}</imei>"
                     + "<imsi>{1}</imsi>"
@@ -22,9 +23,9 @@ namespace BRIVITRO.Source
                     + "<loctime>{5}</loctime>"
                     + "<type>{6}</type>"
                     + "</data>";
-            // The same device id fills both the imei and imsi slots. All values are inserted
-            // without XML escaping, so a name containing '<' or '&' changes the markup.
-            reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, sChannelUri,sChanName,UtcTime,LocalTime,sType);
+            // The same device id fills both the imei and imsi slots. The URI and the name are
+            // escaped, so a '<' or '&' in them stays text.
+            reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri),SecurityElement.Escape(sChanName),UtcTime,LocalTime,sType);
 
             var uploadString = new WebClient();
             uploadString.UploadStringCompleted += UpLoadStringCompletedCallBack;
