@@ -363,7 +363,7 @@ namespace BRIVITRO
             m_ResolveHandler = resolveHandler;
 
             string sString =
-                        string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                        string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                             "<info>" +
                             "<imei>{0}</imei>" +
                             "<imsi>{1}</imsi>" +
@@ -376,7 +376,7 @@ namespace BRIVITRO
 
                         App.DeviceUnId,
                         App.DeviceUnId,
-                        sName
+                        SecurityElement.Escape(sName)
                         );
 
             WebClient wc = new WebClient();
@@ -522,7 +522,7 @@ namespace BRIVITRO
          private void reqData(string url)
          {
              string sString =
-                 string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                 string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                      "<info>" +
                      "<imei>{0}</imei>" +
                      "<imsi>{1}</imsi>" +
@@ -536,7 +536,7 @@ namespace BRIVITRO
 
                  App.DeviceUnId,
                  App.DeviceUnId,
-                 m_sChannelName,
+                 SecurityElement.Escape(m_sChannelName),
                  m_EpgDate.ToString("yyyy-MM-dd"),
                  1);
 
