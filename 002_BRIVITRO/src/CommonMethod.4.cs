@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Security;
 
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -87,6 +88,7 @@ namespace BRIVITRO
             {
                 Opacity = 1,
                 FontSize = 28,
+                Title = title,
                 Message = msg,
                 MillisecondsUntilHidden = 10000,
                 TextWrapping = TextWrapping.Wrap
@@ -131,7 +133,7 @@ namespace BRIVITRO
     {
         public void UpLoadData(string sUrl, string sChannelUri, string sChannelName, string sKey, string sType="add")
         {
-            string sString = "<?xml version=1.0 encoding=utf-8?>" +
+            string sString = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<info>" +
                 "<imei>{0}</imei>" +
                 "<imsi>{1}</imsi>" +
@@ -143,7 +145,7 @@ namespace BRIVITRO
                 "<type>{5}</type>" +
                 "</data>";
 
-            string s = string.Format(sString, App.DeviceUnId, App.DeviceUnId, sChannelUri, sChannelName, sKey, sType);
+            string s = string.Format(sString, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri), SecurityElement.Escape(sChannelName), SecurityElement.Escape(sKey), sType);
             WebClient wc = new WebClient();
             wc.UploadStringCompleted +=
                 new UploadStringCompletedEventHandler(UpLoadStringCompletedCallBack);
@@ -263,7 +265,7 @@ namespace BRIVITRO
         {
             m_CompletedHandler = completedhandler;
             string sString =
-                         string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                         string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                              "<info>" +
                              "<imei>{0}</imei>" +
                              "<imsi>{1}</imsi>" +
@@ -275,7 +277,7 @@ namespace BRIVITRO
 
                          App.DeviceUnId,
                          App.DeviceUnId,
-                         sMsg
+                         SecurityElement.Escape(sMsg)
                          );
 
             m_WebClient = new WebClient();
@@ -361,7 +363,7 @@ namespace BRIVITRO
             m_ResolveHandler = resolveHandler;
 
             string sString =
-                        string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                        string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                             "<info>" +
                             "<imei>{0}</imei>" +
                             "<imsi>{1}</imsi>" +
@@ -374,7 +376,7 @@ namespace BRIVITRO
 
                         App.DeviceUnId,
                         App.DeviceUnId,
-                        sName
+                        SecurityElement.Escape(sName)
                         );
 
             WebClient wc = new WebClient();
@@ -520,7 +522,7 @@ namespace BRIVITRO
          private void reqData(string url)
          {
              string sString =
-                 string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                 string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                      "<info>" +
                      "<imei>{0}</imei>" +
                      "<imsi>{1}</imsi>" +
@@ -534,7 +536,7 @@ namespace BRIVITRO
 
                  App.DeviceUnId,
                  App.DeviceUnId,
-                 m_sChannelName,
+                 SecurityElement.Escape(m_sChannelName),
                  m_EpgDate.ToString("yyyy-MM-dd"),
                  1);
 
@@ -717,11 +719,9 @@ namespace BRIVITRO
             {
                 m_nSNum = 1000;
                 startPoll();
-                if (m_StartTimer != null)
-                {
-                    m_StartTimer.Stop();
-                }
-                // The start timer is one-shot: it stops and is dropped after its first tick.
+                // The start timer is one-shot: the timer that ticked stops, even when a later
+                // update has already put a newer one in the field, and is dropped.
+                ((DispatcherTimer)s).Stop();
                 m_StartTimer = null;
 
 
@@ -791,8 +791,8 @@ namespace BRIVITRO
         public event EventHandler<ChannelEventArgs> CompletedHandler;
 
         /// <summary>
-        /// If notifications are not open yet, registration is started and the result arrives in
-        /// RegChannelCallBack; otherwise the server is told to switch all prompts on.
+        /// If notifications are not open yet, registration is started and RegChannelCallBack tells
+        /// the server once it is registered; otherwise the server is told to switch all prompts on.
         /// </summary>
         public void Open()
         {
@@ -842,6 +842,12 @@ namespace BRIVITRO
         {
             // Detached after one call for the same reason.
             AppNotifyManager.Instance.RegChanneComHander -= RegChannelCallBack;
+            if (bIsSuccessed)
+            {
+                CommCenter.Instance.GetUploadedTileHelper().CompletedHandler += UpLoadLivePromptCompleted;
+                CommCenter.Instance.UpLoadedTileInfo("", "", "openall");
+                return;
+            }
 
             var args = new ChannelEventArgs();
 

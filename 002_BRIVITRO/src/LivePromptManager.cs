@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Net;
 using System.Linq;
 using System.Collections.Generic;
+using System.Security;
 using System.Xml.Serialization;
 using System.Windows.Threading;
 using System.Windows;
@@ -252,8 +253,8 @@ namespace BRIVITRO
             Cancel();
             m_bIsSyncing = true;
             string PostString =
-                string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri></data>",
-                              App.DeviceUnId, App.DeviceUnId, AppNotifyManager.Instance.ChannelUri);
+                string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><uri>{2}</uri></data>",
+                              App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(AppNotifyManager.Instance.ChannelUri));
             m_WebClient = new WebClient();
             m_WebClient.UploadStringCompleted += handler;
             m_WebClient.UploadStringAsync(new Uri(url, UriKind.Absolute), PostString);
@@ -332,16 +333,16 @@ namespace BRIVITRO
             m_LivePList = new ObservableCollection<LivePromptItem>(newlist);
         }
         /// <summary>
-        /// Any item whose operation is Add compares greater than the other, and all other pairs
-        /// count as equal.
+        /// An item whose operation is Add compares greater than one whose operation is not, and
+        /// all other pairs, two Add items included, count as equal.
         /// </summary>
         private int LivePCompare(LivePromptItem x, LivePromptItem y)
         {
-            if (x.LPOpeType == LPOperateType.Add)
+            if (x.LPOpeType == LPOperateType.Add && y.LPOpeType != LPOperateType.Add)
             {
                 return 1;
             }
-            if (y.LPOpeType == LPOperateType.Add)
+            if (y.LPOpeType == LPOperateType.Add && x.LPOpeType != LPOperateType.Add)
             {
                 return -1;
             }

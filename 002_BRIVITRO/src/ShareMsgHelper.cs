@@ -118,7 +118,7 @@ namespace BRIVITRO
                 return;
 
             // The device id fills both the imei and imsi fields.
-            string sRequest = string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
+            string sRequest = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
                 App.DeviceUnId, App.DeviceUnId);
             WebClient webClient = new WebClient();
             webClient.UploadStringCompleted += UpLoadStringCompletedCallBack;
@@ -130,9 +130,11 @@ namespace BRIVITRO
             if(!e.Cancelled && e.Error == null)
             {
                 string strRet = e.Result;
-                // Everything before "<result>" is dropped so XElement.Load sees a single root. If
-                // the tag is absent, IndexOf returns -1 and Remove throws.
+                // Everything before "<result>" is dropped so XElement.Load sees a single root. A
+                // reply without the tag is ignored like one without a format element.
                 int index = strRet.IndexOf("<result>");
+                if (index < 0)
+                    return;
                 string strResult = strRet.Remove(0, index);
                 StringReader rdr = new StringReader(strResult);
                 XElement rootElement = XElement.Load(rdr);
