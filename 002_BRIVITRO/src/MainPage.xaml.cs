@@ -149,6 +149,9 @@ namespace BRIVITRO
                 {
                     // An interrupted refresh first shows any cached data that is already loaded,
                     // then refreshes again. An interrupted first load is simply requested again.
+                    // The request died with the old instance, so the restored flag is cleared
+                    // first or ReqHomeData would take it for one still running.
+                    m_bHomeDataReqing = false;
                     if (m_bIsHomeUpdate)
                     {
                         if (CommCenter.Instance.GetHomeDataModel().ModelState == DataModelState.Loaded)
@@ -209,9 +212,8 @@ namespace BRIVITRO
         }
         private void ReqHomeData()
         {
-            // The restored or live m_bHomeDataReqing flag blocks duplicate requests. If this flag
-            // is true when resuming, ResumeHomeState goes through this path and the guard returns
-            // at once.
+            // The m_bHomeDataReqing flag blocks duplicate requests. ResumeHomeState clears a
+            // restored flag before it comes here, since that request is gone.
             if (m_bHomeDataReqing)
             {
                 return;
@@ -716,9 +718,6 @@ namespace BRIVITRO
             {
                 initTileCreateHepler();
                 TileCreateHepler TCHelper = ComMethod.m_TileCreateHepler;
-                // The handler is attached before the busy check. In the busy branch it stays
-                // attached until some completion removes it, and the next click adds it again.
-                TCHelper.m_CompletedHandler += LiveTileCreateCompleted;
                 // Only one tile pin runs at a time. The picture is downloaded first, so a second
                 // request while the helper is unfinished only shows a prompt.
                 if (TCHelper != null && !TCHelper.IsCompleted)
@@ -727,6 +726,8 @@ namespace BRIVITRO
                 }
                 else
                 {
+                    // Attached only for the pin started here; the completion detaches it.
+                    TCHelper.m_CompletedHandler += LiveTileCreateCompleted;
                     StandardTileData newTile = new StandardTileData();
                     string msg = "正在固定到\"开始\"屏幕。";
                     showTileCreatePrompt("", msg);
@@ -941,6 +942,9 @@ namespace BRIVITRO
             {
                 if (m_bColumnDataReqing)
                 {
+                    // The cut-off request is gone: clear the restored flag so that the reissue is
+                    // not taken for a request still running.
+                    m_bColumnDataReqing = false;
                     if (m_bIsColumnUpdate)
                     {
                         if (CommCenter.Instance.GetColumnsListModel().ModelState == DataModelState.Loaded)

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using BRIVITRO.UserWP7Control;
+using Microsoft.Phone.Shell;
 using PhoneHost;
 using Server;
 using Xunit;
@@ -104,6 +105,37 @@ namespace BRIVITRO.Tests
             Assert.Equal(Visibility.Collapsed, bar.Visibility);
             Assert.Equal(Visibility.Visible, List("HomeListBox").Visibility);
             Assert.Equal(15, List("HomeListBox").Items.Count);
+        }
+
+        [Fact]
+        public void LoadsCutOffByTombstoneAreSentAgain()
+        {
+            Home();
+            TestPhone.CutNetwork();
+            try
+            {
+                PhoneFinger.Tap(Phone.Page, "refresh");
+                Phone.Pump();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+            }
+            // the error bar's retry starts a first load, cut off here
+            PhoneFinger.Descendants(PhoneFinger.Find(Phone.Page, "HomeErrorBar")).OfType<Button>().Single().RaiseClick();
+            Phone.Tombstone();
+            Assert.Equal(15, List("HomeListBox").Items.Count);
+
+            // a refresh of the column list, cut off too
+            PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
+            Phone.Pump();
+            Assert.True(PhoneFinger.Tap(Phone.Page, "refresh"));
+            Phone.Tombstone();
+            PhoneFinger.Pick(Phone.Page, "MPanorama", 0);
+            PhoneFinger.Pick(Phone.Page, "MPanorama", 1);
+            Phone.Pump();
+            Assert.True(((ApplicationBarIconButton)Phone.Page.ApplicationBar.Buttons[0]).IsEnabled);
+            Assert.Equal(Phone.Server.Catalogue.Columns.Select(c => c.Name), List("listbox_Column").Items.Cast<ColumnItem>().Select(c => c.Name));
         }
     }
 }
