@@ -243,6 +243,52 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void ColumnPageAfterPagingTombstoneAndRetry()
+        {
+            TestPhone.Ensure();
+            int at = NotHeld(2, 3);
+            string name = Phone.Server.Catalogue.Columns[at].Name;
+            WithOldVideos(name, 5, () =>
+            {
+                OpenWith("/Views/ColumnPage.xaml", Columns()[at]);
+                Assert.True(PhoneFinger.Tap(Phone.Page, "更多"));
+                Phone.Pump();
+                Assert.False(((Views.ColumnPage)Phone.Page).MoreProgressBarIsVisible);
+
+                // paging cut off by tombstoning leaves the refresh working
+                Assert.True(PhoneFinger.Tap(Phone.Page, "更多"));
+                Phone.Tombstone();
+                VodItem first = (VodItem)List("listbox_Column").Items[0];
+                UploadPlayCounts.UpLoad("http://203.0.113.10/fcgi-bin/wplaylog", first.Id);
+                Phone.Pump();
+                Assert.True(PhoneFinger.Tap(Phone.Page, "更新"));
+                Phone.Pump();
+                Assert.Equal(first.PlayCounts + 1, ((VodItem)List("listbox_Column").Items[0]).PlayCounts);
+
+                // after a retry the error bar still shows the next failure
+                ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "ColumnErrorBar");
+                for (int i = 0; i < 2; i++)
+                {
+                    TestPhone.CutNetwork();
+                    try
+                    {
+                        PhoneFinger.Tap(Phone.Page, "更新");
+                        Phone.Pump();
+                    }
+                    finally
+                    {
+                        Phone.Server.UseAsProxy();
+                    }
+                    Assert.Equal(Visibility.Visible, bar.Visibility);
+                    PhoneFinger.Descendants(bar).OfType<Button>().Single().RaiseClick();
+                    Phone.Pump();
+                    Assert.Equal(Visibility.Collapsed, bar.Visibility);
+                }
+                Back();
+            });
+        }
+
+        [Fact]
         public void PlayHandsTheVideoToThePlayerAndCountsIt()
         {
             TestPhone.Home();

@@ -247,6 +247,9 @@ namespace BRIVITRO.Views
             // same kind of request is sent again.
             if (m_bColDataReqing)//上次请求时断开状态，再次进入继续请求
             {
+                // The restored guard belongs to the lost request; cleared so that the update and
+                // paging calls below do not return early.
+                m_bColDataReqing = false;
                 if (m_ColumnItem == null)
                 {
                     return;
@@ -346,13 +349,9 @@ namespace BRIVITRO.Views
         {
             if (e.State == CompletedState.ReqSuccessed)
             {
-                // The list is assigned only when it was hidden, e.g. after an earlier error;
-                // otherwise it already shows the model's collection.
-                if (ColumnListBoxIsVisible == Visibility.Collapsed)
-                {
-                    ColumnListBoxIsVisible = Visibility.Visible;
-                    listbox_Column.ItemsSource = CommCenter.Instance.GetColumnDataModel().VodItems;
-                }
+                // The model replaces its collection on an update, so the list takes the new one.
+                ColumnListBoxIsVisible = Visibility.Visible;
+                listbox_Column.ItemsSource = CommCenter.Instance.GetColumnDataModel().VodItems;
             }
             else//异常处理或其他状态
             {
@@ -463,8 +462,8 @@ namespace BRIVITRO.Views
 
         private void MorePlayTopDataCompleted(object sender, CustomCompletedEventArgs e)
         {
-            // Paging completion only releases the guard and button; the paging indicator flag is
-            // not reset here.
+            // Paging completion releases the guard and button and hides the paging indicator.
+            MoreProgressBarIsVisible = false;
             m_CurRequestType = RequestType.Invalid;
             m_bColDataReqing = false;
             AppBar_UpdateBtn(true);
@@ -628,7 +627,7 @@ namespace BRIVITRO.Views
         /// </summary>
         private void ColumnReq_Retry(object sender, RoutedEventArgs e)
         {
-            ColumnErrorBar.Visibility = Visibility.Collapsed;
+            ColumnEBarIsVisible = Visibility.Collapsed;
             ReqColumnData();
         }
     }
