@@ -188,6 +188,28 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void ColumnPagingCutOffByTombstoneIsSentAgain()
+        {
+            TestPhone.Ensure();
+            int at = NotHeld(1, 2);
+            string name = Phone.Server.Catalogue.Columns[at].Name;
+            WithOldVideos(name, 10, () =>
+            {
+                OpenColumn(at);
+                PhoneFinger.Scroll(Phone.Page, "listbox_Column");
+                // the process is dropped with the request in flight, whose answer never comes
+                PhoneApplicationService.Current.RaiseDeactivated();
+                Phone.Frame.Tombstone();
+                CommCenter.Instance.GetColumnDataModel().CancelWorking();
+                PhoneApplicationService.Current.RaiseActivated(false);
+                Phone.Frame.Reactivate();
+                Phone.Pump();
+                Assert.Equal(Newest(v => v.Column == name).Select(v => v.Name), Names(List("listbox_Column")));
+                Back();
+            });
+        }
+
+        [Fact]
         public void PinnedColumnOpensByItsTitle()
         {
             ColumnItem column = OpenColumn(3);

@@ -305,6 +305,8 @@ namespace BRIVITRO.Views
             else if (m_ReqMoreDataCommand != null && !m_ReqMoreDataCommand.IsCompleted)
             {
                 TryShowData();
+                // The restored command's request is lost; marked completed so ReqMoreData sends it again.
+                m_ReqMoreDataCommand.IsCompleted = true;
                 ReqMoreData();
             }
             else
@@ -504,6 +506,7 @@ namespace BRIVITRO.Views
             {
                 ColumnListBoxIsVisible = Visibility.Collapsed;
                 ColumnEBarIsVisible = Visibility.Visible;
+                ShowErrorBar(e.ErrorCode);
             }
             ProgressIndicatorIsVisible = false;
 
