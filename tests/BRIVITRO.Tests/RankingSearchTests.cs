@@ -122,6 +122,42 @@ namespace BRIVITRO.Tests
             Assert.True(((Microsoft.Phone.Shell.ApplicationBarIconButton)Phone.Page.ApplicationBar.Buttons[0]).IsEnabled);
         }
 
+        /// <summary>Tombstoning with a request in flight: its answer reaches only the page that is gone.</summary>
+        static void TombstoneInFlight()
+        {
+            Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseDeactivated();
+            Phone.Frame.Tombstone();
+            Phone.Pump();
+            Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseActivated(false);
+            Phone.Frame.Reactivate();
+            Phone.Pump();
+        }
+
+        [Fact]
+        public void RankingLoadsCutOffByTombstoneAreSentAgain()
+        {
+            TestPhone.Ensure();
+            foreach (string top in new[] { "PlayTop", "FavTop" })
+            {
+                // a refresh cut off
+                TestPhone.Open("/Views/TopPivotPage.xaml?Default=" + top);
+                Assert.True(PhoneFinger.Tap(Phone.Page, "刷新"));
+                TombstoneInFlight();
+                Assert.True(((Microsoft.Phone.Shell.ApplicationBarIconButton)Phone.Page.ApplicationBar.Buttons[0]).IsEnabled);
+                Assert.Equal(15, List("listbox_" + top).Items.Count);
+                Home();
+            }
+
+            // the favourited list's first load cut off, its model emptied by a failed refresh
+            TestPhone.Open("/Views/TopPivotPage.xaml?Default=FavTop");
+            Offline(() => PhoneFinger.Tap(Phone.Page, "刷新"));
+            Home();
+            Phone.Frame.Navigate(new Uri("/Views/TopPivotPage.xaml?Default=FavTop", UriKind.Relative));
+            PhoneRuntime.RunPending();
+            TombstoneInFlight();
+            Assert.Equal(Ranking(v => v.SaveCount, 15), Names(List("listbox_FavTop")));
+        }
+
         [Fact]
         public void MoreLoadsTheNextPagesOfTheRanking()
         {

@@ -128,7 +128,9 @@ namespace BRIVITRO.Views
             {
                 // Recovery after tombstoning. ReqFirst starts the first load again. ReqUpdate
                 // shows any cached list and then refreshes. ReqMore shows the list and asks for
-                // the next page again.
+                // the next page again. The restored flag belongs to the lost request, so it is
+                // cleared first; the calls below set it again.
+                m_bPlayTopDataReqing = false;
                 switch (m_PlayCurRequestType)
                 {
                     case RequestType.ReqFirst:
@@ -137,10 +139,6 @@ namespace BRIVITRO.Views
                     case RequestType.ReqUpdate:
                         if (CommCenter.Instance.GetPlayTopDataModel().ModelState == DataModelState.Loaded)
                             ShowPlayTopData();
-                        // UpdatePlayTopData returns early while m_bPlayTopDataReqing is true, and
-                        // that flag was restored as true to reach this branch. The same holds for
-                        // ReqMorePlayTopData below, so these calls reissue nothing while the flag
-                        // stays set.
                         UpdatePlayTopData();
                         break;
                     case RequestType.ReqMore:
@@ -474,6 +472,8 @@ namespace BRIVITRO.Views
         {
             if (m_bFavTopDataReqing)
             {
+                // The restored flag belongs to the lost request; the calls below set it again.
+                m_bFavTopDataReqing = false;
                 switch (m_FavCurRequestType)
                 {
                     case RequestType.ReqFirst:
@@ -497,14 +497,10 @@ namespace BRIVITRO.Views
             }
         }
 
-        /// <summary>
-        /// Unlike ReqPlayTopData, this does not set m_FavCurRequestType. A tombstone during the
-        /// first load restores whatever type was last set, often Invalid, and does not restart the
-        /// load.
-        /// </summary>
         private void ReqFavTopData()
         {
             AppBarUpdateBtn_Fav(false);
+            m_FavCurRequestType = RequestType.ReqFirst;
             m_bFavTopDataReqing = true;
             ProgressIndicatorIsVisible = true;
             CommCenter.Instance.ReqFavTopData(new DownLoadDataCompletedNotify(DownLoadFavTopDataCompleted));
