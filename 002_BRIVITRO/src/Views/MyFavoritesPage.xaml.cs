@@ -232,6 +232,7 @@ namespace BRIVITRO.Views
             {
                 if (m_bIsFavDataMore)
                 {
+                    MoreProgressBarIsVisible = true;
                     ProgressIndicatorIsVisible = true;
                     showFavData();
                     CommCenter.Instance.GetFavDataModel().GetMoreData(new DownLoadDataCompletedNotify(DownLoadMoreFavDataCompleted));
