@@ -557,6 +557,8 @@ namespace BRIVITRO
             {
                 if (m_bLiveDataReqing)
                 {
+                    // The cut-off request is gone: the restored flag is cleared for the reissue.
+                    m_bLiveDataReqing = false;
                     if (m_bIsLiveUpdate)
                     {
                         if (CommCenter.Instance.GetLiveDataModel().ModelState == DataModelState.Loaded)
@@ -600,6 +602,7 @@ namespace BRIVITRO
                 return;
             }
             AppBar_UpdateBtn(false);
+            m_bLiveDataReqing = true;
             ProgressIndicatorIsVisible = true;
             CommCenter.Instance.ReqLiveChannelData(DownLoadLChannelDataCompleted);
         }
