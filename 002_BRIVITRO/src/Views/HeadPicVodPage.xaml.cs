@@ -218,7 +218,8 @@ namespace BRIVITRO.Views
             else if (this.m_ReqMoreDataCommand != null && !this.m_ReqMoreDataCommand.IsCompleted)
             {
                 ShowData();
-                // The restored command's request is lost; marked completed so ReqMoreData sends it again.
+                // The restored command's request is lost; it is marked completed so that
+                // ReqMoreData sends it again.
                 this.m_ReqMoreDataCommand.IsCompleted = true;
                 ReqMoreData();
             }

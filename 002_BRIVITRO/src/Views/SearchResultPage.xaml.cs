@@ -274,7 +274,8 @@ namespace BRIVITRO.Views
             else if (m_ReqMoreDataCommand != null && !m_ReqMoreDataCommand.IsCompleted)
             {
                 ShowData();
-                // The restored command's request is lost; marked completed so ReqMoreData sends it again.
+                // The restored command's request is lost; it is marked completed so that
+                // ReqMoreData sends it again.
                 m_ReqMoreDataCommand.IsCompleted = true;
                 ReqMoreData();
             }
