@@ -38,6 +38,7 @@ namespace BRIVITRO
                 return;
             }
 
+            IsCompleted = false;
             m_ShareInterface = share;
             // The handler stays attached until the callback fires; calling DoWork again first adds
             // a second subscription.

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -66,6 +69,33 @@ namespace BRIVITRO.Tests
             {
                 Phone.Server.UseAsProxy();
             }
+        }
+
+        /// <summary>
+        /// Opens this account's sign-in page, lets the sign-in through and holds the profile fetch that
+        /// follows: the proxy takes the connection and answers nothing until Release fails it.
+        /// </summary>
+        static TcpListener SignInHoldingTheProfile(int account)
+        {
+            UnbindAll();
+            TestPhone.Open("/Views/ShareManagerPage.xaml");
+            PhoneFinger.Pick(Phone.Page, "ShareListBox", account);
+            PhoneRuntime.RunPending();
+            // The token's answer waits in the UI queue once nothing is in flight.
+            while (PhoneRuntime.InFlight > 0) Thread.Sleep(10);
+            TcpListener hold = new TcpListener(IPAddress.Loopback, 0);
+            hold.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)hold.LocalEndpoint).Port + "/");
+            PhoneRuntime.RunPending();
+            while (!hold.Pending()) Thread.Sleep(10);
+            return hold;
+        }
+
+        static void Release(TcpListener hold)
+        {
+            Phone.Server.UseAsProxy();
+            hold.Stop();
+            Phone.Pump();
         }
 
         [Fact]
@@ -262,6 +292,59 @@ namespace BRIVITRO.Tests
             Assert.Contains("[MessageBox] 新浪微博: 网络连接失败，请退出本页面，重试登录。", MessagesSince(seen));
             Assert.Equal("/Views/ShareManagerPage.xaml", Source());
             Assert.False(ShareManager.Instance.SWeiBo.IsBind);
+        }
+
+        [Fact]
+        public void TencentSignInWithTheServerUnreachableLeavesTheAccountUnbound()
+        {
+            TestPhone.Ensure();
+            UnbindAll();
+            TestPhone.Open("/Views/ShareManagerPage.xaml");
+            int seen = PhoneRuntime.Messages.Count;
+            Unreachable(() =>
+            {
+                PhoneFinger.Pick(Phone.Page, "ShareListBox", 1);
+                Phone.Pump();
+            });
+            Assert.Contains("[MessageBox] 腾讯微博: 登录失败，请退出本页面，重试登录。", MessagesSince(seen));
+            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            Assert.False(ShareManager.Instance.TenWeiBo.IsBind);
+        }
+
+        [Fact]
+        public void ASignInPageLeftForwardAndBackDuringTheProfileFetchAnswersOnce()
+        {
+            TestPhone.Ensure();
+            foreach (int account in new[] { 0, 2 })
+            {
+                TcpListener hold = SignInHoldingTheProfile(account);
+                string login = Source();
+                Phone.Frame.Navigate(new Uri("/Views/SettingPage.xaml", UriKind.Relative));
+                PhoneRuntime.RunPending();
+                Phone.Frame.GoBack();
+                PhoneRuntime.RunPending();
+                Assert.Equal(login, Source());
+                int seen = PhoneRuntime.Messages.Count;
+                Release(hold);
+                Assert.Single(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
+                Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            }
+            UnbindAll();
+        }
+
+        [Fact]
+        public void TencentSignInLeftByBackDuringTheProfileFetchStaysOnShareManagement()
+        {
+            TestPhone.Ensure();
+            TcpListener hold = SignInHoldingTheProfile(1);
+            Assert.True(Phone.Frame.PressBack());
+            PhoneRuntime.RunPending();
+            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            int seen = PhoneRuntime.Messages.Count;
+            Release(hold);
+            Assert.DoesNotContain(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
+            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            UnbindAll();
         }
 
         [Fact]

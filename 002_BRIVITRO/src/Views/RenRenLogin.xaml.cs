@@ -46,6 +46,7 @@ namespace BRIVITRO.Views
                     getUserInfo();
                 }
             }
+            isNewInstance = false;
         }
 
         /// <summary>
@@ -117,7 +118,7 @@ namespace BRIVITRO.Views
             if (e.Error == null)
             {
                 RenRenShare rrs = ShareManager.Instance.RenShare;
-                if (rrs != null)
+                if (rrs != null && DataContext is RenRenShare)
                 {
                     rrs = DataContext as RenRenShare;
                     rrs.IsLogin = true;
@@ -152,7 +153,11 @@ namespace BRIVITRO.Views
                 m_GetUInfoCommand.GetUInfoCompleted += DlUserInfoCallBack;
             }
             ProgressIndicatorIsVisible = true;
-            SystemTray.ProgressIndicator.Text = App.WaitString;
+            // A fetch resumed in OnNavigatedTo runs before Loaded has created the indicator.
+            if (SystemTray.ProgressIndicator != null)
+            {
+                SystemTray.ProgressIndicator.Text = App.WaitString;
+            }
             m_GetUInfoCommand.DoWork(ShareManager.Instance.RenShare);
         }
 

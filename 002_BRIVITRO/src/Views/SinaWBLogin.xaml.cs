@@ -47,8 +47,8 @@ namespace BRIVITRO.Views
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
-            // isNewInstance is never cleared here, so this block runs on every navigation to the
-            // page.
+            // isNewInstance is cleared at the end, so this block runs only on the first navigation
+            // to this page object: a Back with it set means the page was rebuilt after tombstoning.
             if (isNewInstance)
             {
                 if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
@@ -73,6 +73,7 @@ namespace BRIVITRO.Views
                     
                 }
             }
+            isNewInstance = false;
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
@@ -99,8 +100,8 @@ namespace BRIVITRO.Views
 
         void SinaWBLogin_Loaded(object sender, RoutedEventArgs e)
         {
-            // The tray indicator is created on Loaded, so getUserInfo must not run before this has
-            // set it.
+            // The tray indicator is created on Loaded; getUserInfo, which may run before it when a
+            // fetch is resumed, sets its text only once it exists.
             SystemTray.ProgressIndicator = new ProgressIndicator();
             SystemTray.ProgressIndicator.Text = App.WaitString;
             //绑定进度条
@@ -302,7 +303,10 @@ namespace BRIVITRO.Views
                 m_GetUInfoCommand.GetUInfoCompleted += new EventHandler<ShareCompletedEventArgs>(DlUserInfoCallBack);
             }
             ProgressIndicatorIsVisible = true;
-            SystemTray.ProgressIndicator.Text = App.WaitString;
+            if (SystemTray.ProgressIndicator != null)
+            {
+                SystemTray.ProgressIndicator.Text = App.WaitString;
+            }
             // A DataContext that is not a SinaWeiBo passes null to DoWork.
             m_GetUInfoCommand.DoWork(this.DataContext as SinaWeiBo);
          }

@@ -37,7 +37,7 @@ namespace BRIVITRO.Views
             base.OnNavigatedTo(e);
             // After the page is recreated, a user-info request saved in State is restored,
             // re-subscribed and rerun if it had not completed.
-            if (isNewInstance && e.NavigationMode == NavigationMode.New)
+            if (isNewInstance && e.NavigationMode == NavigationMode.Back)
             {
                 if (this.State.ContainsKey(m_sGetUInfoCommandKey))
                 {
@@ -51,14 +51,15 @@ namespace BRIVITRO.Views
                     getUserInfo();
                 }
             }
+            isNewInstance = false;
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-            // On forward navigation the callback is unsubscribed and nothing is saved; delegate
-            // removal matches on target and method, so a new delegate instance works.
-            if (e.NavigationMode == NavigationMode.New)
+            // On Back the page is closed, so the callback is unsubscribed and nothing is saved;
+            // delegate removal matches on target and method, so a new delegate instance works.
+            if (e.NavigationMode == NavigationMode.Back)
             {
                 if (m_GetUInfoCommand != null)
                 {
@@ -68,8 +69,8 @@ namespace BRIVITRO.Views
                 return;
             }
 
-            // On any other departure, such as leaving the app, the request is kept in State so
-            // OnNavigatedTo can resume it.
+            // On any other departure, such as going forward or leaving the app, the request is kept
+            // in State so OnNavigatedTo can resume it.
             this.State[m_sGetUInfoCommandKey] = m_GetUInfoCommand;
         }
 
@@ -106,10 +107,9 @@ namespace BRIVITRO.Views
                 #region 账号数据存取过程
                 ShareManager manager = ShareManager.Instance;
 
-                if (manager.TenWeiBo != null)
+                if (manager.TenWeiBo != null && callback.Succeed && base.DataContext is TencentWeiBo)
                 {
-                    // The token is stored before Succeed is checked; DataContext is expected to be
-                    // a TencentWeiBo here.
+                    // Only a successful login with a TencentWeiBo as DataContext stores the token.
                     TencentWeiBo data = base.DataContext as TencentWeiBo;
                     data.TAccessToken = callback.Data;
                     data.IsLogin = true;
@@ -121,12 +121,16 @@ namespace BRIVITRO.Views
                 // Post the UI activity since it could have come from another thread.                
                 if (callback.Succeed)
                 {
-                    // User info is fetched only when the callback already runs on the UI thread;
-                    // otherwise nothing follows.
+                    // User info is fetched at once on the UI thread; from another thread it is
+                    // posted there.
                     if (this.Dispatcher.CheckAccess())
                     {
                         //获取用户信息
                         getUserInfo();
+                    }
+                    else
+                    {
+                        this.Dispatcher.BeginInvoke(() => getUserInfo());
                     }
                 }
                 else
@@ -160,7 +164,11 @@ namespace BRIVITRO.Views
             }
 
             ProgressIndicatorIsVisible = true;
-            SystemTray.ProgressIndicator.Text = App.WaitString;
+            // A fetch resumed in OnNavigatedTo runs before Loaded has created the indicator.
+            if (SystemTray.ProgressIndicator != null)
+            {
+                SystemTray.ProgressIndicator.Text = App.WaitString;
+            }
 
             m_GetUInfoCommand.DoWork(ShareManager.Instance.TenWeiBo);
         }
