@@ -358,6 +358,31 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void ReminderListBackFromSettingsSaysAFailedRefreshOnce()
+        {
+            TestPhone.Ensure();
+            RemindersOn();
+            TestPhone.Open("/Views/LivePromptPage.xaml");
+            Assert.True(PhoneFinger.Tap(Phone.Page, "设置"));
+            Phone.Pump();
+            Phone.Frame.GoBack();
+            Phone.Pump();
+
+            PhoneRuntime.Messages.Clear();
+            TestPhone.CutNetwork();
+            try
+            {
+                PhoneFinger.Tap(Phone.Page, "刷新");
+                Phone.Pump();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+            }
+            Assert.Single(PhoneRuntime.Messages, m => m.Contains("同步预约直播提醒数据失败"));
+        }
+
+        [Fact]
         public void SettingsShareConfirmationSwitch()
         {
             Settings();
@@ -382,6 +407,8 @@ namespace BRIVITRO.Tests
             Assert.Equal("closeall", Phone.Server.ReminderSwitch(uri));
             Assert.Equal(new[] { "关闭", "开启" }, StateTexts());
             Assert.False(OpenSettings().LivePIsOpen);
+            // a new settings page leaves the switched-off push off
+            Assert.False(AppNotifyManager.Instance.LivePIsOpen);
 
             Assert.True(PhoneFinger.Tap(Phone.Page, "直播提醒推送"));
             Phone.Pump();
@@ -404,6 +431,7 @@ namespace BRIVITRO.Tests
             Assert.Equal("closeall", Phone.Server.Tiles.Last(t => t.Uri == uri).Type);
             Assert.Equal(new[] { "开启", "关闭" }, StateTexts());
             Assert.False(OpenSettings().EpgPushIsOpen);
+            Assert.False(AppNotifyManager.Instance.EpgPushIsOpen);
 
             Assert.True(PhoneFinger.Tap(Phone.Page, "节目单推送"));
             Phone.Pump();

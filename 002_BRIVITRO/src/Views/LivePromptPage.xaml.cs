@@ -29,10 +29,12 @@ namespace BRIVITRO.Views
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // Subscribed on every arrival, while unsubscription happens only on a Back navigation
-            // away, so a forward trip and return adds the same handler a second time and the
-            // callback then runs twice per fetch.
-            LivePromptManager.Instance.DLDataCompletedNotify += new DownLoadDataCompletedNotify(LPDataChangeCallBack);
+            // Subscribed on the first arrival of this object only, as unsubscription happens only
+            // on a Back navigation away; a forward trip and return keeps the one subscription.
+            if (isNewInstance)
+            {
+                LivePromptManager.Instance.DLDataCompletedNotify += new DownLoadDataCompletedNotify(LPDataChangeCallBack);
+            }
             // isNewInstance is true only on the first navigation to this object; a New navigation
             // means a fresh page, while Back on a new instance means the process was tombstoned
             // and page State must be replayed.
@@ -365,14 +367,17 @@ namespace BRIVITRO.Views
         private void DelAllLivePData()
         {
             SetRefreshBtnEnabled(false);
-            // Unlike the single-item handler, this subscription is removed only when the page is
-            // left by Back, so each delete-all adds one more handler until then.
+            // Like the single-item handler, this subscription is removed in the callback, and the
+            // flag is set so a suspension mid-request replays the delete-all on resume.
+            m_bDelAllReqing = true;
             LivePromptManager.Instance.DelAllCompletedHandler += new UpLoadLPCompletedNotufy(DelAllComCallBack);
             LivePromptManager.Instance.DelAll();
         }
 
         private void DelAllComCallBack(object sender, CustomCompletedEventArgs e)
         {
+            LivePromptManager.Instance.DelAllCompletedHandler -= new UpLoadLPCompletedNotufy(DelAllComCallBack);
+            m_bDelAllReqing = false;
             SetRefreshBtnEnabled(true);
             SetDelAllBtnEnabled(false);
             if (e.State == CompletedState.ReqSuccessed)

@@ -16,12 +16,12 @@ namespace BRIVITRO.Views
     {
         #region Dependency Property
         //直播提醒开启状态
-        public static readonly DependencyProperty LivePIsOpenProperty = DependencyProperty.Register("LivePIsOpen", typeof(bool), typeof(SettingPage), new PropertyMetadata(AppNotifyManager.Instance.LivePIsOpen, OnLivePIsOpenChanged));
+        public static readonly DependencyProperty LivePIsOpenProperty = DependencyProperty.Register("LivePIsOpen", typeof(bool), typeof(SettingPage), new PropertyMetadata(false, OnLivePIsOpenChanged));
         //直播提醒字符串
         public static readonly DependencyProperty LivePSubTextProperty = DependencyProperty.Register("LivePSubText", typeof(string), typeof(SettingPage), new PropertyMetadata(""));
         /// <summary>
         /// Each page sets it, as EpgPushIsOpen, from the notify manager when it is created; the
-        /// default is only the state when the type was first initialized.
+        /// default is off, as the switch's, so binding it in InitializeComponent raises no Checked.
         /// </summary>
         public bool LivePIsOpen
         {
@@ -40,7 +40,7 @@ namespace BRIVITRO.Views
         }
 
         //节目单字符串
-        public static readonly DependencyProperty EpgPushIsOpenProperty = DependencyProperty.Register("EpgPushIsOpen", typeof(bool), typeof(SettingPage), new PropertyMetadata(AppNotifyManager.Instance.EpgPushIsOpen, new PropertyChangedCallback(EpgPushIsOpenChanged)));
+        public static readonly DependencyProperty EpgPushIsOpenProperty = DependencyProperty.Register("EpgPushIsOpen", typeof(bool), typeof(SettingPage), new PropertyMetadata(false, new PropertyChangedCallback(EpgPushIsOpenChanged)));
         public static readonly DependencyProperty EpgPushSubTextProperty = DependencyProperty.Register("EpgPushSubText", typeof(string), typeof(SettingPage), new PropertyMetadata(""));
         //节目单开启状态
         public bool EpgPushIsOpen
@@ -256,10 +256,13 @@ namespace BRIVITRO.Views
 
             if (messageBoxResult == MessageBoxResult.OK)
             {
-                // On Cancel the switch stays checked while the setting stays off; the sub-text
-                // still shows the stored state.
                 EpgChannel(true);
 
+            }
+            else
+            {
+                // On Cancel the switch goes back to the stored state, which is off.
+                EpgPushIsOpen = false;
             }
             
         }
@@ -314,6 +317,8 @@ namespace BRIVITRO.Views
             }
             m_bUpLoadIngEpg = false;
             setEpgIsEnabled(true);
+            // The switch shows the stored state, so a failed request turns it back.
+            EpgPushIsOpen = AppNotifyManager.Instance.EpgPushIsOpen;
             //set Prompt
             EpgSubTextUpdate();
         }
@@ -355,6 +360,10 @@ namespace BRIVITRO.Views
             {
                 LivePChannel(true);
 
+            }
+            else
+            {
+                LivePIsOpen = false;
             }
 
 
@@ -409,6 +418,7 @@ namespace BRIVITRO.Views
             }
             m_bUpLoadIngLiveP = false;
             setLivePIsEnabled(true);
+            LivePIsOpen = AppNotifyManager.Instance.LivePIsOpen;
 
 
             LiveSubTextUpdate();
