@@ -181,6 +181,10 @@ namespace BRIVITRO.Views
             {
                 State[m_sTextBoxTextKey] = TextBox.Text;
             }
+            else
+            {
+                State.Remove(m_sTextBoxTextKey);
+            }
         }
 
         private void ResumeTempData()
