@@ -73,28 +73,30 @@ namespace BRIVITRO.Tests
 
         /// <summary>
         /// Opens this account's sign-in page, lets the sign-in through and holds the profile fetch that
-        /// follows: the proxy takes the connection and answers nothing until Release fails it.
+        /// follows while this runs: the proxy takes the connection and answers nothing; then it fails.
         /// </summary>
-        static TcpListener SignInHoldingTheProfile(int account)
+        static void WhileTheProfileIsHeld(int account, Action act)
         {
             UnbindAll();
             TestPhone.Open("/Views/ShareManagerPage.xaml");
             PhoneFinger.Pick(Phone.Page, "ShareListBox", account);
             PhoneRuntime.RunPending();
             // The token's answer waits in the UI queue once nothing is in flight.
-            while (PhoneRuntime.InFlight > 0) Thread.Sleep(10);
+            Assert.True(SpinWait.SpinUntil(() => PhoneRuntime.InFlight == 0, 10000));
             TcpListener hold = new TcpListener(IPAddress.Loopback, 0);
             hold.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)hold.LocalEndpoint).Port + "/");
-            PhoneRuntime.RunPending();
-            while (!hold.Pending()) Thread.Sleep(10);
-            return hold;
-        }
-
-        static void Release(TcpListener hold)
-        {
-            Phone.Server.UseAsProxy();
-            hold.Stop();
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)hold.LocalEndpoint).Port + "/");
+                PhoneRuntime.RunPending();
+                Assert.True(SpinWait.SpinUntil(() => hold.Pending(), 10000));
+                act();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+                hold.Stop();
+            }
             Phone.Pump();
         }
 
@@ -317,15 +319,17 @@ namespace BRIVITRO.Tests
             TestPhone.Ensure();
             foreach (int account in new[] { 0, 2 })
             {
-                TcpListener hold = SignInHoldingTheProfile(account);
-                string login = Source();
-                Phone.Frame.Navigate(new Uri("/Views/SettingPage.xaml", UriKind.Relative));
-                PhoneRuntime.RunPending();
-                Phone.Frame.GoBack();
-                PhoneRuntime.RunPending();
-                Assert.Equal(login, Source());
-                int seen = PhoneRuntime.Messages.Count;
-                Release(hold);
+                int seen = 0;
+                WhileTheProfileIsHeld(account, () =>
+                {
+                    string login = Source();
+                    Phone.Frame.Navigate(new Uri("/Views/SettingPage.xaml", UriKind.Relative));
+                    PhoneRuntime.RunPending();
+                    Phone.Frame.GoBack();
+                    PhoneRuntime.RunPending();
+                    Assert.Equal(login, Source());
+                    seen = PhoneRuntime.Messages.Count;
+                });
                 Assert.Single(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
                 Assert.Equal("/Views/ShareManagerPage.xaml", Source());
             }
@@ -336,12 +340,14 @@ namespace BRIVITRO.Tests
         public void TencentSignInLeftByBackDuringTheProfileFetchStaysOnShareManagement()
         {
             TestPhone.Ensure();
-            TcpListener hold = SignInHoldingTheProfile(1);
-            Assert.True(Phone.Frame.PressBack());
-            PhoneRuntime.RunPending();
-            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
-            int seen = PhoneRuntime.Messages.Count;
-            Release(hold);
+            int seen = 0;
+            WhileTheProfileIsHeld(1, () =>
+            {
+                Assert.True(Phone.Frame.PressBack());
+                PhoneRuntime.RunPending();
+                Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+                seen = PhoneRuntime.Messages.Count;
+            });
             Assert.DoesNotContain(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
             Assert.Equal("/Views/ShareManagerPage.xaml", Source());
             UnbindAll();
