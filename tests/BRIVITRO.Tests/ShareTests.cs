@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -103,6 +104,35 @@ namespace BRIVITRO.Tests
                 Phone.Server.UseAsProxy();
                 listener.Stop();
             }
+        }
+
+        /// <summary>
+        /// Opens this account's sign-in page, lets the sign-in through and holds the profile fetch that
+        /// follows while this runs: the proxy takes the connection and answers nothing; then it fails.
+        /// </summary>
+        static void WhileTheProfileIsHeld(int account, Action act)
+        {
+            UnbindAll();
+            TestPhone.Open("/Views/ShareManagerPage.xaml");
+            PhoneFinger.Pick(Phone.Page, "ShareListBox", account);
+            PhoneRuntime.RunPending();
+            // The token's answer waits in the UI queue once nothing is in flight.
+            Assert.True(SpinWait.SpinUntil(() => PhoneRuntime.InFlight == 0, 10000));
+            TcpListener hold = new TcpListener(IPAddress.Loopback, 0);
+            hold.Start();
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)hold.LocalEndpoint).Port + "/");
+                PhoneRuntime.RunPending();
+                Assert.True(SpinWait.SpinUntil(() => hold.Pending(), 10000));
+                act();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+                hold.Stop();
+            }
+            Phone.Pump();
         }
 
         [Fact]
@@ -319,6 +349,63 @@ namespace BRIVITRO.Tests
             Assert.Contains("[MessageBox] 新浪微博: 网络连接失败，请退出本页面，重试登录。", MessagesSince(seen));
             Assert.Equal("/Views/ShareManagerPage.xaml", Source());
             Assert.False(ShareManager.Instance.SWeiBo.IsBind);
+        }
+
+        [Fact]
+        public void TencentSignInWithTheServerUnreachableLeavesTheAccountUnbound()
+        {
+            TestPhone.Ensure();
+            UnbindAll();
+            TestPhone.Open("/Views/ShareManagerPage.xaml");
+            int seen = PhoneRuntime.Messages.Count;
+            Unreachable(() =>
+            {
+                PhoneFinger.Pick(Phone.Page, "ShareListBox", 1);
+                Phone.Pump();
+            });
+            Assert.Contains("[MessageBox] 腾讯微博: 登录失败，请退出本页面，重试登录。", MessagesSince(seen));
+            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            Assert.False(ShareManager.Instance.TenWeiBo.IsBind);
+        }
+
+        [Fact]
+        public void ASignInPageLeftForwardAndBackDuringTheProfileFetchAnswersOnce()
+        {
+            TestPhone.Ensure();
+            foreach (int account in new[] { 0, 2 })
+            {
+                int seen = 0;
+                WhileTheProfileIsHeld(account, () =>
+                {
+                    string login = Source();
+                    Phone.Frame.Navigate(new Uri("/Views/SettingPage.xaml", UriKind.Relative));
+                    PhoneRuntime.RunPending();
+                    Phone.Frame.GoBack();
+                    PhoneRuntime.RunPending();
+                    Assert.Equal(login, Source());
+                    seen = PhoneRuntime.Messages.Count;
+                });
+                Assert.Single(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
+                Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            }
+            UnbindAll();
+        }
+
+        [Fact]
+        public void TencentSignInLeftByBackDuringTheProfileFetchStaysOnShareManagement()
+        {
+            TestPhone.Ensure();
+            int seen = 0;
+            WhileTheProfileIsHeld(1, () =>
+            {
+                Assert.True(Phone.Frame.PressBack());
+                PhoneRuntime.RunPending();
+                Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+                seen = PhoneRuntime.Messages.Count;
+            });
+            Assert.DoesNotContain(MessagesSince(seen), m => m.Contains("获取用户信息失败"));
+            Assert.Equal("/Views/ShareManagerPage.xaml", Source());
+            UnbindAll();
         }
 
         [Fact]
