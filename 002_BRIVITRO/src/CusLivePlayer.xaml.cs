@@ -123,10 +123,11 @@ namespace BRIVITRO
                 if (isNewInstance && !m_bIsTombstone)
                 {
                     InitBind();
-                    // A ChannelItem passed as DataContext plays at once. Otherwise the channel is
-                    // fetched by the "DefaultTitle" query value, and a missing key throws from the
-                    // indexer.
-                    if (this.DataContext != null)
+                    // A ChannelItem passed as DataContext without a "DefaultTitle" plays at once.
+                    // Otherwise the channel is fetched by the "DefaultTitle" query value, and a
+                    // missing key throws from the indexer. A DataContext inherited from the root
+                    // (an item handed to an earlier page) is not taken for the named channel.
+                    if (this.DataContext is ChannelItem && !NavigationContext.QueryString.ContainsKey("DefaultTitle"))
                     {
                         m_ChannelItem = this.DataContext as ChannelItem;
                         play();
@@ -156,6 +157,13 @@ namespace BRIVITRO
 #region SMFPlayer Engine
         private void AddSMFPlayer()
         {
+            // A page reached again keeps its instance, so the player of the last visit is
+            // released before the new one is added.
+            if (Smfplayer != null)
+            {
+                Smfplayer.Dispose();
+                LayoutRoot.Children.Remove(Smfplayer);
+            }
             Smfplayer = new SMFPlayer();
 
             Binding viewBinding = new Binding("SMFPlayerIsVisible");
@@ -225,14 +233,18 @@ namespace BRIVITRO
 #endregion
 #region Tombstone
         /// <summary>
-        /// An unfinished request is reissued. A finished one that failed redisplays its error, and
-        /// a finished success shows nothing until play is called.
+        /// An unfinished request is reissued. A channel already had (from the request or the
+        /// DataContext) plays again, and a finished request that failed redisplays its error.
         /// </summary>
         private void Tombstone_ReState()
         {
             if(m_ReqCommand != null && !m_ReqCommand.IsCompleted)
             {
                 ReqChannelItem();
+            }
+            else if (m_ChannelItem != null)
+            {
+                play();
             }
             else if(CommCenter.Instance.GetCnelItemReqHelper().ErrorCode != ModelErrorCode.NoError)
             {

@@ -146,6 +146,43 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void FailedMediaWaitsForPlayToOpenItAgain()
+        {
+            PhoneApplicationPage home = Home();
+            ulong id = HomeItem(0).Id;
+            PhoneFinger.Pick(home, "HomeListBox", 0);
+            Phone.Pump();
+            MediaElement player = Named<MediaElement>("vodplayer");
+            Button play = PhoneFinger.Descendants(Named<Grid>("ControlBar")).OfType<Button>().First(b => !(b is ImageButton));
+            PhoneRuntime.Messages.Clear();
+
+            player.RaiseMediaFailed("stream gone");
+            Phone.Pump();
+            Assert.DoesNotContain(PhoneRuntime.Messages, m => m.StartsWith("[Media] open"));
+            Assert.EndsWith("play.png", Icon(play));
+
+            play.RaiseClick();
+            Phone.Pump();
+            Assert.Contains("[Media] open " + Chapter(id, 1), PhoneRuntime.Messages);
+            Assert.Equal(MediaElementState.Playing, player.CurrentState);
+            Back();
+        }
+
+        [Fact]
+        public void LeavingThePlayerStopsItsTimers()
+        {
+            PhoneFinger.Pick(Home(), "HomeListBox", 0);
+            Phone.Pump();
+            TextBlock time = Named<TextBlock>("TimeText");
+            Back();
+
+            time.Text = "left";
+            PhoneRuntime.ElapseTimers(TimeSpan.FromSeconds(1));
+            Phone.Pump();
+            Assert.Equal("left", time.Text);
+        }
+
+        [Fact]
         public void FailedUrlRequestShowsTheErrorBarAndRetryPlays()
         {
             PhoneApplicationPage home = Home();

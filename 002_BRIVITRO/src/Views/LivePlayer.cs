@@ -183,6 +183,7 @@ namespace BRIVITRO
             tempItem.VideoWidth = 800;
             tempItem.VideoHeight = 480;
             tempItem.VideoStretchMode = Stretch.Fill;
+            m_bFull = true;
             tempItem.DeliveryMethod = DeliveryMethods.AdaptiveStreaming;
            // The item is still added when there is no channel, so the playlist is never left
            // empty.
@@ -267,8 +268,8 @@ namespace BRIVITRO
 
         private void DetailsDisplayElement_Click(object sender, RoutedEventArgs e)
         {
-            // Each tap switches between filling the screen and natural size, and play() sets Fill,
-            // so the first tap after play() leaves it at Fill because m_bFull starts as false.
+            // Each tap switches between filling the screen and natural size. play() sets Fill and
+            // m_bFull together, so the first tap after play() goes to natural size.
             PlaylistItem tempItem = this.Smfplayer.Playlist[0];
             if (!m_bFull)
             {

@@ -135,6 +135,10 @@ namespace BRIVITRO.Views
                 string plyUrl = CommCenter.Instance.GetVodUrlModel().GetCurUrl();
                 if (plyUrl != null)
                      vodplayer.Source = new Uri(plyUrl);     
+                // OnNavigatedFrom stopped the timers; they run again while the page shows.
+                if (m_MediaTimer != null)
+                    m_MediaTimer.Start();
+                resetBarTimer();
             }
             // After the first navigation every later arrival takes the resume branch, whatever the
             // navigation mode.
@@ -149,7 +153,12 @@ namespace BRIVITRO.Views
           
             // Leaving by Back means the page is being left for good, so playback stops and any
             // pending URL request is cancelled. Any other departure saves the command, position
-            // and item into State so they can be restored later.
+            // and item into State so they can be restored later. Either way the media and bar
+            // timers stop.
+            if (m_MediaTimer != null)
+                m_MediaTimer.Stop();
+            if (m_BarTimer != null)
+                m_BarTimer.Stop();
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
             {
                 //横竖屏状态下视屏播放停止,视频无状态播放只能当前url; 当应用程序重新激活的时候,重新请求数据
@@ -314,7 +323,12 @@ namespace BRIVITRO.Views
             }
             else
             {
-                vodplayer.Play();
+                // After a failure the media is closed, so play opens the current URL again.
+                string plyUrl = CommCenter.Instance.GetVodUrlModel().GetCurUrl();
+                if (vodplayer.CurrentState == MediaElementState.Closed && plyUrl != null)
+                    vodplayer.Source = new Uri(plyUrl);
+                else
+                    vodplayer.Play();
                 MediaStatusImage = PauseIcon;
             }
             resetBarTimer();
@@ -407,9 +421,9 @@ namespace BRIVITRO.Views
             {
                 
                 // Set the flag before writing SliderBar.Value so SliderValue_Changed can tell this
-                // update from a drag.
-                bIsm_MediaTimer = true;
+                // update from a drag; an unchanged value raises no change, so it sets no flag.
                 double value = vodplayer.Position.TotalSeconds;
+                bIsm_MediaTimer = SliderBar.Value != value;
                 SliderBar.Value = value;
                 string csPosition = vodplayer.Position.Hours.ToString("D2") + ":"
                                     + vodplayer.Position.Minutes.ToString("D2") + ":"
@@ -493,21 +507,16 @@ namespace BRIVITRO.Views
             UpdatePreNextIsEnabled();
         }
         /// <summary>
-        /// Reloads the same URL, which reopens the media and raises MeidaOpened again.
+        /// Shows the play icon and says so; the play button then reloads the same URL
+        /// (PlayOrPause_Click), which reopens the media and raises MeidaOpened again.
         /// </summary>
         private void MeidaFailed(object sender, ExceptionRoutedEventArgs e)
         {
             bIsMediaOpen = false;
-            MediaStatusImage = PauseIcon;
+            MediaStatusImage = PlayIcon;
+            ProgressIndicatorIsVisible = Visibility.Collapsed;
 
             MessageBox.Show("视频播放失败，点击播放按钮重试播放。");
-            string plyUrl = CommCenter.Instance.GetVodUrlModel().GetCurUrl();
-            if (plyUrl != null)
-            {
-                ProgressIndicatorIsVisible = Visibility.Visible;
-                MediaElementIsVisible = Visibility.Visible;
-                vodplayer.Source = new Uri(plyUrl);
-            }
         }
         #endregion
         #endregion
