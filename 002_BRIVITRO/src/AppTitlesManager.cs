@@ -34,9 +34,9 @@ namespace BRIVITRO
         {
             AyncSetTitlePic singleUpAppThread = new AyncSetTitlePic();
             // Each download helper is kept in this list so it stays referenced while its work
-            // runs.
+            // runs, and leaves it when its work completes.
             m_AyncSetList.Add(singleUpAppThread);
-            singleUpAppThread.Start("AppTile", GetAppTile(), picUrl, handler);     
+            singleUpAppThread.Start("AppTile", GetAppTile(), picUrl, (s, a) => { m_AyncSetList.Remove(singleUpAppThread); if (handler != null) handler(s, a); });     
        }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace BRIVITRO
         {
             AyncSetTitlePic singleUpSedThread = new AyncSetTitlePic();
             m_AyncSetList.Add(singleUpSedThread);
-            singleUpSedThread.Start(key, GetSedTile(key),picUrl,handler);
+            singleUpSedThread.Start(key, GetSedTile(key),picUrl,(s, a) => { m_AyncSetList.Remove(singleUpSedThread); if (handler != null) handler(s, a); });
         }
         public void NotifyAll()
         {
@@ -172,7 +172,7 @@ namespace BRIVITRO
 
         #region 异步图片下载服务
         /// <summary>
-        /// Holds every helper started by the background-image methods.
+        /// Holds every helper started by the background-image methods until its download completes.
         /// </summary>
         private List<AyncSetTitlePic> m_AyncSetList = new List<AyncSetTitlePic>();
         #endregion

@@ -53,7 +53,8 @@ namespace BRIVITRO
                 if (e.Error == null)
                 {
                     var mybmp = new BitmapImage();
-                    mybmp.SetSource(e.Result);
+                    using (var stream = e.Result)
+                        mybmp.SetSource(stream);
                     var writeBitmap = new WriteableBitmap(mybmp);
                     // ImageTools re-encodes the bitmap; the default file name keeps a .jpg
                     // extension.

@@ -23,7 +23,10 @@ namespace BRIVITRO
             m_Handler = handler;
             if (m_bReqing) //正在请求m3u8文件的时候
             {
+                // The cancel completes later, so the cancelled client stays busy; the new request
+                // gets a client of its own.
                 m_WClient.CancelAsync();
+                m_WClient = null;
             }
             m_bReqing = true;
             if (null == m_WClient)

@@ -70,11 +70,11 @@ namespace BRIVITRO
             try
             {
                 IsCompleted = false;
-                if (m_DLTitlePic == null)
-                {
-                    m_DLTitlePic = new DownLoadTitlePic();
-                    m_DLTitlePic.DownLoadCompleted += new System.EventHandler<DlPicCompletedEventArgs>(dlPicCallBack);
-                }
+                // Each attempt has its own downloader, so dlPicCallBack knows an earlier attempt's
+                // callback, and a cancel that no callback consumed does not carry over.
+                IsCancle = false;
+                m_DLTitlePic = new DownLoadTitlePic();
+                m_DLTitlePic.DownLoadCompleted += new System.EventHandler<DlPicCompletedEventArgs>(dlPicCallBack);
                 // Key names the image file, so two tiles with the same Key share one picture.
                 m_DLTitlePic.FileName = Key + ".png";
                 m_DLTitlePic.DownloadPicAsync(new Uri(PicUrl));
@@ -89,6 +89,9 @@ namespace BRIVITRO
         }
         private void dlPicCallBack(object sender, DlPicCompletedEventArgs arg)
         {
+            // The callback of an attempt that a newer one replaced is dropped.
+            if (sender != m_DLTitlePic)
+                return;
             IsCompleted = true;
             // A callback that comes after a timeout or cancel is dropped here, and the flag is
             // reset for the next attempt.
@@ -132,6 +135,9 @@ namespace BRIVITRO
         public event System.EventHandler<TileCreateCompletedEventArgs> m_CompletedHandler = null;
         private void initTimer()
         {
+            // An earlier attempt's timer stops, so it cannot time out the new one.
+            if (timer != null)
+                timer.Stop();
             timer = new DispatcherTimer();
             timer.Tick += new System.EventHandler(timer_Tick);
             timer.Interval = System.TimeSpan.FromMilliseconds(4000);

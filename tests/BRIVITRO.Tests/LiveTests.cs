@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -177,7 +180,6 @@ namespace BRIVITRO.Tests
             Assert.Equal(Visibility.Collapsed, PhoneFinger.Find(Phone.Page, "WaitBox").Visibility);
             SMFPlayer player = (SMFPlayer)PhoneFinger.Find(Phone.Page, "Smfplayer");
             PhoneFinger.Tap(Phone.Page, "画面");
-            PhoneFinger.Tap(Phone.Page, "画面");
             Assert.Equal(Stretch.None, player.Playlist[0].VideoStretchMode);
 
             player.RaiseMediaFailed("stream gone");
@@ -207,6 +209,73 @@ namespace BRIVITRO.Tests
             Phone.Pump();
             Assert.True(Logged("抱歉，磁贴已经存在"));
             Assert.Equal(tiles, ShellTile.ActiveTiles.Count());
+        }
+
+        [Fact]
+        public void PinningAgainAfterThePictureDownloadTimedOutPinsTheTile()
+        {
+            ChannelItem[] live = LiveList();
+            Unpin(live[1].Name);
+            // A proxy that takes the request and never answers: the picture download hangs.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+            try
+            {
+                Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_Live", 1, "pin to start"));
+                PhoneRuntime.ElapseTimers(TimeSpan.FromSeconds(4));
+                PhoneRuntime.RunPending();
+                Phone.Server.UseAsProxy();
+
+                Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_Live", 1, "pin to start"));
+                PhoneRuntime.PumpUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(3));
+                Assert.Single(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(live[1].Name));
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+                silent.Stop();
+                Phone.Pump();
+            }
+        }
+
+        [Fact]
+        public void ASecondPinStartedBeforeTheFirstEndedPinsItsTile()
+        {
+            ChannelItem[] live = LiveList();
+            TileCreateHepler helper = new TileCreateHepler();
+            List<TileCreateCompletedEventArgs> done = new List<TileCreateCompletedEventArgs>();
+            helper.m_CompletedHandler += (s, a) => done.Add(a);
+            foreach (ChannelItem c in new[] { live[4], live[5] })
+            {
+                Unpin(c.Name);
+                helper.Key = c.Name;
+                helper.NavigationUri = new Uri("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(c.Name), UriKind.Relative);
+                helper.TileData = new StandardTileData();
+                helper.PicUrl = c.HomePicUrl;
+                helper.StartDownLoadPic();
+            }
+            Phone.Pump();
+            PhoneRuntime.ElapseTimers(TimeSpan.FromSeconds(5));
+            Phone.Pump();
+
+            TileCreateCompletedEventArgs only = Assert.Single(done);
+            Assert.True(only.IsSuccessed);
+            Assert.Equal(live[5].Name, only.Key);
+            Assert.Contains(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(live[5].Name));
+        }
+
+        [Fact]
+        public void ASecondLiveUrlRequestWhileTheFirstRunsIsAnswered()
+        {
+            TestPhone.Ensure();
+            Channel ch = Phone.Server.Catalogue.Channels[0];
+            List<CompletedState> states = new List<CompletedState>();
+            CommCenter.Instance.ReqLiveUrlSource(ch.Url, (s, e) => states.Add(e.State));
+            CommCenter.Instance.ReqLiveUrlSource(ch.Url, (s, e) => states.Add(e.State));
+            Phone.Pump();
+
+            Assert.Contains(CompletedState.ReqSuccessed, states);
         }
 
         [Fact]
@@ -250,6 +319,49 @@ namespace BRIVITRO.Tests
 
             Assert.Equal(Visibility.Collapsed, bar.Visibility);
             Assert.Contains("[Media] open " + ch.Url, PhoneRuntime.Messages);
+        }
+
+        [Fact]
+        public void LiveTileOpenedAfterAVideoPlaysTheNamedChannel()
+        {
+            PhoneFinger.Pick(TestPhone.Home(), "HomeListBox", 0);
+            Phone.Pump();
+            Phone.Frame.PressBack();
+            Phone.Pump();
+            Channel ch = Phone.Server.Catalogue.Channels[1];
+            PhoneRuntime.Messages.Clear();
+
+            TestPhone.Open("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(ch.Name));
+
+            Assert.Contains("[Media] open " + ch.Url, PhoneRuntime.Messages);
+        }
+
+        [Fact]
+        public void LivePageReturnedToKeepsOnePlayer()
+        {
+            TestPhone.Ensure();
+            TestPhone.Open("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(Phone.Server.Catalogue.Channels[2].Name));
+            Grid root = (Grid)PhoneFinger.Find(Phone.Page, "LayoutRoot");
+
+            TestPhone.Open("/Views/SettingPage.xaml");
+            Phone.Frame.PressBack();
+            Phone.Pump();
+
+            Assert.Single(root.Children.OfType<SMFPlayer>());
+        }
+
+        [Fact]
+        public void LivePageRestoredAfterTombstonePlaysItsChannel()
+        {
+            TestPhone.Ensure();
+            Channel ch = Phone.Server.Catalogue.Channels[4];
+            TestPhone.Open("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(ch.Name));
+            PhoneRuntime.Messages.Clear();
+
+            Phone.Tombstone();
+
+            Assert.Contains("[Media] open " + ch.Url, PhoneRuntime.Messages);
+            Assert.Equal(1.0, ((SMFPlayer)PhoneFinger.Descendants(Phone.Page).OfType<SMFPlayer>().Single()).Opacity);
         }
 
         [Fact]
