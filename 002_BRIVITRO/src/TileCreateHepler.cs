@@ -81,6 +81,8 @@ namespace BRIVITRO
             }
             catch (System.Exception)
             {
+                // No download runs, so the next attempt may start.
+                IsCompleted = true;
                 timer.Stop();
                 timer = null;
                 NotifyPropertyChanged(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "创建磁贴出错" });

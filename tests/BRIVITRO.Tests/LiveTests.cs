@@ -240,6 +240,28 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void APinThatCouldNotStartLeavesTheNextPinFree()
+        {
+            ChannelItem[] live = LiveList();
+            Unpin(live[3].Name);
+            string pic = live[3].HomePicUrl;
+            live[3].HomePicUrl = "";  // a channel that came without its picture
+            try
+            {
+                Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_Live", 3, "pin to start"));
+                Phone.Pump();
+            }
+            finally
+            {
+                live[3].HomePicUrl = pic;
+            }
+
+            Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_Live", 3, "pin to start"));
+            Phone.Pump();
+            Assert.Single(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(live[3].Name));
+        }
+
+        [Fact]
         public void ASecondPinStartedBeforeTheFirstEndedPinsItsTile()
         {
             ChannelItem[] live = LiveList();
