@@ -155,9 +155,10 @@ namespace BRIVITRO
             try
             {
                 string unSafeStr= Uri.EscapeDataString(key);
-                // Matching is by substring of the escaped key within the navigation URI, so a key
-                // that is part of another tile's URI also matches; the first hit wins.
-                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains(unSafeStr));
+                // Matching is by the escaped key as the navigation URI's last query value, so a key
+                // that only begins another tile's key ("X-1" of "X-10") does not match; the first
+                // hit wins.
+                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("=" + unSafeStr));
                 return destTile;
             }
             catch (Exception ex)

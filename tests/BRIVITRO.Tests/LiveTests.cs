@@ -212,6 +212,25 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void PinningAChannelWhoseNameBeginsAPinnedOnesPinsIt()
+        {
+            ChannelItem[] live = LiveList();
+            Unpin(live[0].Name);
+            // a pinned channel whose name is this one's and more ("Lumen-10")
+            ShellTile.Create(new Uri("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(live[0].Name + "0"), UriKind.Relative), new StandardTileData());
+            try
+            {
+                Assert.True(PhoneFinger.ItemMenu(Phone.Page, "listbox_Live", 0, "pin to start"));
+                Phone.Pump();
+                Assert.Single(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(live[0].Name));
+            }
+            finally
+            {
+                Unpin(live[0].Name + "0");
+            }
+        }
+
+        [Fact]
         public void PinningAgainAfterThePictureDownloadTimedOutPinsTheTile()
         {
             ChannelItem[] live = LiveList();
