@@ -34,9 +34,9 @@ namespace BRIVITRO
         {
             AyncSetTitlePic singleUpAppThread = new AyncSetTitlePic();
             // Each download helper is kept in this list so it stays referenced while its work
-            // runs.
+            // runs, and leaves it when its work completes.
             m_AyncSetList.Add(singleUpAppThread);
-            singleUpAppThread.Start("AppTile", GetAppTile(), picUrl, handler);     
+            singleUpAppThread.Start("AppTile", GetAppTile(), picUrl, (s, a) => { m_AyncSetList.Remove(singleUpAppThread); if (handler != null) handler(s, a); });     
        }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace BRIVITRO
         {
             AyncSetTitlePic singleUpSedThread = new AyncSetTitlePic();
             m_AyncSetList.Add(singleUpSedThread);
-            singleUpSedThread.Start(key, GetSedTile(key),picUrl,handler);
+            singleUpSedThread.Start(key, GetSedTile(key),picUrl,(s, a) => { m_AyncSetList.Remove(singleUpSedThread); if (handler != null) handler(s, a); });
         }
         public void NotifyAll()
         {
@@ -155,9 +155,10 @@ namespace BRIVITRO
             try
             {
                 string unSafeStr= Uri.EscapeDataString(key);
-                // Matching is by substring of the escaped key within the navigation URI, so a key
-                // that is part of another tile's URI also matches; the first hit wins.
-                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains(unSafeStr));
+                // Matching is by the escaped key as the navigation URI's last query value, so a key
+                // that only begins another tile's key ("X-1" of "X-10") does not match; the first
+                // hit wins.
+                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("=" + unSafeStr));
                 return destTile;
             }
             catch (Exception ex)
@@ -172,7 +173,7 @@ namespace BRIVITRO
 
         #region 异步图片下载服务
         /// <summary>
-        /// Holds every helper started by the background-image methods.
+        /// Holds every helper started by the background-image methods until its download completes.
         /// </summary>
         private List<AyncSetTitlePic> m_AyncSetList = new List<AyncSetTitlePic>();
         #endregion
