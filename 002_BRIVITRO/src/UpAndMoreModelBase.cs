@@ -94,11 +94,12 @@ namespace BRIVITRO
         /// </summary>
         protected virtual void UpLoadStringCompletedCallBack(object sender, UploadStringCompletedEventArgs e)
         {
-            // A request cancelled without an error only reports cancellation and keeps the current
-            // list.
-            if (e.Cancelled && e.Error == null)
+            // A cancelled request, whose answer carries the cancel's error, only reports
+            // cancellation and keeps the current list and the next request's handler.
+            if (e.Cancelled)
             {
                 OnCanceled();
+                return;
             }
             else if (e.Error == null && m_ResolveHandle != null)
             { 
@@ -130,7 +131,7 @@ namespace BRIVITRO
             args.State = CompletedState.ReqFailed;
 
             // After a cancel, MoreDataCompletedNotify is not called and m_ResolveHandle is kept.
-            if (e.Cancelled && e.Error == null)
+            if (e.Cancelled)
             {
                 OnCanceled();
             }

@@ -134,6 +134,19 @@ namespace BRIVITRO.Tests
         }
 
         [Fact]
+        public void RankingRefreshedWhileLoadingKeepsTheNewAnswer()
+        {
+            TestPhone.Ensure();
+            System.Collections.Generic.List<CompletedState> states = new System.Collections.Generic.List<CompletedState>();
+            CommCenter.Instance.UpdatePlayTopData((s, e) => states.Add(e.State));
+            CommCenter.Instance.UpdatePlayTopData((s, e) => states.Add(e.State));
+            Phone.Pump();
+
+            Assert.Equal(new[] { CompletedState.ReqSuccessed }, states);
+            Assert.Equal(Ranking(v => v.PlayCount, 15), CommCenter.Instance.GetPlayTopDataModel().VodItems.Select(v => v.Name));
+        }
+
+        [Fact]
         public void RankingLoadsCutOffByTombstoneAreSentAgain()
         {
             TestPhone.Ensure();
