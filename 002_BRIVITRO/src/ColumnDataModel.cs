@@ -129,7 +129,7 @@ namespace BRIVITRO
 
             try
             {
-                string reqString = "<?xml version=1.0 encoding=utf-8?>"
+                string reqString = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
                         + "<info>"
                         + "<imei>{0}</imei>"
                         + "<imsi>{1}</imsi>"
@@ -142,7 +142,7 @@ namespace BRIVITRO
                         + "</data>";
                 // The count is always m_stnMaxRequestItems (15). BeginTime is always 0 from the
                 // callers shown.
-                reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, m_stnMaxRequestItems, nBTime, nETime, sColumn);
+                reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, m_stnMaxRequestItems, nBTime, nETime, System.Security.SecurityElement.Escape(sColumn));
 
                 m_WebClient = new WebClient();
                 m_WebClient.UploadStringCompleted += handler;

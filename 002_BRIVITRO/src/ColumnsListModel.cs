@@ -87,7 +87,7 @@ namespace BRIVITRO
             try
             {
                 // Both the imei and imsi elements carry the same device id.
-                string str = string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
+                string str = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>",
                     App.DeviceUnId, App.DeviceUnId);
 
                 m_WebClient = new System.Net.WebClient();

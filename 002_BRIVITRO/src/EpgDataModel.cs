@@ -146,7 +146,7 @@ namespace BRIVITRO
             {
                 // The device id fills both the imei and imsi fields; days is always 1, so one day
                 // is requested.
-                string reqContent = String.Format("<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><channel>{2}</channel><startdate>{3}</startdate><days>{4}</days></data>", App.DeviceUnId, App.DeviceUnId, m_sChannelName, m_EpgDate.ToString("yyyy-MM-dd"), 1);
+                string reqContent = String.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><channel>{2}</channel><startdate>{3}</startdate><days>{4}</days></data>", App.DeviceUnId, App.DeviceUnId, System.Security.SecurityElement.Escape(m_sChannelName), m_EpgDate.ToString("yyyy-MM-dd"), 1);
                 
                 m_WebClient = new WebClient();
                 m_WebClient.UploadStringCompleted += UpLoadStringCompletedCallBack;

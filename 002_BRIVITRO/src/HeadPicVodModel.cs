@@ -99,7 +99,7 @@ namespace BRIVITRO
             try
             {
                 string PostString =
-                    string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><start>{3}</start><count>{4}</count></data>",
+                    string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><start>{3}</start><count>{4}</count></data>",
                                  App.DeviceUnId, App.DeviceUnId, nPicId, nStart, m_stnMaxRequestItems);
                 m_WebClient = new WebClient();
                 m_WebClient.UploadStringCompleted += handler;

@@ -177,7 +177,7 @@ namespace BRIVITRO
                 // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds; for example
                 // 15,000,000 ticks become 1.
                 m_nCurBeginTime = ts.Ticks / 10000000;
-                string str = string.Format(@"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><count>{2}</count><begintime>{3}</begintime></data>",
+                string str = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><count>{2}</count><begintime>{3}</begintime></data>",
                 App.DeviceUnId, App.DeviceUnId, m_stnMaxRequestItems, m_nCurBeginTime);
                 m_WebClient = new System.Net.WebClient();
                 m_WebClient.UploadStringCompleted += handler;

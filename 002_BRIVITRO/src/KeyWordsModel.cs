@@ -255,7 +255,7 @@ namespace BRIVITRO
                 m_ResolveHandler = resolveHandler;
 
                 // The request body carries the device id in both the imei and imsi fields.
-                String s = String.Format("<?xml version=1.0 encoding=utf-8?>" +
+                String s = String.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                     "<info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>", 
                     App.DeviceUnId, App.DeviceUnId);
 

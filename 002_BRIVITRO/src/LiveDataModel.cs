@@ -103,7 +103,7 @@ namespace BRIVITRO
             {
                 // The same device id fills both the imei and imsi fields.
                 var reqXml = string.Format(
-                @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>"
+                @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data></data>"
                 , App.DeviceUnId, App.DeviceUnId);
                 m_WebClient = new WebClient();
                 m_WebClient.UploadStringCompleted += UpLoadStringCompletedCallBack;

@@ -258,7 +258,7 @@ namespace BRIVITRO
 
                 // The request carries the page size, the begin time and the start offset.
                 string sString =
-                string.Format("<?xml version=1.0 encoding=utf-8?>" +
+                string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                     "<info>" +
                     "<imei>{0}</imei>" +
                     "<imsi>{1}</imsi>" +

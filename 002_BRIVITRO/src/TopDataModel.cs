@@ -125,7 +125,7 @@ namespace BRIVITRO
             {
                 // The device id fills both the imei and imsi elements.
                 string sContent = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><count>{2}</count><start>{3}</start><type>{4}</type></data>",
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><count>{2}</count><start>{3}</start><type>{4}</type></data>",
                     App.DeviceUnId, App.DeviceUnId, m_stnMaxRequestItems, nStart,
                     sType);
 

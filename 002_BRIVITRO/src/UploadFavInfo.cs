@@ -17,7 +17,7 @@ namespace BRIVITRO
         public static void UpLoadAddFav(string sUrl, UInt64 nId)
         {
             string str = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
                     App.DeviceUnId, App.DeviceUnId,nId, "add");
 
             WebClient client = new WebClient();
@@ -31,7 +31,7 @@ namespace BRIVITRO
             string SNDL = string.Format("#{0}#", nId);
 
             string str = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
                     App.DeviceUnId, App.DeviceUnId, SNDL, "delete");
 
             WebClient client = new WebClient();
@@ -55,7 +55,7 @@ namespace BRIVITRO
             }
 
             string str = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
                     App.DeviceUnId, App.DeviceUnId, SNDL, "delete");
 
             WebClient client = new WebClient();

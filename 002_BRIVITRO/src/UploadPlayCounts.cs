@@ -16,7 +16,7 @@ namespace BRIVITRO
         public static void UpLoad(string sUrl, UInt64 nId)
         {
             string str = string.Format(
-                    @"<?xml version=1.0 encoding=utf-8?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id></data>",
+                    @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id></data>",
                     App.DeviceUnId, App.DeviceUnId, nId);
 
             WebClient client = new WebClient();
