@@ -344,16 +344,11 @@ namespace BRIVITRO.Tests
                 ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "ColumnErrorBar");
                 for (int i = 0; i < 2; i++)
                 {
-                    TestPhone.CutNetwork();
-                    try
+                    TestPhone.Offline(() =>
                     {
                         PhoneFinger.Tap(Phone.Page, "更新");
                         Phone.Pump();
-                    }
-                    finally
-                    {
-                        Phone.Server.UseAsProxy();
-                    }
+                    });
                     Assert.Equal(Visibility.Visible, bar.Visibility);
                     PhoneFinger.Descendants(bar).OfType<Button>().Single().RaiseClick();
                     Phone.Pump();
@@ -461,15 +456,10 @@ namespace BRIVITRO.Tests
             };
             foreach (var p in pages)
             {
-                TestPhone.CutNetwork();
-                try
+                TestPhone.Offline(() =>
                 {
                     OpenWith(p.Uri, p.Item);
-                }
-                finally
-                {
-                    Phone.Server.UseAsProxy();
-                }
+                });
                 ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, p.Bar);
                 Assert.Equal(Visibility.Visible, bar.Visibility);
                 Assert.False(string.IsNullOrEmpty(bar.SubText));

@@ -159,16 +159,11 @@ namespace BRIVITRO.Tests
             ChannelItem[] live = LiveList();
             int index = Array.FindIndex(live, c => c.Name != CommCenter.Instance.GetTodayEpgDataModel().ChannelName);
             Channel ch = Phone.Server.Catalogue.Channels.Single(c => c.Name == live[index].Name);
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.ItemButton(Phone.Page, "listbox_Live", index);
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "TodayEpgErrorBar");
             Assert.Equal(Visibility.Visible, bar.Visibility);
             Assert.Equal(App.ErrorString, bar.SubText);
@@ -372,15 +367,10 @@ namespace BRIVITRO.Tests
             TestPhone.Ensure();
             Channel ch = Phone.Server.Catalogue.Channels[3];
             ((FrameworkElement)Application.Current.RootVisual).DataContext = null;
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 TestPhone.Open("/CusLivePlayer.xaml?DefaultTitle=" + Uri.EscapeDataString(ch.Name));
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "LiveErrorBar");
             Assert.Equal(Visibility.Visible, bar.Visibility);
             Assert.Contains("网络连接失败", bar.SubText);
@@ -530,16 +520,11 @@ namespace BRIVITRO.Tests
             Phone.Pump();
             Assert.Contains(List("listbox_LiveP").Items.Cast<LivePromptItem>(), i => i.ProgramId == 88001 && i.ProgramName == "Kite Hour");
 
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Tap(Phone.Page, "刷新");
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             Assert.True(Logged("同步预约直播提醒数据失败"));
             Assert.Contains(List("listbox_LiveP").Items.Cast<LivePromptItem>(), i => i.ProgramId == 88001);
         }
@@ -556,16 +541,11 @@ namespace BRIVITRO.Tests
             Phone.Pump();
 
             PhoneRuntime.Messages.Clear();
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Tap(Phone.Page, "刷新");
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             Assert.Single(PhoneRuntime.Messages, m => m.Contains("同步预约直播提醒数据失败"));
         }
 
@@ -654,16 +634,11 @@ namespace BRIVITRO.Tests
             Settings();
             Switch("直播提醒推送", true);
             PhoneRuntime.Messages.Clear();
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Tap(Phone.Page, "直播提醒推送");
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             Assert.True(Logged("预约直播提醒功能开启失败"));
             Assert.True(AppNotifyManager.Instance.LivePIsOpen);
             Assert.Equal(new[] { "开启", "开启" }, StateTexts());

@@ -84,16 +84,11 @@ namespace BRIVITRO.Tests
         public void FailedRefreshShowsErrorBarAndRetryLoads()
         {
             Home();
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Tap(Phone.Page, "refresh");
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             ErrorBar bar = (ErrorBar)PhoneFinger.Find(Phone.Page, "HomeErrorBar");
             Assert.Equal(Visibility.Visible, bar.Visibility);
             Assert.Equal(App.ErrorString, bar.SubText);
@@ -111,16 +106,11 @@ namespace BRIVITRO.Tests
         public void LoadsCutOffByTombstoneAreSentAgain()
         {
             Home();
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Tap(Phone.Page, "refresh");
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             // the error bar's retry starts a first load, cut off here
             PhoneFinger.Descendants(PhoneFinger.Find(Phone.Page, "HomeErrorBar")).OfType<Button>().Single().RaiseClick();
             Phone.Tombstone();

@@ -187,16 +187,11 @@ namespace BRIVITRO.Tests
         {
             PhoneApplicationPage home = Home();
             VodItem item = HomeItem(2);
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Pick(home, "HomeListBox", 2);
                 Phone.Pump();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
             ErrorBar bar = Named<ErrorBar>("VodUrlErrorBar");
             Assert.Equal(Visibility.Visible, bar.Visibility);
             Assert.Equal(App.ErrorString, bar.SubText);

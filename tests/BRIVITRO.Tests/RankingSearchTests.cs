@@ -51,15 +51,7 @@ namespace BRIVITRO.Tests
 
         static void Offline(Action act)
         {
-            TestPhone.CutNetwork();
-            try
-            {
-                Step(act);
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            TestPhone.Offline(() => Step(act));
         }
 
         static void Retry(ErrorBar bar)

@@ -61,20 +61,6 @@ namespace BRIVITRO.Tests
             TestPhone.Home();
         }
 
-        /// <summary>Requests fail to connect while this runs (the proxy points at a closed port).</summary>
-        static void Unreachable(Action act)
-        {
-            TestPhone.CutNetwork();
-            try
-            {
-                act();
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
-        }
-
         /// <summary>While this runs, the one request made is answered 200 with this page instead of the server's reply (as a Wi-Fi sign-in page does).</summary>
         static void AnsweredWith(string page, Action act)
         {
@@ -341,7 +327,7 @@ namespace BRIVITRO.Tests
             UnbindAll();
             TestPhone.Open("/Views/ShareManagerPage.xaml");
             int seen = PhoneRuntime.Messages.Count;
-            Unreachable(() =>
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Pick(Phone.Page, "ShareListBox", 0);
                 Phone.Pump();
@@ -358,7 +344,7 @@ namespace BRIVITRO.Tests
             UnbindAll();
             TestPhone.Open("/Views/ShareManagerPage.xaml");
             int seen = PhoneRuntime.Messages.Count;
-            Unreachable(() =>
+            TestPhone.Offline(() =>
             {
                 PhoneFinger.Pick(Phone.Page, "ShareListBox", 1);
                 Phone.Pump();
@@ -430,7 +416,7 @@ namespace BRIVITRO.Tests
 
             int feedback = Phone.Server.Feedback.Count;
             seen = PhoneRuntime.Messages.Count;
-            Unreachable(() =>
+            TestPhone.Offline(() =>
             {
                 Assert.True(PhoneFinger.Tap(page, "发送"));
                 Phone.Pump();

@@ -33,8 +33,7 @@ namespace BRIVITRO.Tests
             TestPhone.Home();
             HomeDataModel home = CommCenter.Instance.GetHomeDataModel();
             Assert.Equal(DataModelState.Loaded, home.ModelState);
-            TestPhone.CutNetwork();
-            try
+            TestPhone.Offline(() =>
             {
                 Phone.Tombstone();
 
@@ -42,11 +41,7 @@ namespace BRIVITRO.Tests
                 ListBox list = (ListBox)PhoneFinger.Find(Phone.Page, "HomeListBox");
                 Assert.Equal(home.VodItems.Count, list.Items.Count);
                 Assert.Equal(Visibility.Collapsed, PhoneFinger.Find(Phone.Page, "HomeErrorBar").Visibility);
-            }
-            finally
-            {
-                Phone.Server.UseAsProxy();
-            }
+            });
         }
     }
 }

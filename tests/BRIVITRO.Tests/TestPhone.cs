@@ -56,6 +56,20 @@ namespace BRIVITRO.Tests
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
         }
 
+        /// <summary>Runs act with the network cut, then points the proxy at the server stand-in again.</summary>
+        public static void Offline(Action act)
+        {
+            CutNetwork();
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Phone.Server.UseAsProxy();
+            }
+        }
+
         /// <summary>Sends one NetEngine request as a caller does and waits for the parsed reply; ok tells whether NetEngine reported success.</summary>
         public static object Request(NetDefine.ServiceType type, NetDefine.CmdBase cmd, out bool ok, NetDefine.DataType dataType = NetDefine.DataType.XML)
         {
