@@ -21,7 +21,7 @@ namespace TalbeVo
 
             if (state.count > 0)
             {
-                nowTimes = (int)((float)state.count / 5f + 0.5);
+                nowTimes = (int)(state.count / 5f + 0.5);
             }
             return nowTimes;
         }
@@ -36,12 +36,7 @@ namespace TalbeVo
                     string errInfo = "连接超时";
                     result = new NetDefine.ErrorRes { ErrCode = "007", ErrInfo = errInfo };
 
-                    string netType = "";
-
-                    Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType netI = Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType;
-                    netType = netI.ToString();
-
-                    Logger.Info(errInfo + "-ServerType:" + type.ToString() + "NetType:" + netType);
+                    Logger.Info(errInfo + "-ServerType:" + type.ToString() + "NetType:" + Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType.ToString());
                 }
                 else if (response.UnKnowException != null)
                 {
@@ -49,7 +44,7 @@ namespace TalbeVo
                     result = new NetDefine.ErrorRes { ErrCode = "005", ErrInfo = errInfo };
                     Logger.Info(errInfo + "-ServerType:" + type.ToString());
                 }
-                else if (response.InnerException != null || ((int)response.StatusCode != 200))
+                else if (response.InnerException != null || (response.StatusCode != System.Net.HttpStatusCode.OK))
                 {
                     NetDefine.ErrorRes err = null;
                     try
@@ -89,11 +84,11 @@ namespace TalbeVo
                         err.ErrCode = "005";
                         if (!string.IsNullOrEmpty(response.Content))
                         {
-                            if (503 == (int)response.StatusCode)
+                            if (response.StatusCode == System.Net.HttpStatusCode.ServiceUnavailable)
                             {
                                 err.ErrCode = "0503";
                             }
-                            else if (404 == (int)response.StatusCode)//404
+                            else if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                             {
                                 err.ErrCode = "0404";
                             }
@@ -133,16 +128,13 @@ namespace TalbeVo
                                     XElement xElement = XElement.Parse(response.Content);
                                     if (xElement.Element("error_code") != null)
                                     {
-                                        NetDefine.ErrorRes err = null;
                                         XmlSerializer serializer = new XmlSerializer(typeof(NetDefine.ErrorRes));
-                                        err = (NetDefine.ErrorRes)serializer.Deserialize(response.ContentStream);
-                                        result = err;
+                                        result = serializer.Deserialize(response.ContentStream);
                                     }
                                 }
                                 else
                                 {
-                                    NetDefine.ErrorRes err = JsonConvert.DeserializeObject<NetDefine.ErrorRes>(response.Content);
-                                    result = err;
+                                    result = JsonConvert.DeserializeObject<NetDefine.ErrorRes>(response.Content);
                                 }
                             }
                         }
@@ -151,10 +143,8 @@ namespace TalbeVo
                             XElement xElement = XElement.Parse(response.Content);
                             if (xElement.Element("errno") != null)
                             {
-                                NetDefine.InnErrorRes err = null;
                                 XmlSerializer serializer = new XmlSerializer(typeof(NetDefine.InnErrorRes));
-                                err = (NetDefine.InnErrorRes)serializer.Deserialize(response.ContentStream);
-                                result = err;
+                                result = serializer.Deserialize(response.ContentStream);
                             }
                         }
                     }
@@ -202,7 +192,7 @@ namespace TalbeVo
                 {
                     errorCode = "005";
                 }
-                else if (response.InnerException != null || ((int)response.StatusCode != 200))
+                else if (response.InnerException != null || (response.StatusCode != System.Net.HttpStatusCode.OK))
                 {
                     errorCode = "005";
                     if (!string.IsNullOrEmpty(response.Content))
@@ -216,13 +206,13 @@ namespace TalbeVo
                                 XElement errBack = xElement.Element("error");
                                 if (errBack != null)
                                 {
-                                    string op = errBack.Value;
-                                    int index = op.IndexOf(":");
+                                    string errorValue = errBack.Value;
+                                    int index = errorValue.IndexOf(":");
                                     if (-1 != index)
                                     {
-                                        op = op.Substring(0, index);
+                                        errorValue = errorValue.Substring(0, index);
                                     }
-                                    specCode = op;
+                                    specCode = errorValue;
                                 }
                             }
                             else
@@ -260,8 +250,8 @@ namespace TalbeVo
             {
                 object result = null;
                 bool ifSucess = false;
-                object temResult = JudgeIfError(type, response, state);
-                if (temResult == null)
+                object errorResult = JudgeIfError(type, response, state);
+                if (errorResult == null)
                 {
                     ifSucess = true;
                     try
@@ -297,7 +287,7 @@ namespace TalbeVo
                 else
                 {
                     ifSucess = false;
-                    result = temResult;
+                    result = errorResult;
                 }
                 try
                 {
@@ -331,8 +321,8 @@ namespace TalbeVo
             bool success = false;
             object result = null;
 
-            object temResult = JudgeIfError(type, response, state);
-            if (temResult == null)
+            object errorResult = JudgeIfError(type, response, state);
+            if (errorResult == null)
             {
                 success = true;
                 try
@@ -343,8 +333,7 @@ namespace TalbeVo
                     }
                     else
                     {
-                        List<T> obj = JsonConvert.DeserializeObject<List<T>>(response.Content);
-                        result = obj;
+                        result = JsonConvert.DeserializeObject<List<T>>(response.Content);
                     }
                 }
                 catch (Exception e)
@@ -368,7 +357,7 @@ namespace TalbeVo
             else
             {
                 success = false;
-                result = temResult;
+                result = errorResult;
             }
             try
             {
@@ -435,8 +424,7 @@ namespace TalbeVo
                             case NetDefine.ServiceType.REPOST_MESSAGE:
                             case NetDefine.ServiceType.DELETE_BLOG:
                                 {
-                                    JStatus jStatus = JsonConvert.DeserializeObject<JStatus>(content);
-                                    result = jStatus;
+                                    result = JsonConvert.DeserializeObject<JStatus>(content);
                                 }
                                 break;
 
@@ -445,8 +433,7 @@ namespace TalbeVo
                             case NetDefine.ServiceType.REPLY_COMMENT:
                             case NetDefine.ServiceType.DELETE_COMMENT:
                                 {
-                                    JComment jstatus = JsonConvert.DeserializeObject<JComment>(content);
-                                    result = jstatus;
+                                    result = JsonConvert.DeserializeObject<JComment>(content);
                                 }
                                 break;
 
@@ -458,8 +445,7 @@ namespace TalbeVo
                             case NetDefine.ServiceType.COMMENTS_BYID_ORG:
                                 {
 
-                                    List<JComment> jcommentList = JsonConvert.DeserializeObject<List<JComment>>(content);
-                                    result = jcommentList;
+                                    result = JsonConvert.DeserializeObject<List<JComment>>(content);
                                 }
                                 break;
 
@@ -471,9 +457,7 @@ namespace TalbeVo
                             case NetDefine.ServiceType.ADD_TO_BLACKLIST:
                             case NetDefine.ServiceType.REMOVE_FROM_BLACKLIST:
                                 {
-                                    JUser jUserinfo = JsonConvert.DeserializeObject<JUser>(content);
-
-                                    result = jUserinfo;
+                                    result = JsonConvert.DeserializeObject<JUser>(content);
                                 }
                                 break;
 
@@ -481,15 +465,13 @@ namespace TalbeVo
                             case NetDefine.ServiceType.GET_FRIENDS:
                             case NetDefine.ServiceType.GET_FANS:
                                 {
-                                    JUserInfo jUserinfoCollection = JsonConvert.DeserializeObject<JUserInfo>(content);
-                                    result = jUserinfoCollection;
+                                    result = JsonConvert.DeserializeObject<JUserInfo>(content);
                                 }
                                 break;
 
                             case NetDefine.ServiceType.VERIFY_CREDENTIALS:
                                 {
-                                    JUser iUser = JsonConvert.DeserializeObject<JUser>(content);
-                                    result = iUser;
+                                    result = JsonConvert.DeserializeObject<JUser>(content);
                                 }
                                 break;
 
@@ -498,9 +480,7 @@ namespace TalbeVo
                             //单一信息，带收件人Direct Messages
                             case NetDefine.ServiceType.SEND_DIRECT_MESSAGE:
                                 {
-                                    JDirectMessage jMessage_u = JsonConvert.DeserializeObject<JDirectMessage>(content);
-
-                                    result = jMessage_u;
+                                    result = JsonConvert.DeserializeObject<JDirectMessage>(content);
                                 }
                                 break;
 
@@ -509,8 +489,7 @@ namespace TalbeVo
                             case NetDefine.ServiceType.DIRECT_MESSAGES_SENT:
                             case NetDefine.ServiceType.MESSAGES_WITH:
                                 {
-                                    List<JDirectMessage> jMessageCMem = JsonConvert.DeserializeObject<List<JDirectMessage>>(content);
-                                    result = jMessageCMem;
+                                    result = JsonConvert.DeserializeObject<List<JDirectMessage>>(content);
 
                                 }
                                 break;
@@ -518,16 +497,14 @@ namespace TalbeVo
                             //批量信息
                             case NetDefine.ServiceType.COMMENT_FOWARD_COUNT:
                                 {
-                                    List<JCount> jCountCol = JsonConvert.DeserializeObject<List<JCount>>(content);
-                                    result = jCountCol;
+                                    result = JsonConvert.DeserializeObject<List<JCount>>(content);
                                 }
                                 break;
 
                             //未读消息
                             case NetDefine.ServiceType.GET_UNREAD_MESSAGE:
                                 {
-                                    JUnreadCount jCountCol = JsonConvert.DeserializeObject<JUnreadCount>(content);
-                                    result = jCountCol;
+                                    result = JsonConvert.DeserializeObject<JUnreadCount>(content);
                                 }
                                 break;
 
@@ -535,53 +512,46 @@ namespace TalbeVo
                             case NetDefine.ServiceType.RESET_COUNT:
                             case NetDefine.ServiceType.BLACKLIST_EXIST:
                                 {
-                                    JResult jResult = JsonConvert.DeserializeObject<JResult>(content);
-                                    result = jResult;
+                                    result = JsonConvert.DeserializeObject<JResult>(content);
                                 }
                                 break;
 
                             //FriendShip
                             case NetDefine.ServiceType.FRIENDSHIP_EXIST:
                                 {
-                                    JResFriends jResultCmd = JsonConvert.DeserializeObject<JResFriends>(content);
-                                    result = jResultCmd;
+                                    result = JsonConvert.DeserializeObject<JResFriends>(content);
                                 }
                                 break;
 
                             case NetDefine.ServiceType.FRIENDSHIP_SHOW:
                                 {
-                                    JRelationShip jrShip = JsonConvert.DeserializeObject<JRelationShip>(content);
-                                    result = jrShip;
+                                    result = JsonConvert.DeserializeObject<JRelationShip>(content);
                                 }
                                 break;
 
                             //消息箱子
                             case NetDefine.ServiceType.MESSAGE_CONTACT_USERS:
                                 {
-                                    JUserSearched mCUsers = JsonConvert.DeserializeObject<JUserSearched>(content);
-                                    result = mCUsers;
+                                    result = JsonConvert.DeserializeObject<JUserSearched>(content);
                                 }
                                 break;
 
                             case NetDefine.ServiceType.SEARCH_USER:
                             case NetDefine.ServiceType.HOT_USER://查找好友推荐,精选推荐
                                 {
-                                    List<JUser> jUSers = JsonConvert.DeserializeObject<List<JUser>>(content);
-                                    result = jUSers;
+                                    result = JsonConvert.DeserializeObject<List<JUser>>(content);
                                 }
                                 break;
 
                             case NetDefine.ServiceType.AT_USERS:
                                 {
-                                    List<JSuggestion> jSuggest = JsonConvert.DeserializeObject<List<JSuggestion>>(content);
-                                    result = jSuggest;
+                                    result = JsonConvert.DeserializeObject<List<JSuggestion>>(content);
                                 }
                                 break;
                             //blacklist
                             case NetDefine.ServiceType.GET_BLACKLIST:
                                 {
-                                    List<JUser> jCOl = JsonConvert.DeserializeObject<List<JUser>>(content);
-                                    result = jCOl;
+                                    result = JsonConvert.DeserializeObject<List<JUser>>(content);
                                 }
                                 break;
 
@@ -608,8 +578,7 @@ namespace TalbeVo
                                 break;
                             case NetDefine.ServiceType.URL_L_TO_S:
                                 {
-                                    List<LToSUrl> urlList = JsonConvert.DeserializeObject<List<LToSUrl>>(content);
-                                    result = urlList;
+                                    result = JsonConvert.DeserializeObject<List<LToSUrl>>(content);
                                 }
                                 break;
 
@@ -619,14 +588,12 @@ namespace TalbeVo
                             case NetDefine.ServiceType.UPLOAD_MERGE:
                             case NetDefine.ServiceType.UPLOAD_WHOLE:
                                 {
-                                    UploadInitRes jmid = JsonConvert.DeserializeObject<UploadInitRes>(content);
-                                    result = jmid;
+                                    result = JsonConvert.DeserializeObject<UploadInitRes>(content);
                                 }
                                 break;
                             case NetDefine.ServiceType.GET_ATTACHMENT_URL:
                                 {
-                                    GetAttanchmentInfo jmid = JsonConvert.DeserializeObject<GetAttanchmentInfo>(content);
-                                    result = jmid;
+                                    result = JsonConvert.DeserializeObject<GetAttanchmentInfo>(content);
                                 }
                                 break;
                             default:
@@ -692,76 +659,58 @@ namespace TalbeVo
             {
                 case NetDefine.ServiceType.VERIFY_CREDENTIALS:
                     {
-                        NetDefine.User user = null;
                         serializer = new XmlSerializer(typeof(NetDefine.User));
-                        user = (NetDefine.User)serializer.Deserialize(stream);
-                        result = user;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //Inner
                 case NetDefine.ServiceType.INN_LOGIN:
                     {
-                        NetDefine.ResInnerUser user = null;
                         serializer = new XmlSerializer(typeof(NetDefine.ResInnerUser));
-                        user = (NetDefine.ResInnerUser)serializer.Deserialize(stream);
-
-                        result = user;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.MODIFY_USERINFO:
                     {
-                        NetDefine.ModifyUserInfo err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.ModifyUserInfo));
-                        err = (NetDefine.ModifyUserInfo)serializer.Deserialize(stream);
-
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.GET_VERSION:
                     {
-                        NetDefine.GetVersionRes errors = null;
                         serializer = new XmlSerializer(typeof(NetDefine.GetVersionRes));
-                        errors = (NetDefine.GetVersionRes)serializer.Deserialize(stream);
-                        result = errors;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.GET_MAP_IMAGE:
                     {
-                        NetDefine.GetMapImageRes err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.GetMapImageRes));
-                        err = (NetDefine.GetMapImageRes)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.GET_USERINFO_INNER:
                     {
-                        NetDefine.UserInfoInnerGet err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.UserInfoInnerGet));
-                        err = (NetDefine.UserInfoInnerGet)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.GET_USER_GROUP:
                 case NetDefine.ServiceType.EDIT_GROUP:
                     {
-                        NetDefine.UserGroup err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.UserGroup));
-                        err = (NetDefine.UserGroup)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
                 case NetDefine.ServiceType.ADD_USER_GROUP:
                     {
-                        NetDefine.InnerResult err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.InnerResult));
-                        err = (NetDefine.InnerResult)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -778,9 +727,8 @@ namespace TalbeVo
                 case NetDefine.ServiceType.REPOST_BY_ME:
                 case NetDefine.ServiceType.GET_FAVORITES:
                     {
-                        NetDefine.Statuses serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Statuses));
-                        serInfo = (NetDefine.Statuses)serializer.Deserialize(stream);
+                        NetDefine.Statuses serInfo = (NetDefine.Statuses)serializer.Deserialize(stream);
 
                         if (ifUseDefalutEmerg)
                         {
@@ -796,9 +744,8 @@ namespace TalbeVo
 
                 case NetDefine.ServiceType.SEARCH__MESSAGE_STATUSES:
                     {
-                        NetDefine.BlogSearchResult serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.BlogSearchResult));
-                        serInfo = (NetDefine.BlogSearchResult)serializer.Deserialize(stream);
+                        NetDefine.BlogSearchResult serInfo = (NetDefine.BlogSearchResult)serializer.Deserialize(stream);
                         if (serInfo == null || serInfo._statuses == null || serInfo._statuses.Status == null)
                         {
                             ifHasMore = false;
@@ -821,27 +768,21 @@ namespace TalbeVo
                 case NetDefine.ServiceType.GET_FRIENDS:
                 case NetDefine.ServiceType.GET_FANS:
                     {
-                        NetDefine.UserInfo userInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.UserInfo));
-                        userInfo = (NetDefine.UserInfo)serializer.Deserialize(stream);
-
-                        result = userInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.MESSAGE_CONTACT_USERS:
                     {
-                        NetDefine.MessageContactUsers message = null;
                         serializer = new XmlSerializer(typeof(NetDefine.MessageContactUsers));
-                        message = (NetDefine.MessageContactUsers)serializer.Deserialize(stream);
-                        result = message;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
                 case NetDefine.ServiceType.SEARCH_USER:
                     {
-                        NetDefine.UserSearchResult message = null;
                         serializer = new XmlSerializer(typeof(NetDefine.UserSearchResult));
-                        message = (NetDefine.UserSearchResult)serializer.Deserialize(stream);
+                        NetDefine.UserSearchResult message = (NetDefine.UserSearchResult)serializer.Deserialize(stream);
 
                         if (message == null || message._users == null || message._users.User == null)
                         {
@@ -865,10 +806,8 @@ namespace TalbeVo
 
                 case NetDefine.ServiceType.AT_USERS:
                     {
-                        NetDefine.Suggestions message = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Suggestions));
-                        message = (NetDefine.Suggestions)serializer.Deserialize(stream);
-                        result = message;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -879,10 +818,8 @@ namespace TalbeVo
                 case NetDefine.ServiceType.COMMENTS_BYID:
                 case NetDefine.ServiceType.COMMENTS_BYID_ORG:
                     {
-                        NetDefine.Comments serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Comments));
-                        serInfo = (NetDefine.Comments)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -891,31 +828,24 @@ namespace TalbeVo
                 case NetDefine.ServiceType.HOT_REPOST:
                 case NetDefine.ServiceType.HOT_COMMENT:
                     {
-                        NetDefine.Rss serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Rss));
-                        serInfo = (NetDefine.Rss)serializer.Deserialize(stream);
-
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //批量
                 case NetDefine.ServiceType.COMMENT_FOWARD_COUNT:
                     {
-                        NetDefine.Counts serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Counts));
-                        serInfo = (NetDefine.Counts)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //批量
                 case NetDefine.ServiceType.GET_UNREAD_MESSAGE:
                     {
-                        NetDefine.UnreadCount serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.UnreadCount));
-                        serInfo = (NetDefine.UnreadCount)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -924,21 +854,16 @@ namespace TalbeVo
                 case NetDefine.ServiceType.FRIENDSHIP_CREATE:
                 case NetDefine.ServiceType.FRIENDSHIP_DESDROY:
                     {
-                        NetDefine.User userInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.User));
-                        userInfo = (NetDefine.User)serializer.Deserialize(stream);
-
-                        result = userInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //单一
                 case NetDefine.ServiceType.RESET_COUNT:
                     {
-                        NetDefine.Result serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Result));
-                        serInfo = (NetDefine.Result)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -951,10 +876,8 @@ namespace TalbeVo
                 case NetDefine.ServiceType.REPOST_MESSAGE:
                 case NetDefine.ServiceType.DELETE_BLOG:
                     {
-                        NetDefine.Status serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Status));
-                        serInfo = (NetDefine.Status)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -963,29 +886,23 @@ namespace TalbeVo
                 case NetDefine.ServiceType.REPLY_COMMENT:
                 case NetDefine.ServiceType.DELETE_COMMENT:
                     {
-                        NetDefine.Comment serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Comment));
-                        serInfo = (NetDefine.Comment)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //FriendShip
                 case NetDefine.ServiceType.FRIENDSHIP_SHOW:
                     {
-                        NetDefine.RelationShip serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.RelationShip));
-                        serInfo = (NetDefine.RelationShip)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.FRIENDSHIP_EXIST:
                     {
-                        NetDefine.Friends serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.Friends));
-                        serInfo = (NetDefine.Friends)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -993,29 +910,23 @@ namespace TalbeVo
                 case NetDefine.ServiceType.DIRECT_MESSAGES:
                 case NetDefine.ServiceType.DIRECT_MESSAGES_SENT:
                     {
-                        NetDefine.DirectMessages serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.DirectMessages));
-                        serInfo = (NetDefine.DirectMessages)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.BATCH_DELETE_DIRECT_MESSAGE:
                 case NetDefine.ServiceType.MESSAGES_WITH:
                     {
-                        NetDefine.DirectMessagesWith serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.DirectMessagesWith));
-                        serInfo = (NetDefine.DirectMessagesWith)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.SEND_DIRECT_MESSAGE:
                     {
-                        NetDefine.DirectMessage serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.DirectMessage));
-                        serInfo = (NetDefine.DirectMessage)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -1024,10 +935,8 @@ namespace TalbeVo
                 case NetDefine.ServiceType.DAILYHOT_TRENDS_OPEN:
                 case NetDefine.ServiceType.WEEKLYHOT_TRENDS_OPEN:
                     {
-                        NetDefine.HotTrends serInfo = null;
                         serializer = new XmlSerializer(typeof(NetDefine.HotTrends));
-                        serInfo = (NetDefine.HotTrends)serializer.Deserialize(stream);
-                        result = serInfo;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
                 case NetDefine.ServiceType.INNERID_TO_OPEN:
@@ -1049,17 +958,13 @@ namespace TalbeVo
 
                         if (xElement.Element("result") != null)
                         {
-                            NetDefine.UrlConvertStoL err = null;
                             serializer = new XmlSerializer(typeof(NetDefine.UrlConvertStoL));
-                            err = (NetDefine.UrlConvertStoL)serializer.Deserialize(stream);
-                            result = err;
+                            result = serializer.Deserialize(stream);
                         }
                         else
                         {
-                            NetDefine.UrlConvertLtoS err = null;
                             serializer = new XmlSerializer(typeof(NetDefine.UrlConvertLtoS));
-                            err = (NetDefine.UrlConvertLtoS)serializer.Deserialize(stream);
-                            result = err;
+                            result = serializer.Deserialize(stream);
                         }
                     }
                     break;
@@ -1067,26 +972,23 @@ namespace TalbeVo
                 //Group
                 case NetDefine.ServiceType.GROUP_LIST:
                     {
-                        NetDefine.GroupListRes err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.GroupListRes));
-                        err = (NetDefine.GroupListRes)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 //Topic
                 case NetDefine.ServiceType.GET_TRENDS:
                     {
-                        NetDefine.GetTrendRes err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.GetTrendRes));
-                        err = (NetDefine.GetTrendRes)serializer.Deserialize(stream);
-                        if (err == null || err.trends == null)
+                        NetDefine.GetTrendRes trendRes = (NetDefine.GetTrendRes)serializer.Deserialize(stream);
+                        if (trendRes == null || trendRes.trends == null)
                         {
                             ifHasMore = false;
                         }
                         else
                         {
-                            if (err.trends.Count() == 0)
+                            if (trendRes.trends.Count() == 0)
                             {
                                 ifHasMore = false;
                             }
@@ -1095,17 +997,14 @@ namespace TalbeVo
                                 ifHasMore = true;
                             }
                         }
-                        result = err;
+                        result = trendRes;
                     }
                     break;
 
                 case NetDefine.ServiceType.FOLLOW_TREND:
                     {
-                        NetDefine.TopicId err = null;
-
                         serializer = new XmlSerializer(typeof(NetDefine.TopicId));
-                        err = (NetDefine.TopicId)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -1114,11 +1013,8 @@ namespace TalbeVo
                 case NetDefine.ServiceType.PUSH_CHANGE:
                 case NetDefine.ServiceType.PUSH_CHECK:
                     {
-                        NetDefine.Result err = null;
-
                         serializer = new XmlSerializer(typeof(NetDefine.Result));
-                        err = (NetDefine.Result)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
@@ -1131,12 +1027,10 @@ namespace TalbeVo
 
                     case NetDefine.ServiceType.FAMOUS_POPULACE_LIST:
                     {
-                        NetDefine.FamousPopulaceListRes err = null;
-
                         serializer = new XmlSerializer(typeof(NetDefine.FamousPopulaceListRes));
-                        err = (NetDefine.FamousPopulaceListRes)serializer.Deserialize(stream);
+                        NetDefine.FamousPopulaceListRes famousList = (NetDefine.FamousPopulaceListRes)serializer.Deserialize(stream);
 
-                        if (err.items.Count() == 0)
+                        if (famousList.items.Count() == 0)
                         {
                             ifHasMore = false;
                         }
@@ -1144,47 +1038,37 @@ namespace TalbeVo
                         {
                             ifHasMore = true;
                         }
-                        result = err;
+                        result = famousList;
                     }
                     break;
 
                 case NetDefine.ServiceType.GET_SEARCH_ICON:
                     {
-                        NetDefine.AppIcons err = null;
-
                         serializer = new XmlSerializer(typeof(NetDefine.AppIcons));
-                        err = (NetDefine.AppIcons)serializer.Deserialize(stream);
-
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.MSG_BY_SINCEID:
                 case NetDefine.ServiceType.MSG_BY_PAGE:
                     {
-                        NetDefine.InnMsgs err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.InnMsgs));
-                        err = (NetDefine.InnMsgs)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.SEND_MESSAGE:
                     {
-                        NetDefine.SendMsgRes err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.SendMsgRes));
-                        err = (NetDefine.SendMsgRes)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
 
                 case NetDefine.ServiceType.DElETE_CONTACT_MESSAGE:
                 case NetDefine.ServiceType.DELETE_SINGLE_MESSAGE:
                     {
-                        NetDefine.InnerResult err = null;
                         serializer = new XmlSerializer(typeof(NetDefine.InnerResult));
-                        err = (NetDefine.InnerResult)serializer.Deserialize(stream);
-                        result = err;
+                        result = serializer.Deserialize(stream);
                     }
                     break;
             }

@@ -180,13 +180,12 @@ namespace TalbeVo
                 Logger.Info(paramB.ToString());
             }
             
-                StateInfo _state;
-                _state = new StateInfo();
+                StateInfo _state = new StateInfo();
                 _state.dataType = dataType;
 
                 reqClient.FileProgress += new EventHandler<FileProgressEventArgs>(ProgressNotify);
 
-                reqClient.BeginRequest(request, (e1, e2, e3) => AsyncCallback(e1, e2, e3, type, requestId, _state, queueID));
+                reqClient.BeginRequest(request, (req, resp, userState) => AsyncCallback(req, resp, userState, type, requestId, _state, queueID));
             
             
             return true;
@@ -236,13 +235,12 @@ namespace TalbeVo
                 queueID = data._queueId;
             }
             
-                StateInfo _state;
-                _state = new StateInfo();
+                StateInfo _state = new StateInfo();
                 _state.dataType = dataType;
 
                 reqClient.FileProgress += new EventHandler<FileProgressEventArgs>(ProgressNotify);
 
-                reqClient.BeginRequest(request, (e1, e2, e3) => AsyncCallback<T>(e1, e2, e3, type, requestId, _state, queueID));
+                reqClient.BeginRequest(request, (req, resp, userState) => AsyncCallback<T>(req, resp, userState, type, requestId, _state, queueID));
             
 
             return true;      
@@ -2443,8 +2441,7 @@ namespace TalbeVo
                             sendException("blogID length is zero.");
                             return null;
                         }
-                        string path = string.Format("/statuses/show/{0}{1}", blog._blogID, dataTypePost);
-                        request.Path = path;
+                        request.Path = string.Format("/statuses/show/{0}{1}", blog._blogID, dataTypePost);
                         request.Method = WebMethod.Get;
                     }
                     break;
@@ -2494,27 +2491,24 @@ namespace TalbeVo
                 #region MessageBox
                 case NetDefine.ServiceType.MESSAGE_CONTACT_USERS:
                     {
-                        NetDefine.ContactUsers contactORDirect = null;
-                        contactORDirect = data as NetDefine.ContactUsers;
-                        if (contactORDirect == null)
+                        NetDefine.ContactUsers contactUsers = data as NetDefine.ContactUsers;
+                        if (contactUsers == null)
                         {
                             sendException("param data type error.");
                             return null;
                         }
 
-                        string path = "/direct_messages/userlist" + dataTypePost;
-                        
-                        request.Path = path;
+                        request.Path = "/direct_messages/userlist" + dataTypePost;
 
                         request.Method = WebMethod.Get;
 
-                        if (contactORDirect._cursor.Length > 0)
+                        if (contactUsers._cursor.Length > 0)
                         {
-                            request.AddParameter("cursor", contactORDirect._cursor);
+                            request.AddParameter("cursor", contactUsers._cursor);
                         }
-                        if (contactORDirect._count.Length > 0)
+                        if (contactUsers._count.Length > 0)
                         {
-                            request.AddParameter("count", contactORDirect._count);
+                            request.AddParameter("count", contactUsers._count);
                         }
                     }
                     break;
@@ -2528,8 +2522,7 @@ namespace TalbeVo
                             sendException("param data type error.");
                             return null;
                         }
-                        string path = "/direct_messages/with" + dataTypePost;
-                        request.Path = path;
+                        request.Path = "/direct_messages/with" + dataTypePost;
 
                         request.Method = WebMethod.Get;
                         if (normalMsgs._sinceID.Length > 0)
@@ -3339,7 +3332,7 @@ namespace TalbeVo
 
                         if (bCmd.idsArray.Length < 20)
                         {
-                            insideCallBack = (e1, e2, e3, e4) => { };
+                            insideCallBack = (_, _, _, _) => { };
 
                             NetDefine.BatchCmd cmd = new NetDefine.BatchCmd();
                             cmd.idsArray = bCmd.idsArray;
@@ -3348,22 +3341,22 @@ namespace TalbeVo
                         }
                         else
                         {
-                            string[] _idsArray = new string[20];
+                            string[] batchIds = new string[20];
                             int count = 0;
                             for (int i = 0; i < bCmd.idsArray.Length; i++)
                             {
-                                _idsArray[count] = bCmd.idsArray[i];
+                                batchIds[count] = bCmd.idsArray[i];
                                 if (count == 20 - 1 || i == bCmd.idsArray.Length - 1)
                                 {
-                                    insideCallBack = (e1, e2, e3, e4) => { };
+                                    insideCallBack = (_, _, _, _) => { };
 
                                     NetDefine.BatchCmd cmd = new NetDefine.BatchCmd();
-                                    Array.Resize(ref _idsArray, count + 1);
-                                    cmd.idsArray = _idsArray;
+                                    Array.Resize(ref batchIds, count + 1);
+                                    cmd.idsArray = batchIds;
 
                                     NetRequest(type, cmd);
                                     count = 0;
-                                    _idsArray = new string[20];
+                                    batchIds = new string[20];
                                 }
                                 else
                                 {
@@ -3414,23 +3407,23 @@ namespace TalbeVo
                 Method = WebMethod.Post
             };
 
-            reqClient.BeginRequest(request, (e1, e2, e3) =>
+            reqClient.BeginRequest(request, (req, resp, userState) =>
             {
                 #region 调用XAuth成功
-                if (e2.UnKnowException != null)
+                if (resp.UnKnowException != null)
                 {
                     string errCode = "005";
                     callBack(false, errCode, "无网络.");
 
                     return;
                 }
-                if (e2.InnerException != null)
+                if (resp.InnerException != null)
                 {
                     string errCode = "005";
-                    if (!string.IsNullOrEmpty(e2.Content))
+                    if (!string.IsNullOrEmpty(resp.Content))
                     {
-                        string mess = System.Net.HttpUtility.UrlDecode(e2.Content);
-                        errCode = GetQueryParameter(mess, "error");
+                        string decodedContent = System.Net.HttpUtility.UrlDecode(resp.Content);
+                        errCode = GetQueryParameter(decodedContent, "error");
 
                         int index = errCode.IndexOf(":");
                         if (-1 != index)
@@ -3446,28 +3439,27 @@ namespace TalbeVo
                     callBack(false, errCode, "登录失败.");
                     return;
                 }
-                string requestAccessToken = GetQueryParameter(e2.Content, "oauth_token");
-                string requestAccessTokenSecret = GetQueryParameter(e2.Content, "oauth_token_secret");
+                string requestAccessToken = GetQueryParameter(resp.Content, "oauth_token");
+                string requestAccessTokenSecret = GetQueryParameter(resp.Content, "oauth_token_secret");
 
-                string userID = GetQueryParameter(e2.Content, "user_id");
+                string userID = GetQueryParameter(resp.Content, "user_id");
                 if (requestAccessToken.Length == 0 || requestAccessTokenSecret.Length == 0)
                 {
-                    string messa = System.Net.HttpUtility.UrlDecode(e2.Content);
-                    string errCode = GetQueryParameter(messa, "error");
+                    string decodedContent = System.Net.HttpUtility.UrlDecode(resp.Content);
+                    string errCode = GetQueryParameter(decodedContent, "error");
                     int index = errCode.IndexOf(":");
                     if (index != -1)
                     {
                         errCode = errCode.Remove(index);
                     }
 
-                    string op = "";
-                    op = GetQueryParameter(messa, "error_CN");
+                    string errorMessage = GetQueryParameter(decodedContent, "error_CN");
                     if (string.IsNullOrEmpty(errCode))
                     {
                         errCode = "004";
                     }
-                    Logger.Warn(string.Format("Xauth False.errcode:{0},message:{1}", errCode, op));
-                    callBack(false, errCode, op);
+                    Logger.Warn(string.Format("Xauth False.errcode:{0},message:{1}", errCode, errorMessage));
+                    callBack(false, errCode, errorMessage);
                     return;
                 }
                 else
@@ -3482,19 +3474,17 @@ namespace TalbeVo
                     {
                         DataMgr.getInstance().SaveJsonLoginUser(user, false);
                     }
-                    string temUserName = userName;
-                    string temPassword = passWord;
 
-                    XAuthCallBack _xauthBack = (i1, i2, i3) =>
+                    XAuthCallBack _xauthBack = (innerSuccess, innerErrCode, innerErrorMessage) =>
                     {
-                        if (i1)
+                        if (innerSuccess)
                         {
-                            AuthVerify((v1, v2, v3) =>
+                            AuthVerify((verifySuccess, verifyErrCode, verifyErrorMessage) =>
                             {
-                                if (!v1)
+                                if (!verifySuccess)
                                 {
                                     Logger.Warn("AuthVerify Failed.");
-                                    callBack(v1, v2, v3);
+                                    callBack(verifySuccess, verifyErrCode, verifyErrorMessage);
                                 }
                                 else
                                 {
@@ -3509,7 +3499,7 @@ namespace TalbeVo
                             callBack(false, "002", "内部登录时错误");
                         }
                     };
-                    AuthInnerLogin(temUserName, temPassword, _xauthBack);
+                    AuthInnerLogin(userName, passWord, _xauthBack);
                 }
                 #endregion
             });
@@ -3522,18 +3512,18 @@ namespace TalbeVo
          * */
         public void AuthVerify(XAuthCallBack callBack)
         {
-            insideCallBack = (type, o1, o2, o3) =>
+            insideCallBack = (type, success, response, state) =>
             {
-                if (o1 != true)
+                if (success != true)
                 {
-                    NetDefine.ErrorRes errorRes = o2 as NetDefine.ErrorRes;
+                    NetDefine.ErrorRes errorRes = response as NetDefine.ErrorRes;
                     if (errorRes != null)
                     {
                         callBack(false, errorRes.ErrCode, errorRes.ErrInfo);
                     }
                     return;
                 }
-                JUser user = o2 as JUser;
+                JUser user = response as JUser;
                 if (user == null)
                 {
                     SinaBase.Logger.Warn("Login False,When Get UserInfo.");
@@ -3541,9 +3531,9 @@ namespace TalbeVo
                     return;
                 }
 
-                DataMgr _instance = DataMgr.getInstance();
-                string currUserName = _instance.CurrentUsername;
-                JUser orgUser = _instance.GetJsonUserInfo(currUserName).OpenUser;
+                DataMgr dataMgr = DataMgr.getInstance();
+                string currUserName = dataMgr.CurrentUsername;
+                JUser orgUser = dataMgr.GetJsonUserInfo(currUserName).OpenUser;
 
                 Logger.Info(user.ScreenName);
                 if (orgUser.LID.Length > 0)
@@ -3585,11 +3575,11 @@ namespace TalbeVo
                 _passWord = password
             };
 
-            insideCallBack = (x1, x2, x3, x4) =>
+            insideCallBack = (type, success, response, state) =>
             {
-                if (x2)
+                if (success)
                 {
-                    NetDefine.ResInnerUser res = x3 as NetDefine.ResInnerUser;
+                    NetDefine.ResInnerUser res = response as NetDefine.ResInnerUser;
                     if (res != null)
                     {
                         
@@ -3606,7 +3596,7 @@ namespace TalbeVo
                 }
                 else
                 {
-                    NetDefine.ErrorRes errRes = x3 as NetDefine.ErrorRes;
+                    NetDefine.ErrorRes errRes = response as NetDefine.ErrorRes;
                     if (errRes != null)
                     {
                         callBack(false, errRes.ErrCode, errRes.ErrInfo);
@@ -3639,23 +3629,23 @@ namespace TalbeVo
                 _passWord = Password
             };
 
-            string temUserid = "";
-            string temGsid = "";
-            Action _fun = () =>
+            string userId = "";
+            string gsid = "";
+            Action sendModifyUser = () =>
             {
                 NetDefine.ModifyUser modifyUser = new NetDefine.ModifyUser()
                 {
-                    _userId = temUserid,
-                    _gsId = temGsid,
+                    _userId = userId,
+                    _gsId = gsid,
                     _nick = nickName,
                     _gender = sex
                 };
 
-                insideCallBack = (x1, x2, x3, x4) =>
+                insideCallBack = (type, success, response, state) =>
                 {
-                    if (!x2)
+                    if (!success)
                     {
-                        NetDefine.InnErrorRes errRes = x3 as NetDefine.InnErrorRes;
+                        NetDefine.InnErrorRes errRes = response as NetDefine.InnErrorRes;
                         if (errRes != null)
                         {
                             callBack(false, errRes.ErrNo, errRes.ErrMsg);
@@ -3668,7 +3658,7 @@ namespace TalbeVo
                     }
                     else
                     {
-                        NetDefine.ModifyUserInfo resInfo = x3 as NetDefine.ModifyUserInfo;
+                        NetDefine.ModifyUserInfo resInfo = response as NetDefine.ModifyUserInfo;
                         if (resInfo != null)
                         {
                             if ("1" == resInfo.Result)
@@ -3687,19 +3677,19 @@ namespace TalbeVo
                 this.NetRequest(NetDefine.ServiceType.MODIFY_USERINFO, modifyUser);
             };
 
-            if (temGsid.Length == 0 || temUserid.Length == 0)
+            if (gsid.Length == 0 || userId.Length == 0)
             {
-                insideCallBack = (x1, x2, x3, x4) =>
+                insideCallBack = (type, success, response, state) =>
                 {
-                    if (x2)
+                    if (success)
                     {
-                        NetDefine.ResInnerUser res = x3 as NetDefine.ResInnerUser;
+                        NetDefine.ResInnerUser res = response as NetDefine.ResInnerUser;
                         if (res != null)
                         {
-                            temUserid = res.Uid;
-                            temGsid = res.Gsid;
+                            userId = res.Uid;
+                            gsid = res.Gsid;
 
-                            _fun();
+                            sendModifyUser();
                             return;
                         }
                         else
