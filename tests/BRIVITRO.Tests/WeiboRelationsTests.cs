@@ -95,7 +95,7 @@ namespace BRIVITRO.Tests
 
             RelationShip relation = (RelationShip)Send(ServiceType.FRIENDSHIP_SHOW, new FriendShip { _screenName = "Much Followed", acessToken = a });
             Assert.Equal("true", relation.Source.Following);
-            Assert.Equal("true", relation.Target.FollowingBy);
+            Assert.Equal("true", relation.Target.FollowedBy);
 
             JUserInfo fans = (JUserInfo)Send(ServiceType.GET_FANS, new NormalMessages { _screenName = "Much Followed", acessToken = a }, DataType.JSON);
             Assert.Equal("Keen Follower", Assert.Single(fans.User).ScreenName);

@@ -354,8 +354,7 @@ namespace NetDefine
             {
                 if (Followers >= maxCount)
                 {
-                    int i = Followers;
-                    return i.ToString().Substring(0, 3) + "..";
+                    return Followers.ToString().Substring(0, 3) + "..";
                 }
                 return Followers.ToString();
             }
@@ -367,8 +366,7 @@ namespace NetDefine
             {
                 if (Dm >= maxCount)
                 {
-                    int i = Dm;
-                    return i.ToString().Substring(0, 3) + "..";
+                    return Dm.ToString().Substring(0, 3) + "..";
                 }
                 return Dm.ToString();
             }
@@ -380,8 +378,7 @@ namespace NetDefine
             {
                 if (Mentions >= maxCount)
                 {
-                    int i = Mentions;
-                    return i.ToString().Substring(0, 3) + "..";
+                    return Mentions.ToString().Substring(0, 3) + "..";
                 }
                 return Mentions.ToString();
             }
@@ -393,8 +390,7 @@ namespace NetDefine
             {
                 if (Comments >= maxCount)
                 {
-                    int i = Comments;
-                    return i.ToString().Substring(0, 3) + "..";
+                    return Comments.ToString().Substring(0, 3) + "..";
                 }
                 return Comments.ToString();
             }

@@ -28,7 +28,7 @@ namespace NetDefine
                  Regex regex =
                     new Regex(@"[\u4e00-\u9fa5]", RegexOptions.IgnoreCase);
                 int len = 0;
-                int lastLen=0;
+                int lastIndex=0;
                 for (int i = 0; i < _text.Length; i++)
                 {
                     if (regex.IsMatch(_text[i].ToString()))
@@ -37,18 +37,18 @@ namespace NetDefine
                         len += 2;
                     else
                         len += 1;
-                    // lastLen keeps the index of the last character that brought the total to 29
+                    // lastIndex keeps the index of the last character that brought the total to 29
                     // or 30.
                     if (len == 29 || len == 30)
-                        lastLen = i;
+                        lastIndex = i;
                     
                 }
-                // A total of exactly 30 keeps everything up to lastLen. Any other total above 28
-                // cuts before lastLen and appends "...".
+                // A total of exactly 30 keeps everything up to lastIndex. Any other total above 28
+                // cuts before lastIndex and appends "...".
                 if (len == 30)
-                    return _text.Substring(0, lastLen + 1);
+                    return _text.Substring(0, lastIndex + 1);
                 else if( len > 28)
-                    return _text.Substring(0, lastLen) + "...";
+                    return _text.Substring(0, lastIndex) + "...";
                 else
                 return _text;
             }

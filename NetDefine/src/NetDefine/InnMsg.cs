@@ -249,7 +249,7 @@ namespace NetDefine
                 // or it is no longer alive.
                 if (bitmapImage.Target != null && bitmapImage.IsAlive)
                 {
-                    return bitmapImage.Target as BitmapImage;
+                    return bitmapImage.Target;
                 }
                 else
                 {
@@ -303,7 +303,7 @@ namespace NetDefine
                 // Same fallback as ImageSource, using the S_DefaultProfile resource.
                 if (profileBitmapImage.Target != null && profileBitmapImage.IsAlive)
                 {
-                    return profileBitmapImage.Target as BitmapImage;
+                    return profileBitmapImage.Target;
                 }
                 else
                 {

@@ -49,12 +49,8 @@ namespace NetDefine
 
         [XmlElement("following")]
         public string Following { get; set; }
-
-        /// <summary>
-        /// Maps followed_by, like SourceUser.FollowedBy, under a different property name.
-        /// </summary>
         [XmlElement("followed_by")]
-        public string FollowingBy { get; set; }
+        public string FollowedBy { get; set; }
 
         [XmlElement("notifications_enabled")]
         public string NotificationsEnabled { get; set; }

@@ -23,11 +23,11 @@ namespace TalbeVo.Model.JObjectDefine
                 this._source = value;
                 if (!string.IsNullOrEmpty(this.Source))
                 {
-                    int s = this._source.IndexOf(">");
-                    if (-1 != s)
+                    int startIndex = this._source.IndexOf(">");
+                    if (-1 != startIndex)
                     {
-                        int e = this._source.IndexOf("</a>", s, Source.Length - s);
-                        this.From = -1 != e ? this._source.Substring(s + 1, e - s - 1) : this.From;
+                        int endIndex = this._source.IndexOf("</a>", startIndex, Source.Length - startIndex);
+                        this.From = -1 != endIndex ? this._source.Substring(startIndex + 1, endIndex - startIndex - 1) : this.From;
                     }
                 }
             }

@@ -100,12 +100,8 @@ namespace TalbeVo.Model.JObjectDefine
 
         [JsonProperty("following")]
         public string Following { get; set; }
-
-        /// <summary>
-        /// Named FollowingBy here but FollowedBy in JSourceUser, though both read "followed_by".
-        /// </summary>
         [JsonProperty("followed_by")]
-        public string FollowingBy { get; set; }
+        public string FollowedBy { get; set; }
 
         [JsonProperty("notifications_enabled")]
         public string NotificationsEnabled { get; set; }

@@ -76,7 +76,7 @@ namespace TalbeVo.Model.JObjectDefine
         public Visibility CommentImgVisible { set; get; }
 
         /// <summary>
-        /// Empty on purpose in the shown code; callers may invoke it, but it raises nothing.
+        /// Does nothing; callers may invoke it, but it raises nothing.
         /// </summary>
         public void RaiseTimeChanged()
         {         
@@ -186,7 +186,7 @@ namespace TalbeVo.Model.JObjectDefine
             {
                 if (_isHasLocation == null)
                 {
-                    if (GeoInfo != null && GeoInfo._value != null && GeoInfo._value.Count == 2)
+                    if (GeoInfo != null && GeoInfo.Coordinates != null && GeoInfo.Coordinates.Count == 2)
                     {
                         double longitude = 0;
                         double latitude = 0;
@@ -194,8 +194,8 @@ namespace TalbeVo.Model.JObjectDefine
                         // Conversion reads dot-decimal text whatever the culture and throws on
                         // unparsable text. A point at exactly 0,0 counts as no location, but one
                         // zero coordinate alone still counts.
-                        longitude= System.Convert.ToDouble(GeoInfo._value[0], System.Globalization.CultureInfo.InvariantCulture);
-                        latitude = System.Convert.ToDouble(GeoInfo._value[1], System.Globalization.CultureInfo.InvariantCulture);
+                        longitude= System.Convert.ToDouble(GeoInfo.Coordinates[0], System.Globalization.CultureInfo.InvariantCulture);
+                        latitude = System.Convert.ToDouble(GeoInfo.Coordinates[1], System.Globalization.CultureInfo.InvariantCulture);
                         if (longitude != 0 || latitude != 0)
                         { 
                             _isHasLocation = true;
@@ -304,7 +304,7 @@ namespace TalbeVo.Model.JObjectDefine
 
         /// <summary> 纬度 经度 </summary>
         [JsonProperty("coordinates")]
-        public List<string> _value { get; set; }
+        public List<string> Coordinates { get; set; }
         
         /// <summary>
         /// Both coordinates must be nonzero here, stricter than IsHasLocation; e.g. "0","31.2"
@@ -313,10 +313,10 @@ namespace TalbeVo.Model.JObjectDefine
         /// </summary>
         public override string ToString()
         {
-            if (_value != null && _value.Count == 2)
+            if (Coordinates != null && Coordinates.Count == 2)
             {
-                double longitude = System.Convert.ToDouble(_value[0], System.Globalization.CultureInfo.InvariantCulture);
-                double latitude = System.Convert.ToDouble(_value[1], System.Globalization.CultureInfo.InvariantCulture);
+                double longitude = System.Convert.ToDouble(Coordinates[0], System.Globalization.CultureInfo.InvariantCulture);
+                double latitude = System.Convert.ToDouble(Coordinates[1], System.Globalization.CultureInfo.InvariantCulture);
                 if (longitude != 0 && latitude != 0)
                 {
                     return longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);

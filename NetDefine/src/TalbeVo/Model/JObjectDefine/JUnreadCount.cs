@@ -39,8 +39,7 @@ namespace TalbeVo.Model.JObjectDefine
                 // cannot run past the end.
                 if (Followers >= maxCount)
                 {
-                    int temp = Followers;
-                    return temp.ToString().Substring(0, 3) + "..";
+                    return Followers.ToString().Substring(0, 3) + "..";
                 }
                 else
                 {
@@ -55,8 +54,7 @@ namespace TalbeVo.Model.JObjectDefine
             {
                 if (Dm >= maxCount)
                 {
-                    int temp = Dm;
-                    return temp.ToString().Substring(0, 3) + "..";
+                    return Dm.ToString().Substring(0, 3) + "..";
                 }
                 else
                 {
@@ -71,8 +69,7 @@ namespace TalbeVo.Model.JObjectDefine
             {
                 if (Mentions >= maxCount)
                 {
-                    int temp = Mentions;
-                    return temp.ToString().Substring(0, 3) + "..";
+                    return Mentions.ToString().Substring(0, 3) + "..";
                 }
                 else
                 {
@@ -87,8 +84,7 @@ namespace TalbeVo.Model.JObjectDefine
             {
                 if (Comments >= maxCount)
                 {
-                    int temp = Comments;
-                    return temp.ToString().Substring(0, 3) + "..";
+                    return Comments.ToString().Substring(0, 3) + "..";
                 }
                 else
                 {
