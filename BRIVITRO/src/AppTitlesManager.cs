@@ -32,11 +32,11 @@ namespace BRIVITRO
         }
         public void UpAppTileBGImage(string picUrl, EventHandler<AyncSetTilePicCompletedEventArgs> handler)
         {
-            AyncSetTitlePic singleUpAppThread = new AyncSetTitlePic();
+            AyncSetTitlePic picSetter = new AyncSetTitlePic();
             // Each download helper is kept in this list so it stays referenced while its work
             // runs, and leaves it when its work completes.
-            m_AyncSetList.Add(singleUpAppThread);
-            singleUpAppThread.Start("AppTile", GetAppTile(), picUrl, (s, a) => { m_AyncSetList.Remove(singleUpAppThread); if (handler != null) handler(s, a); });     
+            m_AyncSetList.Add(picSetter);
+            picSetter.Start("AppTile", GetAppTile(), picUrl, (s, a) => { m_AyncSetList.Remove(picSetter); if (handler != null) handler(s, a); });     
        }
 
         /// <summary>
@@ -125,9 +125,9 @@ namespace BRIVITRO
         /// <param name="handler"></param>
         public void UpSedTileBGImage(string key, string picUrl, EventHandler<AyncSetTilePicCompletedEventArgs> handler)
         {
-            AyncSetTitlePic singleUpSedThread = new AyncSetTitlePic();
-            m_AyncSetList.Add(singleUpSedThread);
-            singleUpSedThread.Start(key, GetSedTile(key),picUrl,(s, a) => { m_AyncSetList.Remove(singleUpSedThread); if (handler != null) handler(s, a); });
+            AyncSetTitlePic picSetter = new AyncSetTitlePic();
+            m_AyncSetList.Add(picSetter);
+            picSetter.Start(key, GetSedTile(key),picUrl,(s, a) => { m_AyncSetList.Remove(picSetter); if (handler != null) handler(s, a); });
         }
         public void NotifyAll()
         {
@@ -154,11 +154,11 @@ namespace BRIVITRO
         {
             try
             {
-                string unSafeStr= Uri.EscapeDataString(key);
+                string escapedKey= Uri.EscapeDataString(key);
                 // Matching is by the escaped key as the navigation URI's last query value, so a key
                 // that only begins another tile's key ("X-1" of "X-10") does not match; the first
                 // hit wins.
-                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("=" + unSafeStr));
+                ShellTile destTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("=" + escapedKey));
                 return destTile;
             }
             catch (Exception ex)

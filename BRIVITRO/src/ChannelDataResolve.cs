@@ -25,7 +25,7 @@ namespace BRIVITRO
                 XElement XRoot = XElement.Load(sr);
                 // Each channel needs id, name, url, picurl, homepicurl and epgpicurl; a missing
                 // element or non-numeric id aborts the whole list and returns null.
-                var title = from item in XRoot.Descendants("channel") select new ChannelItem
+                var channels = from item in XRoot.Descendants("channel") select new ChannelItem
                                         {
                                             Id = ulong.Parse(item.Element("id").Value),
                                             Name = item.Element("name").Value,
@@ -37,9 +37,9 @@ namespace BRIVITRO
                                         };
                 // The query runs again for the count and for the list, so tile lookups happen
                 // twice per channel.
-                if (title.Count<ChannelItem>() > 0)
+                if (channels.Count<ChannelItem>() > 0)
                 {
-                    return title.ToList<ChannelItem>();
+                    return channels.ToList<ChannelItem>();
                 }
                 else
                 {

@@ -73,12 +73,11 @@ namespace BRIVITRO
             // failed without setting an error code.
             if (e.Error == null && m_ResolveHandler != null)
             {
-                List<ChannelItem> lc;
-                lc = m_ResolveHandler(e.Result);
+                List<ChannelItem> channels = m_ResolveHandler(e.Result);
 
-                if (lc != null && lc.Count > 0)
+                if (channels != null && channels.Count > 0)
                 {
-                    m_ChannelItem = lc[0];
+                    m_ChannelItem = channels[0];
                     args.State = CompletedState.ReqSuccessed;
                 }
             }

@@ -12,7 +12,7 @@ namespace BRIVITRO
     /// </summary>
     public class CollectionDataModel : ModelBase
     {
-        private ObservableCollection<FavVodItem> m_ExpVodList;
+        private ObservableCollection<FavVodItem> m_FavVodList;
         private List<FavVodItem> m_TempList;
         private System.ComponentModel.BackgroundWorker m_BgWorker;
         private bool m_bIsCancel;
@@ -24,25 +24,25 @@ namespace BRIVITRO
         private readonly int m_stnMaxRequestItems = 15;
         public CollectionDataModel()
         {
-            m_ExpVodList = new ObservableCollection<FavVodItem>();
+            m_FavVodList = new ObservableCollection<FavVodItem>();
         }
 
         [System.Xml.Serialization.XmlElement]
         public ObservableCollection<FavVodItem> ExpVodItems
         {
-            get { return m_ExpVodList; }
+            get { return m_FavVodList; }
         }
 
         public bool HasMoreData()
         {
             // More data exists while fewer rows are loaded than the Collection table holds, so the
             // count must stay in step with the database after adds and deletes.
-            return m_ExpVodList.Count() < DataManager.Instance.GetColRecordsCount();
+            return m_FavVodList.Count() < DataManager.Instance.GetColRecordsCount();
         }
         public void GetData(DownLoadDataCompletedNotify comHandler)
         {
             // A list that is already filled is reused unless the last load was cancelled.
-            if (m_ExpVodList.Count > 0 && !m_bIsCancel)// if has loaded data, then notify the completed
+            if (m_FavVodList.Count > 0 && !m_bIsCancel)// if has loaded data, then notify the completed
             {
                 AlreadyLoadedNotify(comHandler);
                 return;
@@ -57,8 +57,8 @@ namespace BRIVITRO
             try
             {
                 // The offset is the number of items already loaded, so paging depends on
-                // m_ExpVodList matching the database order.
-                m_TempList = DataManager.Instance.GetCollectionRecords(m_ExpVodList.Count(), m_stnMaxRequestItems);
+                // m_FavVodList matching the database order.
+                m_TempList = DataManager.Instance.GetCollectionRecords(m_FavVodList.Count(), m_stnMaxRequestItems);
             }
             catch (Exception ex)
             {
@@ -82,7 +82,7 @@ namespace BRIVITRO
                 {
                     // The collection is replaced rather than filled, so bindings to the old
                     // instance do not see it; the ExpVodItems getter must be read again.
-                    m_ExpVodList = new ObservableCollection<FavVodItem>(m_TempList);
+                    m_FavVodList = new ObservableCollection<FavVodItem>(m_TempList);
                     m_TempList = null;
                 }
                 OnSucceed();
@@ -133,7 +133,7 @@ namespace BRIVITRO
                 {
                     foreach (FavVodItem item in m_TempList)
                     {
-                        m_ExpVodList.Add(item);
+                        m_FavVodList.Add(item);
                     }
                     m_TempList = null;
                 }
@@ -162,32 +162,32 @@ namespace BRIVITRO
         /// Moves or adds the item to the front. An empty list stays empty so the next GetData reads
         /// the item from the database.
         /// </summary>
-        public bool AddCollectionRecord(FavVodItem expitem)
+        public bool AddCollectionRecord(FavVodItem favItem)
         {
-            if (m_ExpVodList != null && m_ExpVodList.Count > 0)
+            if (m_FavVodList != null && m_FavVodList.Count > 0)
             {
-                var query = from FavVodItem item in m_ExpVodList
-                            where item.Id == expitem.Id
+                var query = from item in m_FavVodList
+                            where item.Id == favItem.Id
                             select item;
                 foreach (var item in query)
                 {
-                    m_ExpVodList.Remove(item);
+                    m_FavVodList.Remove(item);
                     break;
                 }
-                m_ExpVodList.Insert(0, expitem);
+                m_FavVodList.Insert(0, favItem);
             }
             return true;
         }
         public bool DelCollectionRecord(ulong nId)
         {
-            if (m_ExpVodList != null && m_ExpVodList.Count > 0)
+            if (m_FavVodList != null && m_FavVodList.Count > 0)
             {
-                var query = from FavVodItem item in m_ExpVodList
+                var query = from item in m_FavVodList
                             where item.Id == nId
                             select item;
                 foreach (var item in query)
                 {
-                    m_ExpVodList.Remove(item);
+                    m_FavVodList.Remove(item);
                     break;
                 }
             }
@@ -196,15 +196,15 @@ namespace BRIVITRO
         public bool DelAllCollectionRecord()
         {
             CancelWorking();
-            if (m_ExpVodList != null && m_ExpVodList.Count > 0)
+            if (m_FavVodList != null && m_FavVodList.Count > 0)
             {
-                m_ExpVodList.Clear();
+                m_FavVodList.Clear();
             }
             return true;
         }
         public void Clear()
         {
-            m_ExpVodList.Clear();
+            m_FavVodList.Clear();
             m_ModelState = DataModelState.UnLoaded;
         }
     }

@@ -95,12 +95,12 @@ namespace BRIVITRO
             //last item
             if (m_VodList != null && m_VodList.Count > 0)
             {
-                DateTime nano;
-                // If AddTime does not parse, nano stays DateTime.MinValue and span comes out
+                DateTime lastAddTime;
+                // If AddTime does not parse, lastAddTime stays DateTime.MinValue and span comes out
                 // negative. AddTime is stored as MM-dd HH:mm:ss with no year, so parsing fills in
                 // the current year.
-                DateTime.TryParse(m_VodList[m_VodList.Count - 1].AddTime, out nano);
-                TimeSpan span = nano - new DateTime(1970, 1, 1, 0, 0, 0); //the delta of nano - epoch
+                DateTime.TryParse(m_VodList[m_VodList.Count - 1].AddTime, out lastAddTime);
+                TimeSpan span = lastAddTime - new DateTime(1970, 1, 1, 0, 0, 0); //the delta of lastAddTime - epoch
                 // Ticks are 100 ns, so dividing by 10,000,000 gives seconds. For example, 2
                 // January 1970 00:00 gives 86400.
                 reqData(url, sColumn, 0, span.Ticks/10000000, MoreULStringCompletedCallBack);
@@ -140,8 +140,8 @@ namespace BRIVITRO
                         + "<EndTime>{4}</EndTime>"
                         + "<name>{5}</name>"
                         + "</data>";
-                // The count is always m_stnMaxRequestItems (15). BeginTime is always 0 from the
-                // callers shown.
+                // The count is always m_stnMaxRequestItems (15). BeginTime is always 0 from its
+                // callers.
                 reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, m_stnMaxRequestItems, nBTime, nETime, System.Security.SecurityElement.Escape(sColumn));
 
                 m_WebClient = new WebClient();

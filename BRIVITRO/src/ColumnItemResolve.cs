@@ -25,7 +25,7 @@ namespace BRIVITRO
                 XElement xe = XElement.Load(sr);
                     // The query is deferred and runs twice, in Count and in ToList, so tile
                     // lookups happen twice.
-                    IEnumerable<ColumnItem> els = from item in xe.Descendants("columns")
+                    IEnumerable<ColumnItem> columns = from item in xe.Descendants("columns")
                                                   select
                                                       new ColumnItem
                                                           {
@@ -39,8 +39,8 @@ namespace BRIVITRO
                                                           };
 
                     // No columns gives null rather than an empty list.
-                    if (els.Count() > 0)
-                        return els.ToList();
+                    if (columns.Count() > 0)
+                        return columns.ToList();
             }
             catch (System.Xml.XmlException)
             {

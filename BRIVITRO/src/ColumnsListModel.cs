@@ -36,8 +36,8 @@ namespace BRIVITRO
         {
             if (args.IsSingle)
             {
-                IEnumerable<ColumnItem> tempItems = ColumnItems.Cast<ColumnItem>().Where(item => item.Name == args.Key);
-                foreach(ColumnItem item in tempItems)
+                IEnumerable<ColumnItem> matches = ColumnItems.Where(item => item.Name == args.Key);
+                foreach(ColumnItem item in matches)
                 {
                     item.IsCreateTile = AppTitlesManager.Instance.IsExist(item.Name);
                     // Stops after the first match, so a duplicate column name leaves the later
@@ -116,13 +116,13 @@ namespace BRIVITRO
             {
                 if (m_ResolveHandler != null)
                 {
-                    List<ColumnItem> cIlist = m_ResolveHandler(e.Result);
-                    if (cIlist != null)
+                    List<ColumnItem> columns = m_ResolveHandler(e.Result);
+                    if (columns != null)
                     {
                         // The list is replaced by a new collection rather than refilled, so
                         // anything bound to the old ColumnItems instance does not see the new
                         // items.
-                        m_ColumnList = new System.Collections.ObjectModel.ObservableCollection<ColumnItem>(cIlist);
+                        m_ColumnList = new System.Collections.ObjectModel.ObservableCollection<ColumnItem>(columns);
                         OnSucceed();
                         m_ResolveHandler = null;
                         return;

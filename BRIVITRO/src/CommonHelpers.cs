@@ -686,7 +686,7 @@ namespace BRIVITRO
             m_PollTimer = new System.Windows.Threading.DispatcherTimer();
             // Guides are polled every 180000 ms, that is 3 minutes.
             m_PollTimer.Interval = System.TimeSpan.FromMilliseconds(180000);
-            m_PollTimer.Tick += (s, w) =>
+            m_PollTimer.Tick += (s, e) =>
             {
                 startPoll();
             };
@@ -715,7 +715,7 @@ namespace BRIVITRO
         {
             m_StartTimer = new System.Windows.Threading.DispatcherTimer();
             m_StartTimer.Interval = System.TimeSpan.FromMilliseconds(m_nSNum);
-            m_StartTimer.Tick += (s, w) =>
+            m_StartTimer.Tick += (s, e) =>
             {
                 m_nSNum = 1000;
                 startPoll();

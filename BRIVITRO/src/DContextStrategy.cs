@@ -73,15 +73,15 @@ namespace BRIVITRO
                             nCount = nStart >= nCount ? nCount : nStart;
                             List<VodItem> itemlist = sqlResult.GetRange(nStart - nCount, nCount);
                             itemlist.Reverse();
-                            List<ExpandVodItem> itemlist1 = new List<ExpandVodItem>();
+                            List<ExpandVodItem> itemList = new List<ExpandVodItem>();
                             foreach (VodItem item in itemlist)
                             {
                                 // The result holds null for any stored row that is not an
                                 // ExpandVodItem.
-                                itemlist1.Add(item as ExpandVodItem); 
+                                itemList.Add(item as ExpandVodItem); 
                             }
 
-                            return itemlist1;
+                            return itemList;
                         }
                     }
                 }
@@ -347,10 +347,10 @@ namespace BRIVITRO
                             orderby item.Id
                             select item;
 
-                var query1 = query.Select(item => item.Id);
-                if (query1 != null)
+                var ids = query.Select(item => item.Id);
+                if (ids != null)
                 {
-                    m_CollVodIdList = new List<ulong>(query1);
+                    m_CollVodIdList = new List<ulong>(ids);
                     m_CollVodIdList.Sort();
                 }
                 foreach (ulong v in m_CollVodIdList)

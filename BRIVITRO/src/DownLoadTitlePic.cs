@@ -16,11 +16,11 @@ namespace BRIVITRO
         public DlPicCompletedEventArgs()
         {
             IsSuccessed = false;
-            PicFullDir = "";
+            PicFullPath = "";
         }
         public bool IsSuccessed { get; internal set; }
 
-        public string PicFullDir { get; internal set; }
+        public string PicFullPath { get; internal set; }
     }
     /// <summary>
     /// Downloads a picture and saves it as PNG-encoded data into the shared tile folder in isolated
@@ -61,13 +61,13 @@ namespace BRIVITRO
                     var savepic = writeBitmap.ToImage();
 
                     var dir = GetPicDir();
-                    var fullDir = dir + "/" + m_sFileName;
+                    var fullPath = dir + "/" + m_sFileName;
 
-                    SavePic(fullDir, savepic);
+                    SavePic(fullPath, savepic);
 
                     args.IsSuccessed = true;
                     // The "isostore:/" prefix gives the form that tile images need.
-                    args.PicFullDir = "isostore:/" + fullDir;
+                    args.PicFullPath = "isostore:/" + fullPath;
                 }
             }
             catch (Exception)
@@ -118,14 +118,14 @@ namespace BRIVITRO
         private void DelPic()
         {
             var dir = GetPicDir();
-            var fullDir = dir + "/" + m_sFileName;
+            var fullPath = dir + "/" + m_sFileName;
             try
             {
                 using (var myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    if (myIsolatedStorage.FileExists(fullDir))
+                    if (myIsolatedStorage.FileExists(fullPath))
                     {
-                        myIsolatedStorage.DeleteFile(fullDir);
+                        myIsolatedStorage.DeleteFile(fullPath);
                     }
                 }
             }

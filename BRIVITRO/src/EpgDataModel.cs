@@ -197,19 +197,19 @@ namespace BRIVITRO
             //使用和今天相同的算法，返回当前时间之前节目集
             DateTime now = DateTime.UtcNow;
             // Shows that started at or before now; the last of them is the one on air.
-            var filter = from item in m_ProgramList where item.StartUTCDateTime <= now select item;
-            var playlist = filter.ToList();
-            if (playlist.Count > 0)
+            var startedQuery = from item in m_ProgramList where item.StartUTCDateTime <= now select item;
+            var started = startedQuery.ToList();
+            if (started.Count > 0)
             {
                 //去除最后一个（目前尚未确定是否返回数据包含的最后一个节目）
-                playlist.RemoveAt(playlist.Count - 1);
-                foreach (var item in playlist)
+                started.RemoveAt(started.Count - 1);
+                foreach (var item in started)
                 {
                     item.IsExpired = true;
                     item.IsLivePrompt = false;
                     item.IsLive = false;
                 }
-                m_FilterList = m_ProgramList.Except(playlist).ToList();
+                m_FilterList = m_ProgramList.Except(started).ToList();
             }
             else
             {
@@ -243,7 +243,7 @@ namespace BRIVITRO
             m_PollTimer = new DispatcherTimer();
             // Refilters every 60 seconds so the live mark moves as shows start.
             m_PollTimer.Interval = TimeSpan.FromMilliseconds(60000);
-            m_PollTimer.Tick += (s, w) =>
+            m_PollTimer.Tick += (s, e) =>
             {
                 startPoll();
             }; 

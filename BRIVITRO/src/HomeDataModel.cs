@@ -197,16 +197,16 @@ namespace BRIVITRO
             m_VodCategoryList = new ObservableCollection<VodItemInCategory>();
             // Distinct keeps first-seen order, so groups follow the order each column first
             // appears in the video list.
-            IEnumerable<string> uniqueNames = (m_VodList.Cast<VodItem>().Select(item => item.Column)).Distinct();
-            foreach (string s in uniqueNames)
+            IEnumerable<string> uniqueNames = (m_VodList.Select(item => item.Column)).Distinct();
+            foreach (string columnName in uniqueNames)
             {
-                VodItemInCategory items = new VodItemInCategory() { Key = s };
-                IEnumerable<VodItem> tempItems = m_VodList.Cast<VodItem>().Where(item => item.Column == s);
+                VodItemInCategory group = new VodItemInCategory() { Key = columnName };
+                IEnumerable<VodItem> tempItems = m_VodList.Where(item => item.Column == columnName);
                 foreach (VodItem item in tempItems)
                 {
-                    items.Add(item);
+                    group.Add(item);
                 }
-                m_VodCategoryList.Add(items);
+                m_VodCategoryList.Add(group);
             }
         }
         private void Clear()

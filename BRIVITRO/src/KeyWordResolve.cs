@@ -22,13 +22,13 @@ namespace BRIVITRO
                 String str1 = str.Remove(0, idx);
                 var sr = new StringReader(str1);
                 XElement xe = XElement.Load(sr);
-                IEnumerable<XElement> dd = xe.Descendants("hotwords");
+                IEnumerable<XElement> hotwordsElements = xe.Descendants("hotwords");
                 var items = new List<KeyWordItem>();
-                foreach (XElement column in dd)
+                foreach (XElement hotwordsElement in hotwordsElements)
                 {
                   // Only the first hotwords element is used; its text is split on '#', so "a#b"
                   // gives two items and empty parts stay as empty keywords.
-                  var hotwords = column.Value.Split('#');
+                  var hotwords = hotwordsElement.Value.Split('#');
                   foreach (String hotword in hotwords)
                   {
                     var item = new KeyWordItem();

@@ -271,15 +271,15 @@ namespace BRIVITRO
                 return;
             }
 
-            List<LivePromptItem> List;
+            List<LivePromptItem> serverList;
             if (e.Error == null)
             {
                 // A null parse result counts as a failure even without a network error.
-                List = LivePtDataResolve.ResolveData(e.Result);
-                if (List != null)
+                serverList = LivePtDataResolve.ResolveData(e.Result);
+                if (serverList != null)
                 {
                     // 数据合并
-                    MergerData(List);
+                    MergerData(serverList);
                     OnSucceed();
                     m_bIsSyncing = false;
                     args.State = CompletedState.ReqSuccessed;
@@ -318,19 +318,19 @@ namespace BRIVITRO
             }
             // 进行数据合并
             //  1>、提取本地数据
-            IOrderedEnumerable<LivePromptItem> aa = from item in m_LivePList orderby item.ProgramId select item;
+            IOrderedEnumerable<LivePromptItem> localItems = from item in m_LivePList orderby item.ProgramId select item;
             //  2>、提取服务端数据
-            IOrderedEnumerable<LivePromptItem> ab = from nitem in list orderby nitem.ProgramId select nitem;
+            IOrderedEnumerable<LivePromptItem> serverItems = from nitem in list orderby nitem.ProgramId select nitem;
             //  3>、合并
-            LPCompare cc = new LPCompare();
+            LPCompare comparer = new LPCompare();
             // Union keeps the first of each ProgramId. Local items come first, so a local copy
             // wins over the server copy with the same id.
-            IEnumerable<LivePromptItem> list2 = aa.Union(ab, cc);
+            IEnumerable<LivePromptItem> merged = localItems.Union(serverItems, comparer);
             //  4>、调整顺序
-            List<LivePromptItem> newlist = list2.ToList();
+            List<LivePromptItem> mergedList = merged.ToList();
             // Sorting moves items with a pending Add toward the end.
-            newlist.Sort(LivePCompare);
-            m_LivePList = new ObservableCollection<LivePromptItem>(newlist);
+            mergedList.Sort(LivePCompare);
+            m_LivePList = new ObservableCollection<LivePromptItem>(mergedList);
         }
         /// <summary>
         /// An item whose operation is Add compares greater than one whose operation is not, and

@@ -13,17 +13,16 @@ namespace BRIVITRO
         {
             try
             {
-                string sr = str;
                 // Drops everything before "<result>" so leading bytes do not break XElement.Load;
                 // if the tag is absent, IndexOf is -1 and Remove throws, giving null.
-                int data = sr.IndexOf("<result>");
-                sr = sr.Remove(0, data);
+                int idx = str.IndexOf("<result>");
+                str = str.Remove(0, idx);
 
-                StringReader st = new StringReader(sr);
+                StringReader sr = new StringReader(str);
 
-                XElement root = XElement.Load(st);
+                XElement root = XElement.Load(sr);
 
-                var channel =
+                var prompts =
                 from item in root.Descendants("notify")
                 select new LivePromptItem
                 {
@@ -37,7 +36,7 @@ namespace BRIVITRO
                     UtcDateTime = item.Element("utctime").Value
                 };
 
-                return channel.ToList<LivePromptItem>();
+                return prompts.ToList<LivePromptItem>();
             }
             catch (XmlException )
             {

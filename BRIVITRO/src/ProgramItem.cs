@@ -13,10 +13,10 @@ namespace BRIVITRO
     {
         private ulong m_nId = 0;
         private DateTime m_StartLocalTime;
-        private DateTime m_sStartUtcTime;
+        private DateTime m_StartUtcTime;
         private string m_sStartTime;
         private string m_sChannel;
-        private string m_sCurProgram;
+        private string m_sProgramMsg;
         private bool m_bIsLiveing;
         private bool m_bIsLivePrompt;
         private bool m_bIsLPEnabled;
@@ -58,9 +58,9 @@ namespace BRIVITRO
                         // The parsed value is converted separately into the universal and the
                         // local field; the change is announced for them and the texts formatted
                         // from them.
-                        m_sStartUtcTime = dt;
-                        m_sStartUtcTime = m_sStartUtcTime.ToUniversalTime();
-                        string strut = m_sStartUtcTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        m_StartUtcTime = dt;
+                        m_StartUtcTime = m_StartUtcTime.ToUniversalTime();
+                        string strut = m_StartUtcTime.ToString("yyyy-MM-dd HH:mm:ss");
 
                         m_StartLocalTime = dt;
                
@@ -103,12 +103,12 @@ namespace BRIVITRO
         [XmlElement]    
         public DateTime StartUTCDateTime
         {
-            get { return m_sStartUtcTime;}
+            get { return m_StartUtcTime;}
             set
             {
-                if (value != m_sStartUtcTime)
+                if (value != m_StartUtcTime)
                 {
-                    m_sStartUtcTime = value;
+                    m_StartUtcTime = value;
                     NotifyPropertyChanged("StartUTCDateTime");
                 }
             }
@@ -129,12 +129,12 @@ namespace BRIVITRO
         [XmlElement]
         public string ProgramMsg
         {
-            get { return m_sCurProgram;}
+            get { return m_sProgramMsg;}
             set
             {
-                if (value != m_sCurProgram)
+                if (value != m_sProgramMsg)
                 {
-                    m_sCurProgram = value;
+                    m_sProgramMsg = value;
                     NotifyPropertyChanged("ProgramMsg");
                 }
             }

@@ -138,9 +138,9 @@ namespace BRIVITRO
 
        
 
-        public void Login(NavigationService s)
+        public void Login(NavigationService navigationService)
         {
-            s.Navigate(new Uri("/Views/RenRenLogin.xaml",UriKind.Relative));
+            navigationService.Navigate(new Uri("/Views/RenRenLogin.xaml",UriKind.Relative));
         }
 
         public void renren_LoginCompletedHandler(object sender, LoginCompletedEventArgs e)
@@ -158,14 +158,14 @@ namespace BRIVITRO
 
         public void Send(ShareData data)
         {
-            List<APIParameter> p = new List<APIParameter>();
-            p.Add(new APIParameter("method", "blog.addBlog"));//设置参数
-            p.Add(new APIParameter("title", data.Subject));
-            p.Add(new APIParameter("content", data.Message));
+            List<APIParameter> parameters = new List<APIParameter>();
+            parameters.Add(new APIParameter("method", "blog.addBlog"));//设置参数
+            parameters.Add(new APIParameter("title", data.Subject));
+            parameters.Add(new APIParameter("content", data.Message));
 
             // The result arrives through PublishBlogCompletedCallBack; success is judged solely by
             // the absence of an error.
-            m_RenRenApi.RequestAPIInterface(PublishBlogCompletedCallBack, p);//发起请求
+            m_RenRenApi.RequestAPIInterface(PublishBlogCompletedCallBack, parameters);//发起请求
         }
 
         private void PublishBlogCompletedCallBack(object sender, APIRequestCompletedEventArgs e)

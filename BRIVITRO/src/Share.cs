@@ -34,7 +34,7 @@ namespace BRIVITRO
         event EventHandler<ShareCompletedEventArgs> SendCompleted;
         event EventHandler<ShareCompletedEventArgs> GetUInfoCompleted;
         #endregion
-        void Login(System.Windows.Navigation.NavigationService s);
+        void Login(System.Windows.Navigation.NavigationService navigationService);
         void Send(ShareData data);
         bool Save();//保存信息
         bool Load();//从文件加载信息

@@ -179,9 +179,9 @@ namespace BRIVITRO
             get { return "/images/share/sina_small.png"; }
         }
         //请求登录
-        public void Login(NavigationService s)
+        public void Login(NavigationService navigationService)
         {
-            s.Navigate(new Uri("/Views/SinaWBLogin.xaml", UriKind.Relative));
+            navigationService.Navigate(new Uri("/Views/SinaWBLogin.xaml", UriKind.Relative));
 
             FrameworkElement rootVisual = Application.Current.RootVisual as FrameworkElement;
             // The root visual's DataContext is replaced by this instance so the login page can

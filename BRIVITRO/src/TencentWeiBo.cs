@@ -151,10 +151,10 @@ namespace BRIVITRO
             OAuthConfigruation.APP_SECRET = "YOUR_APP_SECRET";
         }
 
-        public void Login(System.Windows.Navigation.NavigationService s)
+        public void Login(System.Windows.Navigation.NavigationService navigationService)
         {
             Uri uri = new Uri("/Views/TencentWBLogin.xaml", UriKind.Relative);
-            s.Navigate(uri);
+            navigationService.Navigate(uri);
 
             // The login page binds to this instance through the root visual's DataContext, which
             // replaces whatever was bound there.
@@ -193,12 +193,12 @@ namespace BRIVITRO
                     });
                 };
 
-                ServiceArgument arqu = new ServiceArgument()
+                ServiceArgument argument = new ServiceArgument()
                 {
                     Content = Text,
 
                 };
-                 service.Add(arqu, action);
+                 service.Add(argument, action);
             });
             t.Start();
         }

@@ -108,9 +108,9 @@ namespace BRIVITRO
             {
                 if (arg.IsSuccessed)
                 {
-                    // The image path is used as an absolute Uri, so PicFullDir must be a full
+                    // The image path is used as an absolute Uri, so PicFullPath must be a full
                     // path.
-                    TileData.BackgroundImage = new Uri(arg.PicFullDir);
+                    TileData.BackgroundImage = new Uri(arg.PicFullPath);
                     bool bCreated = AppTitlesManager.Instance.CreateSedTile(Key, TileData, NavigationUri);
                     if (bCreated)
                     {

@@ -55,24 +55,24 @@ namespace BRIVITRO
                     VodItemComparer comparer = new VodItemComparer();
                     // Only Id is read by the comparer, so a bare VodItem with just Id set is
                     // enough as the search key.
-                    VodItem temp = new VodItem();
-                    temp.Id = args.Id;
+                    VodItem key = new VodItem();
+                    key.Id = args.Id;
 
                     // If several items share an Id, BinarySearch returns any one of them, and only
                     // that one is updated. The items are shared with m_VodList, so the update
                     // shows there.
-                    int index = list.BinarySearch(temp, comparer);
+                    int index = list.BinarySearch(key, comparer);
                     if (index >= 0)
                     {
-                        list[index].IsFav = DataManager.Instance.HasCollection(temp.Id);
+                        list[index].IsFav = DataManager.Instance.HasCollection(key.Id);
                     }
                 }
                 else
                 {
                     //重置全部已知收藏项
-                    var cols = from VodItem item in m_VodList where item.IsFav select item;
-                    foreach (var col in cols)
-                        col.IsFav = DataManager.Instance.HasCollection(col.Id);
+                    var favItems = from item in m_VodList where item.IsFav select item;
+                    foreach (var favItem in favItems)
+                        favItem.IsFav = DataManager.Instance.HasCollection(favItem.Id);
                 }
             }
         }

@@ -28,11 +28,11 @@ namespace BRIVITRO
         {
             // A single delete uses the same '#'-delimited form as the list overload, so 42 becomes
             // "#42#".
-            string SNDL = string.Format("#{0}#", nId);
+            string sIds = string.Format("#{0}#", nId);
 
             string str = string.Format(
                     @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
-                    App.DeviceUnId, App.DeviceUnId, SNDL, "delete");
+                    App.DeviceUnId, App.DeviceUnId, sIds, "delete");
 
             WebClient client = new WebClient();
             client.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), str);
@@ -47,16 +47,16 @@ namespace BRIVITRO
             if (IdList == null)
                 return;
 
-            string SNDL = "#";
+            string sIds = "#";
 
             foreach (UInt64 Id in IdList)
             {
-                SNDL += string.Format("{0}#", Id);
+                sIds += string.Format("{0}#", Id);
             }
 
             string str = string.Format(
                     @"<?xml version=""1.0"" encoding=""utf-8""?><info><imei>{0}</imei><imsi>{1}</imsi></info><data><id>{2}</id><type>{3}</type></data>",
-                    App.DeviceUnId, App.DeviceUnId, SNDL, "delete");
+                    App.DeviceUnId, App.DeviceUnId, sIds, "delete");
 
             WebClient client = new WebClient();
             client.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), str);

@@ -12,7 +12,7 @@ namespace BRIVITRO
     public class VodDataResolve
     {
         private static System.Func<XElement, VodItem> dr;
-        private static string parse(long n, string sFormat)
+        private static string FormatTime(long n, string sFormat)
         {
             // n is in milliseconds since 1970 and is cut to whole seconds, with no time zone
             // applied; 1700000000000 becomes 2023-11-14 22:13.
@@ -30,8 +30,8 @@ namespace BRIVITRO
                 // Anything before the first <result> tag is dropped so XElement.Load starts at the
                 // root. If the tag is missing, IndexOf gives -1, Remove throws, and the catch
                 // below returns null.
-                int stm = str.IndexOf("<result>");
-                string str1 = str.Remove(0, stm);
+                int idx = str.IndexOf("<result>");
+                string str1 = str.Remove(0, idx);
                 StringReader sr = new StringReader(str1);
                 XElement doc = XElement.Load(sr);
                 XElement vDataEle = doc.Element("data");
@@ -47,7 +47,7 @@ namespace BRIVITRO
                 }
                 // The query is lazy, so Count() and ToList() each run it. Each item is parsed
                 // twice and HasCollection is called twice per item.
-                var query2 = doc.Descendants("voditem").Select(
+                var vodItems = doc.Descendants("voditem").Select(
                     item => new VodItem()
                     {
                         Id = ulong.Parse(item.Element("id").Value),
@@ -56,17 +56,17 @@ namespace BRIVITRO
                         Channel = item.Element("channel").Value,
                         VodUrl = item.Element("vodurl").Value,
                         Duration = int.Parse(item.Element("duration").Value),
-                        UpTime = parse(long.Parse(item.Element("uptime").Value), "yyyy-MM-dd HH:mm"),
+                        UpTime = FormatTime(long.Parse(item.Element("uptime").Value), "yyyy-MM-dd HH:mm"),
                         Column = item.Element("column").Value,
                         PlayCounts = ulong.Parse(item.Element("playcount").Value),
                         FavCounts = ulong.Parse(item.Element("savecount").Value),
-                        AddTime = parse(long.Parse(item.Element("add_time").Value), "yyyy-MM-dd HH:mm:ss"),
+                        AddTime = FormatTime(long.Parse(item.Element("add_time").Value), "yyyy-MM-dd HH:mm:ss"),
                         IsFav = DataManager.Instance.HasCollection(ulong.Parse(item.Element("id").Value))
                     });
 
                 // An empty list is never returned; callers get null both for no items and for any
                 // parse error.
-                if (query2.Count() > 0) return query2.ToList();
+                if (vodItems.Count() > 0) return vodItems.ToList();
             }
             catch (System.Xml.XmlException)
             {

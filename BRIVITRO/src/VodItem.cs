@@ -462,7 +462,7 @@ namespace BRIVITRO
                 // changes, and the other tile fields are left as they were.
                 StandardTileData data = new StandardTileData
                 {
-                    BackgroundImage = new Uri(arg.PicFullDir)
+                    BackgroundImage = new Uri(arg.PicFullPath)
                 };
 
                 m_ShellTile.Update(data);

@@ -27,9 +27,9 @@ namespace BRIVITRO.Source
             // escaped, so a '<' or '&' in them stays text.
             reqString = string.Format(reqString, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri),SecurityElement.Escape(sChanName),UtcTime,LocalTime,sType);
 
-            var uploadString = new WebClient();
-            uploadString.UploadStringCompleted += UpLoadStringCompletedCallBack;
-            uploadString.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), reqString);
+            var client = new WebClient();
+            client.UploadStringCompleted += UpLoadStringCompletedCallBack;
+            client.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), reqString);
         }
 
         private static void UpLoadStringCompletedCallBack(object sender, UploadStringCompletedEventArgs e)

@@ -101,7 +101,7 @@ namespace BRIVITRO.UserWP7Control
             m_HeadPicTimer = new DispatcherTimer();
             // The pictures advance automatically every 10 seconds.
             m_HeadPicTimer.Interval = TimeSpan.FromMilliseconds(10000);
-            m_HeadPicTimer.Tick += (s, w) =>
+            m_HeadPicTimer.Tick += (s, e) =>
             {
                 next();
             };

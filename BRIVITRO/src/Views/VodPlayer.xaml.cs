@@ -399,7 +399,7 @@ namespace BRIVITRO.Views
             {
                 m_BarTimer = new DispatcherTimer();
                 m_BarTimer.Interval = TimeSpan.FromMilliseconds(5000);
-                m_BarTimer.Tick += (s, w) =>
+                m_BarTimer.Tick += (s, e) =>
                 {
                     if (bIsControlBarShow)
                         HideBarStoryboard.Begin();
@@ -417,7 +417,7 @@ namespace BRIVITRO.Views
             // Runs every 500 ms while media is open. It moves the slider to the current position
             // and writes TimeText as "hh:mm:ss/hh:mm:ss". For example, 75 s into a 600 s clip
             // shows "00:01:15/00:10:00".
-            m_MediaTimer.Tick += (s, w) =>
+            m_MediaTimer.Tick += (s, e) =>
             {
                 
                 // Set the flag before writing SliderBar.Value so SliderValue_Changed can tell this
