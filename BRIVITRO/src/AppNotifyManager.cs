@@ -231,7 +231,7 @@ namespace BRIVITRO
         // 推送错误事件
         private void PushChannel_ErrorOccurred(object sender, NotificationChannelErrorEventArgs e)
         {
-            // The error flag stays set, because nothing shown here clears it.
+            // The error flag stays set, because nothing clears it.
             m_bIsPushChannelError = true;
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {

@@ -63,7 +63,7 @@ namespace BRIVITRO
         // 直播列表数据的请求地址
         private readonly string m_sLChannelUrl = "http://203.0.113.10/fcgi-bin/wlivelist";
         // TOP 10数据的请求地址
-        private readonly string m_stPlayTopLUrl = "http://203.0.113.10/fcgi-bin/wtoplist";
+        private readonly string m_stTopListUrl = "http://203.0.113.10/fcgi-bin/wtoplist";
         // EPG 信息请求地址
         private readonly string m_sEpgUrl = "http://203.0.113.10/fcgi-bin/wegplist";
         // 栏目视频列表的请求地址
@@ -308,7 +308,7 @@ namespace BRIVITRO
             // The play and favourite rankings share one URL. Only the sort key differs:
             // "playcount" here and "savecount" for the favourite ranking. Each ranking keeps its
             // own TopDataModel, so their pages never mix.
-            m_PlayTopDataModel.GetData(m_stPlayTopLUrl, "playcount", pFunc, handler);
+            m_PlayTopDataModel.GetData(m_stTopListUrl, "playcount", pFunc, handler);
         }
 
         public void UpdatePlayTopData(DownLoadDataCompletedNotify handler)
@@ -316,7 +316,7 @@ namespace BRIVITRO
             initPlayTopDataModel();
 
             Func<string, List<VodItem>> pFunc = VodDataResolve.ResolveData;
-            m_PlayTopDataModel.UpdateData(m_stPlayTopLUrl, "playcount", pFunc, handler);
+            m_PlayTopDataModel.UpdateData(m_stTopListUrl, "playcount", pFunc, handler);
         }
 
         public void ReqMorePlayTopData(DownLoadDataCompletedNotify handler)
@@ -324,7 +324,7 @@ namespace BRIVITRO
             initPlayTopDataModel();
 
             Func<string, List<VodItem>> pFunc = VodDataResolve.ResolveData;
-            m_PlayTopDataModel.GetMoreData(m_stPlayTopLUrl, "playcount", pFunc, handler);
+            m_PlayTopDataModel.GetMoreData(m_stTopListUrl, "playcount", pFunc, handler);
         }
 
         private void initPlayTopDataModel()
@@ -369,7 +369,7 @@ namespace BRIVITRO
             initFavTopDataModel();
 
             Func<string, List<VodItem>> pFunc = VodDataResolve.ResolveData;
-            m_FavTopDataModel.GetData(m_stPlayTopLUrl, "savecount", pFunc, handler);
+            m_FavTopDataModel.GetData(m_stTopListUrl, "savecount", pFunc, handler);
         }
 
         public void UpdateFavTopData(DownLoadDataCompletedNotify handler)
@@ -377,7 +377,7 @@ namespace BRIVITRO
             initFavTopDataModel();
 
             Func<string, List<VodItem>> pFunc = VodDataResolve.ResolveData;
-            m_FavTopDataModel.UpdateData(m_stPlayTopLUrl, "savecount", pFunc, handler);
+            m_FavTopDataModel.UpdateData(m_stTopListUrl, "savecount", pFunc, handler);
         }
 
         public void ReqMoreFavTopData(DownLoadDataCompletedNotify handler)
@@ -385,7 +385,7 @@ namespace BRIVITRO
             initFavTopDataModel();
 
             Func<string, List<VodItem>> pFunc = VodDataResolve.ResolveData;
-            m_FavTopDataModel.GetMoreData(m_stPlayTopLUrl, "savecount", pFunc, handler);
+            m_FavTopDataModel.GetMoreData(m_stTopListUrl, "savecount", pFunc, handler);
         }
 
         private void initFavTopDataModel()
@@ -464,8 +464,7 @@ namespace BRIVITRO
         /// <param name="item"></param>
         public bool AddHistoryRecord(ExpandVodItem item)
         {
-            bool isSucc = DataManager.Instance.AddHistoryRecord(item);
-            return isSucc;
+            return DataManager.Instance.AddHistoryRecord(item);
         }
         #endregion
 

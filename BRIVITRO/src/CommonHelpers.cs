@@ -133,7 +133,7 @@ namespace BRIVITRO
     {
         public void UpLoadData(string sUrl, string sChannelUri, string sChannelName, string sKey, string sType="add")
         {
-            string sString = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+            string sFormat = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<info>" +
                 "<imei>{0}</imei>" +
                 "<imsi>{1}</imsi>" +
@@ -145,11 +145,11 @@ namespace BRIVITRO
                 "<type>{5}</type>" +
                 "</data>";
 
-            string s = string.Format(sString, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri), SecurityElement.Escape(sChannelName), SecurityElement.Escape(sKey), sType);
+            string sBody = string.Format(sFormat, App.DeviceUnId, App.DeviceUnId, SecurityElement.Escape(sChannelUri), SecurityElement.Escape(sChannelName), SecurityElement.Escape(sKey), sType);
             WebClient wc = new WebClient();
             wc.UploadStringCompleted +=
                 new UploadStringCompletedEventHandler(UpLoadStringCompletedCallBack);
-            wc.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), s);
+            wc.UploadStringAsync(new Uri(sUrl, UriKind.Absolute), sBody);
 
         }
 
@@ -504,10 +504,8 @@ namespace BRIVITRO
                  return;
              }
 
-             var epgDate = EpgDate;
-
              // A guide from a previous UTC day is thrown away and reloaded for today.
-             if (epgDate.Date != DateTime.UtcNow.Date)
+             if (EpgDate.Date != DateTime.UtcNow.Date)
              {
                  m_IsLoad = false;
                  m_ProgramList.Clear();
@@ -576,7 +574,7 @@ namespace BRIVITRO
             var args= new ProgramChangeEventArgs
              {
                  ChannelName = ChannelName,
-                 CurProgrom = filter()
+                 CurProgrom = GetCurrentProgramMsg()
              };
 
                 AllEpgManager.Instance.NotifyProgramChanged(args);
@@ -586,12 +584,12 @@ namespace BRIVITRO
          /// Returns the last program whose start is at or before now, which assumes the list is
          /// sorted by start time; if all start later, the first one; if empty, "".
          /// </summary>
-         private string filter()
+         private string GetCurrentProgramMsg()
          {
              if (m_ProgramList.Count > 0)
              {
-                 var t = DateTime.UtcNow;
-                 var list = m_ProgramList.Cast<ProgramItem>().Where(item => item.StartUTCDateTime <= t);
+                 var now = DateTime.UtcNow;
+                 var list = m_ProgramList.Where(item => item.StartUTCDateTime <= now);
                  var tempList = list.ToList();
                  if (tempList.Count > 0)
                  {
@@ -639,7 +637,7 @@ namespace BRIVITRO
         /// Delay in ms before the first poll: 20 s the first time, 1 s after the first start tick
         /// has run.
         /// </summary>
-        private int m_nSNum = 20000;
+        private int m_nStartDelay = 20000;
         private readonly string m_sEpgUrl = "http://203.0.113.10/fcgi-bin/wegplist";
 
         private AllEpgManager()
@@ -714,10 +712,10 @@ namespace BRIVITRO
         private void init_StartTimer()
         {
             m_StartTimer = new System.Windows.Threading.DispatcherTimer();
-            m_StartTimer.Interval = System.TimeSpan.FromMilliseconds(m_nSNum);
+            m_StartTimer.Interval = System.TimeSpan.FromMilliseconds(m_nStartDelay);
             m_StartTimer.Tick += (s, e) =>
             {
-                m_nSNum = 1000;
+                m_nStartDelay = 1000;
                 startPoll();
                 // The start timer is one-shot: the timer that ticked stops, even when a later
                 // update has already put a newer one in the field, and is dropped.

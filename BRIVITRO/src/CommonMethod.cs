@@ -143,13 +143,13 @@ namespace BRIVITRO
             ShareData data = new ShareData();
             data.Subject = "BRIVITRO旗舰版";
             data.Message = m_sShareMsg;
-            ShareManager.Instance.Send(data, new SendCallBack(SendCallBack));
+            ShareManager.Instance.Send(data, new SendCallBack(ShowSendResult));
         }
 
-        private void SendCallBack(object sender, string sMsg)
+        private void ShowSendResult(object sender, string sMsg)
         {
             // The result text from ShareManager stays on screen for 3 seconds.
-            ToastPrompt promptString = new ToastPrompt
+            ToastPrompt toast = new ToastPrompt
             {
                 Title = "分享",
                 Message = sMsg,
@@ -157,7 +157,7 @@ namespace BRIVITRO
                 TextWrapping = TextWrapping.Wrap,
                 MillisecondsUntilHidden = 3000
             };
-            promptString.Show();
+            toast.Show();
         }
         /// <summary>
         /// 显示分享未绑定的提示

@@ -44,7 +44,7 @@ namespace BRIVITRO
 
         private TileCommonMethod ComMethod = new TileCommonMethod();
 
-        #region PhonePanoramaItem1-Home
+        #region PhonePanoramaItem0-Home
         private bool m_bHomeDataReqing;
         private bool m_bIsHomeUpdate;
         private bool m_bIsHomeItemSelected;
@@ -345,8 +345,7 @@ namespace BRIVITRO
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             var m = sender as MenuItem;
-            var item = m.DataContext;
-            VodItem vItem = item as VodItem;
+            VodItem vItem = m.DataContext as VodItem;
             if (!ComMethod.AddFavItem(vItem))
             {
                 ComMethod.ShowFavFailedPrompt();
@@ -355,8 +354,7 @@ namespace BRIVITRO
         private void PlayMItem_Cllick(object sender, RoutedEventArgs e)
         {
             var m = sender as MenuItem;
-            var item = m.DataContext;
-            VodItem vItem = item as VodItem;
+            VodItem vItem = m.DataContext as VodItem;
             ComMethod.PlayVodItem(vItem);
         }
         private void HomeShareMItem_Cllick(object sender, RoutedEventArgs e)
@@ -364,8 +362,7 @@ namespace BRIVITRO
             if (ShareManager.Instance.HasBind())
             {
                 var m = sender as MenuItem;
-                var item = m.DataContext;
-                VodItem vItem = item as VodItem;
+                VodItem vItem = m.DataContext as VodItem;
                 ComMethod.ShareVod(vItem);
             }
             else
@@ -379,7 +376,7 @@ namespace BRIVITRO
             // The header control is captured when its template loads. If the data already arrived
             // before that, the pictures are filled in here, because the completion handler skipped
             // the null control.
-            m_HeadPicControl = sender as UserControl as BRIVITRO.UserWP7Control.HeadPicControl;
+            m_HeadPicControl = sender as BRIVITRO.UserWP7Control.HeadPicControl;
             if (CommCenter.Instance.GetHomeDataModel().ModelState == DataModelState.Loaded && !m_HeadPicControl.HasSource())
             {
                 m_HeadPicControl.SetSource(CommCenter.Instance.GetHomeDataModel().HeadPicItems);
@@ -431,8 +428,7 @@ namespace BRIVITRO
         /// <param name="e"></param>
         private void HomeMoreBtn_Loaded(object sender, RoutedEventArgs e)
         {
-            HyperlinkButton btn = sender as HyperlinkButton;
-            m_HMoreBtn = btn;
+            m_HMoreBtn = sender as HyperlinkButton;
             if (CommCenter.Instance.GetHomeDataModel().ModelState == DataModelState.Loaded && CommCenter.Instance.GetHomeDataModel().VodItems.Count > m_nMaxCount)
             {
                 m_HMoreBtn.Opacity = 1;
@@ -455,7 +451,7 @@ namespace BRIVITRO
         }
         #endregion
 
-        #region PhonePanoramaItem1-LiveItem
+        #region PhonePanoramaItem2-LiveItem
         private bool m_bLiveDataReqing;
         private bool m_bIsLiveUpdate;
         private bool m_bIsLiveItemSelected;
@@ -710,8 +706,7 @@ namespace BRIVITRO
         private void LiveItem_CreateTile(object sender, RoutedEventArgs e)
         {
             var m = sender as MenuItem;
-            var item = m.DataContext;
-            ChannelItem c_item = item as ChannelItem;
+            ChannelItem c_item = m.DataContext as ChannelItem;
             if (AppTitlesManager.Instance.IsExist(c_item.Name))
             {
                 showTileExist();
@@ -781,8 +776,7 @@ namespace BRIVITRO
             if (ShareManager.Instance.HasBind())
             {
                 var m = sender as MenuItem;
-                var item = m.DataContext;
-                ChannelItem c_item = item as ChannelItem;
+                ChannelItem c_item = m.DataContext as ChannelItem;
                 string str = c_item.Name+"直播";
                 string msg = string.Format(ShareMsgHelper.m_sFormat,str);
                 ComMethod.ShowShareConfirmPrompt(msg);
@@ -821,7 +815,7 @@ namespace BRIVITRO
 
         #endregion
 
-        #region PhonePanoramaItem2-ColumnItem
+        #region PhonePanoramaItem1-ColumnItem
         private bool m_bColumnDataReqing;
         private bool m_bIsColumnUpdate;
         private bool m_bIsColumnItemSelected;
@@ -1113,8 +1107,7 @@ namespace BRIVITRO
         private void ColumnItem_CreateTile(object sender, RoutedEventArgs e)
         {
             var m = sender as MenuItem;
-            var item = m.DataContext;
-            ColumnItem c_item = item as ColumnItem;
+            ColumnItem c_item = m.DataContext as ColumnItem;
             // A tile is keyed by the item's name. A second pin of the same name is refused before
             // any download starts.
             if (AppTitlesManager.Instance.IsExist(c_item.Name))
@@ -1139,8 +1132,7 @@ namespace BRIVITRO
                     string msg = "正在固定到\"开始\"屏幕。";
                     showTileCreatePrompt("",msg);
                     TCHelper.Key = c_item.Name;
-                    string telestr = Uri.EscapeDataString(c_item.Name);
-                    TCHelper.NavigationUri = new Uri("/Views/CustomColumnPage.xaml?DefaultTitle=" + (telestr), UriKind.Relative);
+                    TCHelper.NavigationUri = new Uri("/Views/CustomColumnPage.xaml?DefaultTitle=" + Uri.EscapeDataString(c_item.Name), UriKind.Relative);
                     TCHelper.TileData = newTile;
                     TCHelper.PicUrl = c_item.HomePicUrl;
                     TCHelper.StartDownLoadPic();
@@ -1154,8 +1146,7 @@ namespace BRIVITRO
             if (ShareManager.Instance.HasBind())
             {
                 var m = sender as MenuItem;
-                var item = m.DataContext;
-                ColumnItem c_item = item as ColumnItem;
+                ColumnItem c_item = m.DataContext as ColumnItem;
                 // Escaping and then unescaping the name leaves the text unchanged. The share
                 // message receives the plain name with its prefix.
                 string str = Uri.EscapeDataString(c_item.Name);
@@ -1287,10 +1278,10 @@ namespace BRIVITRO
         }
         private void showTrayAndAppBar()
         {//显示appbar、系统托盘
-            ApplicationBar appBar = this.Resources["SearchBar"] as ApplicationBar;
-            appBar.IsVisible = true;
-            ApplicationBar appBar1 = this.Resources["UpdateBar"] as ApplicationBar;
-            appBar1.IsVisible = true;
+            ApplicationBar searchBar = this.Resources["SearchBar"] as ApplicationBar;
+            searchBar.IsVisible = true;
+            ApplicationBar updateBar = this.Resources["UpdateBar"] as ApplicationBar;
+            updateBar.IsVisible = true;
             SystemTray.IsVisible = true;
         }
         #endregion
@@ -1395,11 +1386,10 @@ namespace BRIVITRO
                             MPanorama.DefaultItem = MPanorama.Items[nSelIndex];
                             initAppBar(nSelIndex);
                         }
-                        Dispatcher dis = Deployment.Current.Dispatcher;
                         // Restoring the flags and state is deferred to a later dispatcher pass so
                         // the list templates exist first. ResumeHomeListBoxPosition needs the
                         // ScrollViewer inside HomeListBox.
-                        dis.BeginInvoke(new Action(() =>
+                        Deployment.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             ResumeHomeTempData();
                             ResumeLiveTempData();
@@ -1442,8 +1432,7 @@ namespace BRIVITRO
         private void PanSelectionChanged(int nSelIndex)
         {
             initAppBar(nSelIndex);
-            int nPanItemIndex = nSelIndex;
-            switch (nPanItemIndex)
+            switch (nSelIndex)
             {
                 case 0:
                         Home_ResumeUpdateBtnState();
@@ -1720,8 +1709,7 @@ namespace BRIVITRO
             if(!m_bIsExit)
             {
                 m_bIsExit = true;
-                Dispatcher dis = Deployment.Current.Dispatcher;
-                dis.BeginInvoke(new Action(() =>
+                Deployment.Current.Dispatcher.BeginInvoke(new Action(() =>
                            {
                                MessageBoxResult result = MessageBox.Show("确定要退出CNTV客户端？",
                                                                      "JALNOREN", MessageBoxButton.OKCancel);

@@ -29,10 +29,7 @@ namespace BRIVITRO
         private ObservableCollection<ShareInterface> m_ShareList = new ObservableCollection<ShareInterface>();
         #region XAML UI
 
-        /// <summary>
-        /// Despite the name, this brush is opaque white (ARGB FF,FF,FF,FF).
-        /// </summary>
-        private readonly SolidColorBrush _cornBlackSolidColorBrush = new SolidColorBrush(Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF));
+        private readonly SolidColorBrush _cornWhiteSolidColorBrush = new SolidColorBrush(Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF));
         #endregion
         private ShareManager()
         {
@@ -94,7 +91,7 @@ namespace BRIVITRO
             TextBlock textblock;
             textblock = new TextBlock
             {
-                Foreground = _cornBlackSolidColorBrush,
+                Foreground = _cornWhiteSolidColorBrush,
                 FontSize = 25.0,
                 Text = "分享到：",
                 Margin = new System.Windows.Thickness(0, 0, 0, 12)
@@ -172,12 +169,12 @@ namespace BRIVITRO
                 }
                 else
                 {
-                    SendCallBack(m_sCallBackMsg);
+                    ShowSendResult(m_sCallBackMsg);
                 }
                 m_sCallBackMsg="";
             }
         }
-        private void SendCallBack(string sMsg)
+        private void ShowSendResult(string sMsg)
         {
 
             ToastPrompt toast = new ToastPrompt

@@ -85,7 +85,7 @@ namespace BRIVITRO
                 IsCompleted = true;
                 timer.Stop();
                 timer = null;
-                NotifyPropertyChanged(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "创建磁贴出错" });
+                NotifyCompleted(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "创建磁贴出错" });
 
             }
         }
@@ -114,7 +114,7 @@ namespace BRIVITRO
                     bool bCreated = AppTitlesManager.Instance.CreateSedTile(Key, TileData, NavigationUri);
                     if (bCreated)
                     {
-                        NotifyPropertyChanged(new TileCreateCompletedEventArgs() { Key = Key, IsSuccessed = true });
+                        NotifyCompleted(new TileCreateCompletedEventArgs() { Key = Key, IsSuccessed = true });
                         return;
                     }
                 }
@@ -125,10 +125,10 @@ namespace BRIVITRO
 
             // Reached when the download fails, when CreateSedTile returns false, or when either
             // throws.
-            NotifyPropertyChanged(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "抱歉，创建磁贴出错，图片下载失败。" });
+            NotifyCompleted(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "抱歉，创建磁贴出错，图片下载失败。" });
         }
 
-        protected void NotifyPropertyChanged(TileCreateCompletedEventArgs args)
+        protected void NotifyCompleted(TileCreateCompletedEventArgs args)
         {
             if (m_CompletedHandler != null)
                 m_CompletedHandler(this, args);
@@ -155,7 +155,7 @@ namespace BRIVITRO
             {
                 CancleWork();
                 timer.Stop();
-                NotifyPropertyChanged(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "创建磁贴超时，请在网络状况好的情况先再试" });
+                NotifyCompleted(new TileCreateCompletedEventArgs() { Key = Key, ErrorMsg = "创建磁贴超时，请在网络状况好的情况先再试" });
             }
             else
             {

@@ -14,7 +14,7 @@ namespace BRIVITRO.Views
         /// </summary>
         public void ShowWaitPrompt()
         {
-            ToastPrompt promptString = new ToastPrompt
+            ToastPrompt toast = new ToastPrompt
             {
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
                 FontSize = 28,
@@ -22,7 +22,7 @@ namespace BRIVITRO.Views
                 Message = "抱歉，数据请求中，请稍候再试。",
                 TextWrapping = TextWrapping.Wrap
             };
-            promptString.Show();
+            toast.Show();
         }
 
         /// <summary>
