@@ -233,8 +233,7 @@ namespace BRIVITRO
             ScrollViewer sv = this.FindSimpleVisualChild<ScrollViewer>(HomeListBox);
             if (sv != null)
             {
-                double nPosition = sv.VerticalOffset;
-                State[m_sHomeListBoxSPKey] = nPosition;
+                State[m_sHomeListBoxSPKey] = sv.VerticalOffset;
             }
         }
         private void ResumeHomeTempData()
@@ -1052,8 +1051,7 @@ namespace BRIVITRO
             ScrollViewer sv = this.FindSimpleVisualChild<ScrollViewer>(listbox_Column);
             if (sv != null)
             {
-                double nPosition = sv.VerticalOffset;
-                State[m_sColumnListBoxSPKey] = nPosition;
+                State[m_sColumnListBoxSPKey] = sv.VerticalOffset;
             }
         }
         private void ResumeColumnTempData()

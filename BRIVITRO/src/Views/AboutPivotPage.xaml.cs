@@ -256,15 +256,15 @@ namespace BRIVITRO.Views
             // A cancelled request shows no toast, only clears the busy state.
             if (e.State == CompletedState.ReqSuccessed)
             {
-                ShowShareBindPrompt("提交反馈成功。");
+                ShowFeedbackPrompt("提交反馈成功。");
             }
             else if (e.State == CompletedState.ReqFailed)
             {
-                ShowShareBindPrompt("提交反馈失败。");
+                ShowFeedbackPrompt("提交反馈失败。");
             }
         }
         
-        public virtual void ShowShareBindPrompt(string text)
+        public virtual void ShowFeedbackPrompt(string text)
         {
             ToastPrompt toast = new ToastPrompt 
             {
@@ -281,7 +281,7 @@ namespace BRIVITRO.Views
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (string.IsNullOrEmpty(((CustomTextBox)TextBox).Text))
+            if (string.IsNullOrEmpty(TextBox.Text))
             { 
                 AppBar_SendBtn(false);
             }

@@ -165,13 +165,13 @@ namespace BRIVITRO.Views
             // XAML default visibility.
             listbox_Column.SetBinding(ListBox.VisibilityProperty, binding);
 
-            Binding binding2 = new Binding("ColumnEBarIsVisible");
-            binding2.Source = this;
-            ColumnErrorBar.SetBinding(ErrorBar.VisibilityProperty, binding2);
+            Binding errorBarBinding = new Binding("ColumnEBarIsVisible");
+            errorBarBinding.Source = this;
+            ColumnErrorBar.SetBinding(ErrorBar.VisibilityProperty, errorBarBinding);
 
-            Binding binding3 = new Binding("ErrorBarSubText");
-            binding3.Source = this;
-            ColumnErrorBar.SetBinding(ErrorBar.SubTextProperty, binding3);
+            Binding subTextBinding = new Binding("ErrorBarSubText");
+            subTextBinding.Source = this;
+            ColumnErrorBar.SetBinding(ErrorBar.SubTextProperty, subTextBinding);
 
             if (m_ColumnItem != null)
             {
@@ -456,11 +456,11 @@ namespace BRIVITRO.Views
                 AppBar_UpdateBtn(false);
                 m_CurRequestType = RequestType.ReqMore;
                 m_bColDataReqing = true;
-                CommCenter.Instance.MoreColumnData(m_ColumnItem.Name, MorePlayTopDataCompleted);
+                CommCenter.Instance.MoreColumnData(m_ColumnItem.Name, MoreColumnDataCompleted);
             }
         }
 
-        private void MorePlayTopDataCompleted(object sender, CustomCompletedEventArgs e)
+        private void MoreColumnDataCompleted(object sender, CustomCompletedEventArgs e)
         {
             // Paging completion releases the guard and button and hides the paging indicator.
             MoreProgressBarIsVisible = false;
@@ -494,8 +494,7 @@ namespace BRIVITRO.Views
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = sender as MenuItem;
-            object context = menuItem.DataContext;
-            VodItem item = context as VodItem;
+            VodItem item = menuItem.DataContext as VodItem;
             if (ComMethod.AddFavItem(item) == false)
             {
                 ComMethod.ShowFavFailedPrompt();

@@ -356,8 +356,7 @@ namespace BRIVITRO.Views
             // missing, no position is saved and ResumeListBoxPos does nothing.
             if (scrollViewer != null)
             {
-                double vPosition = scrollViewer.VerticalOffset;
-                State[m_sColListBoxSPKey] = vPosition;
+                State[m_sColListBoxSPKey] = scrollViewer.VerticalOffset;
             }
         }
         // 恢复数据
@@ -392,7 +391,7 @@ namespace BRIVITRO.Views
             {
                 m_ReqMoreDataCommand = State[m_sReqMoreDataCommandKey] as WebAyncCommand;
                 if (m_ReqMoreDataCommand != null)
-                    m_ReqMoreDataCommand.CompletedHandler += this.MorePlayTopDataCompleted;
+                    m_ReqMoreDataCommand.CompletedHandler += this.MoreColumnDataCompleted;
                 State.Remove(m_sReqMoreDataCommandKey);
             }
 
@@ -521,7 +520,7 @@ namespace BRIVITRO.Views
             if (m_ReqMoreDataCommand == null)
             {
                 m_ReqMoreDataCommand = new WebAyncCommand();
-                m_ReqMoreDataCommand.CompletedHandler += this.MorePlayTopDataCompleted;
+                m_ReqMoreDataCommand.CompletedHandler += this.MoreColumnDataCompleted;
             }
             // Load-more starts only when the previous one has finished. Repeated NotScrolling
             // states near the bottom would otherwise stack requests.
@@ -539,7 +538,7 @@ namespace BRIVITRO.Views
         /// The model is assumed to append into the same VodItems collection, so ItemsSource is not
         /// reset here.
         /// </summary>
-        private void MorePlayTopDataCompleted(object sender, CustomCompletedEventArgs e)
+        private void MoreColumnDataCompleted(object sender, CustomCompletedEventArgs e)
         {
             MoreProgressBarIsVisible = false;
 
@@ -561,7 +560,7 @@ namespace BRIVITRO.Views
             // The hidden TestImage (Opacity 0) loads the bitmap. LayoutRoot gets the brush only
             // after ImageOpened, so the background never shows half loaded.
             TestImage.Source = m_BgImageBrush.ImageSource;
-            TestImage.ImageOpened += new EventHandler<RoutedEventArgs>(OPen_Bg);
+            TestImage.ImageOpened += new EventHandler<RoutedEventArgs>(TestImage_Opened);
         }
         // 下载图片回调函数;
         private void dlPicCallBack(object sender, DlPicCompletedEventArgs arg)
@@ -571,7 +570,7 @@ namespace BRIVITRO.Views
             }
         }
         //当图片打开后才显示界面
-        private void OPen_Bg(object sender, RoutedEventArgs args)
+        private void TestImage_Opened(object sender, RoutedEventArgs args)
         {
 
             LayoutRoot.Background = m_BgImageBrush;
@@ -720,18 +719,15 @@ namespace BRIVITRO.Views
         private void PlayMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = sender as MenuItem;
-            object dataCxt = menuItem.DataContext;
-            VodItem targetItem = dataCxt as VodItem;
+            VodItem targetItem = menuItem.DataContext as VodItem;
             ComMethod.PlayVodItem(targetItem);
         }
 
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = sender as MenuItem;
-            object dataCxt = menuItem.DataContext;
-            VodItem targetItem = dataCxt as VodItem;
-            bool bSucceed = ComMethod.AddFavItem(targetItem);
-            if (!bSucceed)
+            VodItem targetItem = menuItem.DataContext as VodItem;
+            if (!ComMethod.AddFavItem(targetItem))
                 ComMethod.ShowFavFailedPrompt();
         }
 
@@ -740,8 +736,7 @@ namespace BRIVITRO.Views
             if ( ShareManager.Instance.HasBind() )
             {
                 MenuItem menuItem = sender as MenuItem;
-                object dataCxt = menuItem.DataContext;
-                VodItem targetItem = dataCxt as VodItem;
+                VodItem targetItem = menuItem.DataContext as VodItem;
                 ComMethod.ShareVod(targetItem);
             }
             else

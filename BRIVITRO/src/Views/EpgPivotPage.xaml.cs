@@ -82,9 +82,7 @@ namespace BRIVITRO.Views
                     // If enabling reminders was still in progress at suspension, its callback is
                     // lost, so the request is sent again. It is queued so that it runs after
                     // navigation completes.
-                    Dispatcher d = Deployment.Current.Dispatcher;
-                   
-                    d.BeginInvoke(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         if (m_bUpLoadIngLiveP)
                         {
@@ -292,11 +290,9 @@ namespace BRIVITRO.Views
             }
 
             // The menu item's DataContext is the ProgramItem row the context menu was opened on.
-            MenuItem contextmenu = sender as MenuItem;
+            MenuItem menuItem = sender as MenuItem;
 
-            Object target = contextmenu.DataContext;
-
-            ProgramItem pItem = target as ProgramItem;
+            ProgramItem pItem = menuItem.DataContext as ProgramItem;
 
             LivePromptItem pLItem = new LivePromptItem(pItem);
 
@@ -547,9 +543,7 @@ namespace BRIVITRO.Views
 
             if (sv != null)
             {
-                double d = sv.VerticalOffset;
-
-                State[m_sTodayListBoxSPKey] = d;
+                State[m_sTodayListBoxSPKey] = sv.VerticalOffset;
             }
         }
 
@@ -812,9 +806,7 @@ namespace BRIVITRO.Views
 
             if (sv != null)
             {
-                double d = sv.VerticalOffset;
-
-                State[m_sTomrowListBoxSPKey] = d;
+                State[m_sTomrowListBoxSPKey] = sv.VerticalOffset;
             }
         }
 

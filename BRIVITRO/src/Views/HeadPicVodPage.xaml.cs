@@ -259,9 +259,7 @@ namespace BRIVITRO.Views
             ScrollViewer viewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_Vod);
             if (viewer != null)
             {
-                double pos = viewer.VerticalOffset;
-
-                this.State[m_sHPVodListBoxSPKey] = pos;
+                this.State[m_sHPVodListBoxSPKey] = viewer.VerticalOffset;
             }
         }
 
@@ -431,31 +429,27 @@ namespace BRIVITRO.Views
         {
             MenuItem menu = sender as MenuItem;
 
-            Object Item = menu.DataContext;
-
-            VodItem VodItem = Item as VodItem;
+            VodItem vodItem = menu.DataContext as VodItem;
 
             // Use Common Method 
-            ComMethod.PlayVodItem(VodItem);
+            ComMethod.PlayVodItem(vodItem);
         }
 
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menu = sender as MenuItem;
 
-            Object Item = menu.DataContext;
-
-            VodItem VodItem = Item as VodItem;
+            VodItem vodItem = menu.DataContext as VodItem;
 
             DateTime CurrnetDate = DateTime.Now;
 
             // The favourite is stamped with the current local time.
-            FavVodItem FavItem = new FavVodItem(VodItem, ref CurrnetDate);
+            FavVodItem FavItem = new FavVodItem(vodItem, ref CurrnetDate);
 
             // IsFav is set only when the record was actually added.
             if (CommCenter.Instance.AddFavoritesRecord(FavItem))
             {
-                VodItem.IsFav = true;
+                vodItem.IsFav = true;
             }
             else
             {
@@ -470,11 +464,9 @@ namespace BRIVITRO.Views
             {
                 MenuItem menu = sender as MenuItem;
 
-                Object Item = menu.DataContext;
+                VodItem vodItem = menu.DataContext as VodItem;
 
-                VodItem VodItem = Item as VodItem;
-
-                ComMethod.ShareVod(VodItem);
+                ComMethod.ShareVod(vodItem);
             }
             else
             {
@@ -520,11 +512,11 @@ namespace BRIVITRO.Views
                 // ExtentHeight minus VerticalOffset is the content from the top of the viewport to
                 // the end. With extent 3000, offset 2000 and viewport 800, the remainder 1000 is
                 // within 1.5 × 800 = 1200, so more items are requested.
-                double OffsetMove = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
-                double Offsetequal = m_ScrollViewer.ViewportHeight * 1.5;
+                double remainingHeight = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
+                double senseHeight = m_ScrollViewer.ViewportHeight * 1.5;
                 double scrollableheight = m_ScrollViewer.ScrollableHeight;
 
-                if (OffsetMove <= Offsetequal)
+                if (remainingHeight <= senseHeight)
                 {
                     ReqMoreData();
                 }
@@ -537,14 +529,14 @@ namespace BRIVITRO.Views
 
         private void CustomProIndicator_Loaded(object sender, RoutedEventArgs e)
         {
-            UserWP7Control.CustomProIndicator CPI = sender as UserWP7Control.CustomProIndicator;
+            UserWP7Control.CustomProIndicator indicator = sender as UserWP7Control.CustomProIndicator;
 
             Binding binding = new Binding("MoreProgressBarIsVisible");
             binding.Source = this;
 
             // The footer indicator lives inside the ListBox template and has no name field, so it
             // is bound when it loads.
-            CPI.SetBinding(UserWP7Control.CustomProIndicator.IsVisibleProperty, binding);
+            indicator.SetBinding(UserWP7Control.CustomProIndicator.IsVisibleProperty, binding);
         }
 
         private void ReqData_Retry(object sender, RoutedEventArgs e)

@@ -105,7 +105,7 @@ namespace BRIVITRO.Views
         public HomeShowPage()
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(HomePage_Loaded);
+            Loaded += new RoutedEventHandler(HomeShowPage_Loaded);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -170,7 +170,7 @@ namespace BRIVITRO.Views
             }
         }
 
-        void HomePage_Loaded(object sender, RoutedEventArgs e)
+        void HomeShowPage_Loaded(object sender, RoutedEventArgs e)
         {
             initProgressIndicator();
 
@@ -186,11 +186,11 @@ namespace BRIVITRO.Views
             };
             this.HMoreErrorBar.SetBinding(UserWP7Control.ErrorBar.VisibilityProperty, errorbarBinding);
 
-            Binding errbarBinding = new Binding("ErrorBarSubText")
+            Binding subTextBinding = new Binding("ErrorBarSubText")
             {
                 Source = this
             };
-            this.HMoreErrorBar.SetBinding(UserWP7Control.ErrorBar.SubTextProperty, errbarBinding);
+            this.HMoreErrorBar.SetBinding(UserWP7Control.ErrorBar.SubTextProperty, subTextBinding);
         }
 
         private void initProgressIndicator()
@@ -267,8 +267,7 @@ namespace BRIVITRO.Views
             ScrollViewer viewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_HMore);
             if (viewer != null)
             {
-                double oOffset = viewer.VerticalOffset;
-                State[m_sListBoxSPKey] = oOffset;
+                State[m_sListBoxSPKey] = viewer.VerticalOffset;
             }
         }
 
@@ -318,10 +317,10 @@ namespace BRIVITRO.Views
                 m_ReqDataCommand = new WebAyncCommand();
                 m_ReqDataCommand.CompletedHandler += new DownLoadDataCompletedNotify(DownLoadDataCompleted);
             }
-            m_ReqDataCommand.DoWork(new AyncWork(ReqSResultData_Imp));
+            m_ReqDataCommand.DoWork(new AyncWork(ReqHMoreData_Imp));
         }
 
-        private void ReqSResultData_Imp(DownLoadDataCompletedNotify CompletedHandler)
+        private void ReqHMoreData_Imp(DownLoadDataCompletedNotify CompletedHandler)
         {
             ProgressIndicatorIsVisible = true;
             CommCenter.Instance.ReqHMoreData(m_nStartCount, CompletedHandler);
@@ -406,8 +405,7 @@ namespace BRIVITRO.Views
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mi = sender as MenuItem;
-            Object oItem = mi.DataContext;
-            VodItem vodItem = oItem as VodItem;
+            VodItem vodItem = mi.DataContext as VodItem;
 
             DateTime oCurTime = DateTime.Now;
             // The current time is passed by ref into the favourite record. The item is marked as a
@@ -439,8 +437,7 @@ namespace BRIVITRO.Views
         private void PlayMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mi = sender as MenuItem;
-            Object oItem = mi.DataContext;
-            VodItem vodItem = oItem as VodItem;
+            VodItem vodItem = mi.DataContext as VodItem;
             ComMethod.PlayVodItem(vodItem);
         }
 
@@ -474,10 +471,10 @@ namespace BRIVITRO.Views
                 // the end. For example, with extent 3000, offset 1600 and viewport 800, the
                 // remaining 1400 is no more than 1200? It is not, so nothing loads. At offset 1900
                 // the remaining 1100 triggers paging.
-                double dis = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
-                double bounding = m_ScrollViewer.ViewportHeight * 1.5;
+                double remainingHeight = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
+                double senseHeight = m_ScrollViewer.ViewportHeight * 1.5;
 
-                if (dis <= bounding)
+                if (remainingHeight <= senseHeight)
                 {
                     ReqMoreHMoreData();
                 }
@@ -489,8 +486,7 @@ namespace BRIVITRO.Views
             if(ShareManager.Instance.HasBind())
             {
                 MenuItem mi = sender as MenuItem;
-                Object oItem = mi.DataContext;
-                VodItem vodItem = oItem as VodItem;
+                VodItem vodItem = mi.DataContext as VodItem;
                 ComMethod.ShareVod(vodItem);
             }
             else

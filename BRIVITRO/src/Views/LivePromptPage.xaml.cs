@@ -95,13 +95,13 @@ namespace BRIVITRO.Views
             binding.Source = this;
             listbox_LiveP.SetBinding(ListBox.VisibilityProperty, binding);
 
-            Binding binding1 = new Binding("ErrorBarIsVisible");
-            binding1.Source = this;
-            LivePErrorBar.SetBinding(ErrorBar.VisibilityProperty, binding1);
+            Binding errorBarBinding = new Binding("ErrorBarIsVisible");
+            errorBarBinding.Source = this;
+            LivePErrorBar.SetBinding(ErrorBar.VisibilityProperty, errorBarBinding);
 
-            Binding binding2 = new Binding("ErrorBarSubText");
-            binding2.Source = this;
-            LivePErrorBar.SetBinding(ErrorBar.SubTextProperty, binding2);
+            Binding subTextBinding = new Binding("ErrorBarSubText");
+            subTextBinding.Source = this;
+            LivePErrorBar.SetBinding(ErrorBar.SubTextProperty, subTextBinding);
            
         }
 
@@ -144,8 +144,7 @@ namespace BRIVITRO.Views
             ScrollViewer scrollv = App.FindSimpleVisualChild<ScrollViewer>(listbox_LiveP);
             if (scrollv != null)
             {
-                double dP = scrollv.VerticalOffset;
-                State[m_sListBoxSPKey] = dP;
+                State[m_sListBoxSPKey] = scrollv.VerticalOffset;
             }
         }
 
@@ -168,7 +167,7 @@ namespace BRIVITRO.Views
         /// Called from Scroll_Loaded after tombstoning. The key is removed only once a ScrollViewer
         /// is found, so a later Loaded can still retry.
         /// </summary>
-        private void ResumeHomeListBoxPosition()
+        private void ResumeListBoxPosition()
         {
             if (State.ContainsKey(m_sListBoxSPKey))
             {
@@ -295,7 +294,7 @@ namespace BRIVITRO.Views
         {
             if (m_bIsTombstone == true)
             {
-                ResumeHomeListBoxPosition();
+                ResumeListBoxPosition();
             }
         }
 
@@ -320,8 +319,7 @@ namespace BRIVITRO.Views
         private void RetryMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mItem = sender as MenuItem;
-            object o = mItem.DataContext;
-            LivePromptItem item = o as LivePromptItem;
+            LivePromptItem item = mItem.DataContext as LivePromptItem;
             // Subscribed per action and removed inside the callback, so each change notification
             // is handled once per click.
             LivePromptManager.Instance.DataChangeNotify += new LivePromptsChangeNotify(LivePChangeCallBack);
@@ -340,8 +338,7 @@ namespace BRIVITRO.Views
         private void DelMItem_Cllick(object sender, RoutedEventArgs e)
         {
             MenuItem mItem = sender as MenuItem;
-            object o = mItem.DataContext;
-            LivePromptItem item = o as LivePromptItem;         
+            LivePromptItem item = mItem.DataContext as LivePromptItem;         
             LivePromptManager.Instance.DataChangeNotify += new LivePromptsChangeNotify(LivePChangeCallBack);
             LivePromptManager.Instance.DelItem(item);
         }
@@ -427,8 +424,8 @@ namespace BRIVITRO.Views
         private void SetDelAllBtnEnabled(Boolean bIsEnabled)
         {
             // Assumes the first application bar button, defined in XAML, is delete-all.
-            ApplicationBarIconButton mItem_DelAll = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-            mItem_DelAll.IsEnabled = bIsEnabled;
+            ApplicationBarIconButton delAllBtn = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+            delAllBtn.IsEnabled = bIsEnabled;
         }
 
         private void SetRefreshBtnEnabled(Boolean bIsEnabled)

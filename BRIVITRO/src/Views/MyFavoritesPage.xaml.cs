@@ -179,8 +179,7 @@ namespace BRIVITRO.Views
                 ScrollViewer sv = App.FindSimpleVisualChild<ScrollViewer>(listbox_Fav);
                 if (sv != null)
                 {
-                    double fVOffset = sv.VerticalOffset;
-                    State[m_sFavListBoxSPKey] = fVOffset;
+                    State[m_sFavListBoxSPKey] = sv.VerticalOffset;
                 }
             }
             else
@@ -329,8 +328,8 @@ namespace BRIVITRO.Views
             // check keeps that second call from playing anything.
             if (e.AddedItems.Count > 0)
             {
-                FavVodItem tmp = (sender as ListBox).SelectedItem as FavVodItem;
-                VodItem currentVodItem = new VodItem(tmp);
+                FavVodItem favVodItem = (sender as ListBox).SelectedItem as FavVodItem;
+                VodItem currentVodItem = new VodItem(favVodItem);
                 ComMethod.PlayVodItem(currentVodItem);
                 // Clearing the selection lets the same item be tapped again to play it once more.
                 listbox_Fav.SelectedIndex = -1;
@@ -349,8 +348,7 @@ namespace BRIVITRO.Views
 
             MenuItem menuItem = sender as MenuItem;
 
-            object dataContext = menuItem.DataContext;
-            FavVodItem favVodItem = dataContext as FavVodItem;
+            FavVodItem favVodItem = menuItem.DataContext as FavVodItem;
 
             CommCenter.Instance.DelFavoritesRecord(favVodItem.Id);
             DelAllBtnIsEnabled();
@@ -423,10 +421,10 @@ namespace BRIVITRO.Views
 
             if (stateName == "NotScrolling")
             {
-                double offset = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
+                double remainingHeight = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
                 double threshold = m_ScrollViewer.ViewportHeight * 1.5;
 
-                if (offset <= threshold)
+                if (remainingHeight <= threshold)
                 {
                     GetMoreData();
                 }
@@ -437,8 +435,7 @@ namespace BRIVITRO.Views
         {
             MenuItem menuItem = sender as MenuItem;
 
-            object dataContext = menuItem.DataContext;
-            FavVodItem favVodItem = dataContext as FavVodItem;
+            FavVodItem favVodItem = menuItem.DataContext as FavVodItem;
 
             VodItem currentVodItem = new VodItem(favVodItem);
             ComMethod.PlayVodItem(currentVodItem);
@@ -451,8 +448,7 @@ namespace BRIVITRO.Views
             {
                 MenuItem menuItem = sender as MenuItem;
 
-                object dataContext = menuItem.DataContext;
-                FavVodItem favVodItem = dataContext as FavVodItem;
+                FavVodItem favVodItem = menuItem.DataContext as FavVodItem;
 
                 VodItem item = new VodItem(favVodItem);
 
@@ -470,11 +466,11 @@ namespace BRIVITRO.Views
         /// </summary>
         private void CustomProIndicator_Loaded(object sender, RoutedEventArgs e)
         {
-            BRIVITRO.UserWP7Control.CustomProIndicator vodPcsDrawer
+            BRIVITRO.UserWP7Control.CustomProIndicator indicator
             = sender as BRIVITRO.UserWP7Control.CustomProIndicator;
 
-            Binding VodPcsVisibilityBinding = new Binding("MoreProgressBarIsVisible") { Source = this };
-            BindingOperations.SetBinding(vodPcsDrawer, BRIVITRO.UserWP7Control.CustomProIndicator.IsVisibleProperty, VodPcsVisibilityBinding);
+            Binding visibilityBinding = new Binding("MoreProgressBarIsVisible") { Source = this };
+            BindingOperations.SetBinding(indicator, BRIVITRO.UserWP7Control.CustomProIndicator.IsVisibleProperty, visibilityBinding);
         }
 
         private void Retry_GetData(object sender, RoutedEventArgs e)

@@ -152,10 +152,7 @@ namespace BRIVITRO.Views
             ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_His);
             if (scrollViewer != null)
             {
-                // Despite the local's name this is the vertical offset; ResumeListBoxPos restores
-                // it with ScrollToVerticalOffset.
-                double horizontalOffset = scrollViewer.VerticalOffset;
-                State[m_sHisListBoxSPKey] = horizontalOffset;
+                State[m_sHisListBoxSPKey] = scrollViewer.VerticalOffset;
             }
         }
 
@@ -392,9 +389,8 @@ namespace BRIVITRO.Views
                 return;
             }
 
-            MenuItem m_nu_btn = sender as MenuItem;
-            Object obj = (m_nu_btn as FrameworkElement).DataContext;
-            VodItem item = obj as VodItem;
+            MenuItem menuItem = sender as MenuItem;
+            VodItem item = menuItem.DataContext as VodItem;
 
             // The model is only changed after the database delete succeeds, keeping list and
             // database in step.
@@ -407,9 +403,8 @@ namespace BRIVITRO.Views
 
         private void PlayMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem m_nu_btn = sender as MenuItem;
-            Object obj = (m_nu_btn as FrameworkElement).DataContext;
-            VodItem item = obj as VodItem;
+            MenuItem menuItem = sender as MenuItem;
+            VodItem item = menuItem.DataContext as VodItem;
 
             NavigationService.Navigate(new Uri("/Views/VodPlayer.xaml", UriKind.Relative));
             FrameworkElement root = Application.Current.RootVisual as FrameworkElement;
@@ -507,10 +502,10 @@ namespace BRIVITRO.Views
                 // Remaining content below the viewport. Loading starts when it is at most 1.5
                 // viewports, e.g. extent 2000, offset 1300, viewport 500: 700 <= 750, so more is
                 // requested.
-                double tempheight = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
-                double ViewportHeight = m_ScrollViewer.ViewportHeight * 1.5;
+                double remainingHeight = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
+                double senseHeight = m_ScrollViewer.ViewportHeight * 1.5;
                 double ScrollableHeight = m_ScrollViewer.ScrollableHeight;
-                if (tempheight <= ViewportHeight)
+                if (remainingHeight <= senseHeight)
                 {
                     GetMoreData();
                 }
@@ -543,9 +538,8 @@ namespace BRIVITRO.Views
         {
             if (ShareManager.Instance.HasBind())
             {
-                MenuItem m_nu_btn = sender as MenuItem;
-                Object obj = (m_nu_btn as FrameworkElement).DataContext;
-                VodItem item = obj as VodItem;
+                MenuItem menuItem = sender as MenuItem;
+                VodItem item = menuItem.DataContext as VodItem;
                 ComMethod.ShareVod(item);
             }
             else

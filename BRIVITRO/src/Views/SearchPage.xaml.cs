@@ -159,13 +159,12 @@ namespace BRIVITRO.Views
             State[m_sKeyWordsReqingKey] = m_bKeyWordsReqing.ToString();
 
             //ListBox
-            ScrollViewer r = App.FindSimpleVisualChild<ScrollViewer>(ListBox_KeyWord);
+            ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(ListBox_KeyWord);
             // The offset is stored only when the ListBox template has produced a ScrollViewer;
             // otherwise no position key is written.
-            if (null != r)
+            if (null != scrollViewer)
             {
-                double d1 = r.VerticalOffset;
-                State[m_sKeyWordsListBoxSPKey] = d1;
+                State[m_sKeyWordsListBoxSPKey] = scrollViewer.VerticalOffset;
             }
 
             //TextBox
@@ -190,14 +189,14 @@ namespace BRIVITRO.Views
         {
             if (State.ContainsKey(m_sKeyWordsListBoxSPKey))
             {
-                ScrollViewer r = App.FindSimpleVisualChild<ScrollViewer>(ListBox_KeyWord);
-                if (null != r)
+                ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(ListBox_KeyWord);
+                if (null != scrollViewer)
                 {
-                    double d1 = Double.Parse(State[m_sKeyWordsListBoxSPKey].ToString());
+                    double verticalOffset = Double.Parse(State[m_sKeyWordsListBoxSPKey].ToString());
                     // Layout is forced first so the scroll range covers the items; scrolling
                     // before that can clamp the offset.
-                    r.UpdateLayout();
-                    r.ScrollToVerticalOffset(d1);
+                    scrollViewer.UpdateLayout();
+                    scrollViewer.ScrollToVerticalOffset(verticalOffset);
                     // The key is kept when no ScrollViewer is found, leaving it for a later
                     // attempt.
                     State.Remove(m_sKeyWordsListBoxSPKey);
@@ -309,9 +308,9 @@ namespace BRIVITRO.Views
             errorBar.SetBinding(ErrorBar.VisibilityProperty, bind);
 
 
-            Binding bind2 = new Binding("ErrorBarSubText");
-            bind2.Source = this;
-            errorBar.SetBinding(ErrorBar.SubTextProperty, bind2);
+            Binding subTextBinding = new Binding("ErrorBarSubText");
+            subTextBinding.Source = this;
+            errorBar.SetBinding(ErrorBar.SubTextProperty, subTextBinding);
         }
 
         private void ReqData_Retry(object sender, RoutedEventArgs e)

@@ -320,8 +320,7 @@ namespace BRIVITRO.Views
             ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_SResult);
             if (scrollViewer != null)
             {
-                double offset = scrollViewer.VerticalOffset;
-                State[m_sSRListBoxSPKey] = offset;
+                State[m_sSRListBoxSPKey] = scrollViewer.VerticalOffset;
             }
         }
 
@@ -525,8 +524,7 @@ namespace BRIVITRO.Views
         {
             // Each row's context menu inherits that row's VodItem as its DataContext.
             MenuItem item = sender as MenuItem;
-            Object obj = item.DataContext;
-            VodItem data = obj as VodItem;
+            VodItem data = item.DataContext as VodItem;
 
             DateTime dt = DateTime.Now;
             FavVodItem fav = new FavVodItem(data, ref dt);
@@ -560,8 +558,7 @@ namespace BRIVITRO.Views
         private void PlayMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem item = sender as MenuItem;
-            Object obj = item.DataContext;
-            VodItem data = obj as VodItem;
+            VodItem data = item.DataContext as VodItem;
 
             ComMethod.PlayVodItem(data);
         }
@@ -584,10 +581,10 @@ namespace BRIVITRO.Views
             }
             // The ScrollStates group is defined on the ScrollViewer's first visual child, not on
             // the ScrollViewer itself.
-            FrameworkElement Sub = VisualTreeHelper.GetChild(sender as ScrollViewer, 0) as FrameworkElement;
-            if (null != Sub)
+            FrameworkElement child = VisualTreeHelper.GetChild(sender as ScrollViewer, 0) as FrameworkElement;
+            if (null != child)
             {
-                VisualStateGroup visState = ComMethod.FindVisualState(Sub, "ScrollStates");
+                VisualStateGroup visState = ComMethod.FindVisualState(child, "ScrollStates");
                 // Removing before adding keeps a single subscription if Scroll_Loaded fires again.
                 visState.CurrentStateChanged -= visStateGroup_CurStateChanged;
                 visState.CurrentStateChanged += visStateGroup_CurStateChanged;
@@ -603,9 +600,9 @@ namespace BRIVITRO.Views
                 // give 1100 ≤ 1200, so the next page is requested while 300 pixels remain below
                 // the screen.
                 double distance = m_ScrollViewer.ExtentHeight - m_ScrollViewer.VerticalOffset;
-                double viewport = m_ScrollViewer.ViewportHeight * 1.5;
+                double senseHeight = m_ScrollViewer.ViewportHeight * 1.5;
                 double scrollable = m_ScrollViewer.ScrollableHeight;
-                if (distance <= viewport)
+                if (distance <= senseHeight)
                 {
                     ReqMoreData();
                 }
@@ -622,8 +619,7 @@ namespace BRIVITRO.Views
             if (ShareManager.Instance.HasBind())
             {
                 MenuItem item = sender as MenuItem;
-                Object obj = item.DataContext;
-                VodItem data = obj as VodItem;
+                VodItem data = item.DataContext as VodItem;
 
                 ComMethod.ShareVod(data);
             }

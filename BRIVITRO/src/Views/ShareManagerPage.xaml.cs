@@ -155,7 +155,7 @@ namespace BRIVITRO.Views
             // and starts nothing.
             if (!m_GetUInfoCommand.IsCompleted)
             {
-                ToastPrompt noty = new ToastPrompt()
+                ToastPrompt toast = new ToastPrompt()
                 {
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
                     FontSize = 28,
@@ -165,7 +165,7 @@ namespace BRIVITRO.Views
                     MillisecondsUntilHidden = 2000,
                     TextWrapping = TextWrapping.Wrap
                 };
-                noty.Show();
+                toast.Show();
                 return;
             }
             

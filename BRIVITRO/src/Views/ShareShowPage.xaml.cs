@@ -36,10 +36,10 @@ namespace BRIVITRO.Views
             {
                 m_bIsTombstone = false;
 
-                string sKey = base.NavigationContext.QueryString["ShareMsg"];
-                if (!string.IsNullOrEmpty(sKey))
+                string sShareMsg = base.NavigationContext.QueryString["ShareMsg"];
+                if (!string.IsNullOrEmpty(sShareMsg))
                 {
-                    m_sMsg = sKey;
+                    m_sMsg = sShareMsg;
                 }
                 AddContent();
             }

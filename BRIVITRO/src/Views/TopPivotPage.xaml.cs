@@ -287,10 +287,9 @@ namespace BRIVITRO.Views
             ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_PlayTop);
             if (scrollViewer != null)
             {
-                double verOffset = scrollViewer.VerticalOffset;               
                 // Stored as a double. It is read back through ToString and Double.Parse, which
                 // assumes the same culture on both sides.
-                State[m_sPlayTopListBoxSPKey] = verOffset;
+                State[m_sPlayTopListBoxSPKey] = scrollViewer.VerticalOffset;
             }
         }
         private void ResumePlayTopItemTempData()
@@ -356,10 +355,10 @@ namespace BRIVITRO.Views
                 // extent 3000, offset 1900 gives 1100; with a viewport of 800 the limit is 1200,
                 // so more items are requested. Reaching the true end with a viewport of 800 gives
                 // 800, which is still inside the limit.
-                double currentVerticalOffset = m_PlayTopScrollViewer.ExtentHeight - m_PlayTopScrollViewer.VerticalOffset;
-                double distance = m_PlayTopScrollViewer.ViewportHeight * 1.5;
+                double remainingHeight = m_PlayTopScrollViewer.ExtentHeight - m_PlayTopScrollViewer.VerticalOffset;
+                double senseHeight = m_PlayTopScrollViewer.ViewportHeight * 1.5;
                 double dis = m_PlayTopScrollViewer.ScrollableHeight;
-                if (currentVerticalOffset <= distance)
+                if (remainingHeight <= senseHeight)
                 {
                     ReqMorePlayTopData();
                 }
@@ -603,8 +602,7 @@ namespace BRIVITRO.Views
             ScrollViewer scrollViewer = App.FindSimpleVisualChild<ScrollViewer>(listbox_FavTop);
             if (scrollViewer != null)
             {
-                double verOffset = scrollViewer.VerticalOffset;
-                State[m_sFavTopListBoxSPKey] = verOffset;
+                State[m_sFavTopListBoxSPKey] = scrollViewer.VerticalOffset;
             }
         }
         private void ResumeFavTopItemTempData()
@@ -655,10 +653,10 @@ namespace BRIVITRO.Views
             {
                 // This uses the same rule as the played list: more items are requested when the
                 // rest of the content is within one and a half viewports.
-                double currentVerticalOffset = m_FavTopScrollViewer.ExtentHeight - m_FavTopScrollViewer.VerticalOffset;
-                double distance = m_FavTopScrollViewer.ViewportHeight * 1.5;
+                double remainingHeight = m_FavTopScrollViewer.ExtentHeight - m_FavTopScrollViewer.VerticalOffset;
+                double senseHeight = m_FavTopScrollViewer.ViewportHeight * 1.5;
                 double dis = m_FavTopScrollViewer.ScrollableHeight;
-                if (currentVerticalOffset <= distance )
+                if (remainingHeight <= senseHeight )
                 {
                     ReqMoreFavTopData();
                 }
@@ -754,10 +752,10 @@ namespace BRIVITRO.Views
             // animates only while it is visible.
             SystemTray.ProgressIndicator = new ProgressIndicator();
             SystemTray.ProgressIndicator.Text = App.WaitString;
-            Binding que = new Binding("ProgressIndicatorIsVisible");
-            que.Source = this;
-            BindingOperations.SetBinding(SystemTray.ProgressIndicator, ProgressIndicator.IsVisibleProperty, que);
-            BindingOperations.SetBinding(SystemTray.ProgressIndicator, ProgressIndicator.IsIndeterminateProperty, que);
+            Binding progressBinding = new Binding("ProgressIndicatorIsVisible");
+            progressBinding.Source = this;
+            BindingOperations.SetBinding(SystemTray.ProgressIndicator, ProgressIndicator.IsVisibleProperty, progressBinding);
+            BindingOperations.SetBinding(SystemTray.ProgressIndicator, ProgressIndicator.IsIndeterminateProperty, progressBinding);
             // Visibility bindings are made only after the page is loaded.
             PlayTopItemLoaded();
             FavTopItemLoaded();
@@ -803,8 +801,7 @@ namespace BRIVITRO.Views
         private void FavMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem item = sender as MenuItem;
-            object data = item.DataContext;
-            VodItem vodItem = data as VodItem;
+            VodItem vodItem = item.DataContext as VodItem;
             if (!ComMethod.AddFavItem(vodItem))
             {
                 ComMethod.ShowFavFailedPrompt();
@@ -817,8 +814,7 @@ namespace BRIVITRO.Views
         private void PlayMenuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem item =  sender as MenuItem;
-            object data = item.DataContext;
-            VodItem vodItem = data as VodItem;
+            VodItem vodItem = item.DataContext as VodItem;
             ComMethod.PlayVodItem(vodItem);
             // The play count shown goes up locally after playback starts, without reloading the
             // list.
@@ -831,8 +827,7 @@ namespace BRIVITRO.Views
             if (ShareManager.Instance.HasBind())
             {
                 MenuItem item = sender as MenuItem;
-                object data = item.DataContext;
-                VodItem vodItem = data as VodItem;
+                VodItem vodItem = item.DataContext as VodItem;
                 ComMethod.ShareVod(vodItem);
             }
             else

@@ -90,7 +90,7 @@ namespace BRIVITRO.Views
         private DispatcherTimer m_MediaTimer;
 
         private bool bIsDown;
-        private bool bIsm_MediaTimer;
+        private bool m_bIsSetByMediaTimer;
 
         private bool isNewInstance = true;
 
@@ -186,14 +186,14 @@ namespace BRIVITRO.Views
 
             // The wait box, error bar and content panel follow these properties; the code changes
             // the properties rather than the elements.
-            Binding b1 = new Binding("ProgressIndicatorIsVisible") { Source = this };
-            BindingOperations.SetBinding(WaitBox, Grid.VisibilityProperty, b1);
+            Binding waitBoxBinding = new Binding("ProgressIndicatorIsVisible") { Source = this };
+            BindingOperations.SetBinding(WaitBox, Grid.VisibilityProperty, waitBoxBinding);
 
-            Binding b2 = new Binding("ErrorBarIsVisible") { Source = this };
-            BindingOperations.SetBinding(VodUrlErrorBar, Grid.VisibilityProperty, b2);
+            Binding errorBarBinding = new Binding("ErrorBarIsVisible") { Source = this };
+            BindingOperations.SetBinding(VodUrlErrorBar, Grid.VisibilityProperty, errorBarBinding);
 
-            Binding b3 = new Binding("MediaElementIsVisible") { Source = this };
-            BindingOperations.SetBinding(ContentPanel, Grid.VisibilityProperty, b3);
+            Binding contentBinding = new Binding("MediaElementIsVisible") { Source = this };
+            BindingOperations.SetBinding(ContentPanel, Grid.VisibilityProperty, contentBinding);
         }
 
         private void SaveTempData()
@@ -423,7 +423,7 @@ namespace BRIVITRO.Views
                 // Set the flag before writing SliderBar.Value so SliderValue_Changed can tell this
                 // update from a drag; an unchanged value raises no change, so it sets no flag.
                 double value = vodplayer.Position.TotalSeconds;
-                bIsm_MediaTimer = SliderBar.Value != value;
+                m_bIsSetByMediaTimer = SliderBar.Value != value;
                 SliderBar.Value = value;
                 string csPosition = vodplayer.Position.Hours.ToString("D2") + ":"
                                     + vodplayer.Position.Minutes.ToString("D2") + ":"
@@ -527,9 +527,9 @@ namespace BRIVITRO.Views
             // The media timer sets SliderBar.Value itself, which raises this handler; the flag
             // makes that one change be skipped so a timer update is not taken as a user seek. Any
             // other change is treated as a seek.
-            if (bIsm_MediaTimer)
+            if (m_bIsSetByMediaTimer)
             {
-                bIsm_MediaTimer = false;
+                m_bIsSetByMediaTimer = false;
                 return;
             }
 
